@@ -66,7 +66,9 @@ namespace IXVEVO.SSF.Common
 // ReSharper disable InconsistentNaming
       None,
       Indent,
-      Outdent
+      Outdent,
+      // Other callers name the same directions so.
+      IncreaseIndent = Indent, NONE = None, INDENT = Indent, OUTDENT = Outdent
 // ReSharper restore InconsistentNaming
     }
 

@@ -3,6 +3,8 @@ using System.IO;
 using System.Runtime.InteropServices;
 using System.Security.Cryptography.X509Certificates;
 using IXVEVO.SupportFramework.Common.Utilities;
+using IXVEVO.SSF.WebService.DynamicLoading;
+using IXVEVO.SSF.Common;
 
 namespace IXVEVO.SupportFramework.Common.Security
 {

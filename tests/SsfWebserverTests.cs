@@ -1,0 +1,131 @@
+using System;
+using System.IO;
+using System.Net;
+using System.Text;
+using System.Threading;
+using IXVEVO.SSF.Common;
+using IXVEVO.SSF.WebService;
+using Xunit;
+
+namespace SupportTests
+{
+    public class SsfWebserverTests : IDisposable
+    {
+        private const int Port = 18092;
+        private readonly SsfWebserver _server = new SsfWebserver(Port);
+
+        public SsfWebserverTests()
+        {
+            _server.Start();
+        }
+
+        public void Dispose()
+        {
+            _server.Stop();
+        }
+
+        internal static string Get(string url, string origin, out int status)
+        {
+            var request = (HttpWebRequest)WebRequest.Create(url);
+            if (origin != null) request.Headers["Origin"] = origin;
+            HttpWebResponse response;
+            try { response = (HttpWebResponse)request.GetResponse(); }
+            catch (WebException e) { response = (HttpWebResponse)e.Response; }
+            status = (int)response.StatusCode;
+            using (var reader = new StreamReader(response.GetResponseStream()))
+                return reader.ReadToEnd();
+        }
+
+        private string Get(string path, out int status, string origin = "https://support.hp.com")
+        {
+            return Get("http://localhost:" + Port + path, origin, out status);
+        }
+
+        [Fact]
+        public void RoutesToTheControllerDefaultAction()
+        {
+            int status;
+            string body = Get("/elritraversion", out status);
+            Assert.Equal(200, status);
+            Assert.Contains("\"Version\":\"", body);
+            Assert.Contains("\"status\":\"Success\"", body);
+        }
+
+        [Fact]
+        public void RefusesOriginsOutsideTheDomain()
+        {
+            int status;
+            Assert.Contains("origin_not_hp", Get("/elritraversion", out status, "https://evilhp.com"));
+            Assert.Equal(403, status);
+            Assert.Contains("malformed_origin", Get("/elritraversion", out status, null));
+            Assert.Equal(403, status);
+        }
+
+        [Fact]
+        public void UnknownControllerOrActionIsNotFound()
+        {
+            int status;
+            Assert.Contains("controller_not_found", Get("/nosuch", out status));
+            Assert.Equal(404, status);
+            Assert.Contains("action_not_found", Get("/pit/nosuch", out status));
+            Assert.Equal(404, status);
+            Assert.Contains("controller_not_provided", Get("/", out status));
+        }
+
+        [Fact]
+        public void JsonpWrapsTheAnswerAndRefusesBadCallbacks()
+        {
+            int status;
+            var request = (HttpWebRequest)WebRequest.Create("http://localhost:" + Port + "/elritraversion?callback=cb");
+            request.Referer = "https://support.hp.com/page";
+            using (var reader = new StreamReader(request.GetResponse().GetResponseStream()))
+                Assert.StartsWith("cb({", reader.ReadToEnd());
+            request = (HttpWebRequest)WebRequest.Create("http://localhost:" + Port + "/elritraversion?callback=alert(1)");
+            request.Referer = "https://support.hp.com/page";
+            try { request.GetResponse(); Assert.Fail("expected 400"); }
+            catch (WebException e)
+            {
+                Assert.Equal(400, (int)((HttpWebResponse)e.Response).StatusCode);
+                using (var reader = new StreamReader(e.Response.GetResponseStream()))
+                    Assert.Contains("invalid_jsonp_callback", reader.ReadToEnd());
+            }
+        }
+
+        [Fact]
+        public void PitScanReportsTheLookedUpSoftwareAsNotInstalled()
+        {
+            Environment.SetEnvironmentVariable("ProgramFiles(x86)", Path.GetTempPath());
+            Environment.SetEnvironmentVariable("ProgramFiles", Path.GetTempPath());
+            Environment.SetEnvironmentVariable("ProgramData", Path.GetTempPath());
+            // Stands in for the lookup service at the address of the web service's settings.
+            var lookup = new HttpListener();
+            lookup.Prefixes.Add("http://localhost:8093/");
+            lookup.Start();
+            lookup.BeginGetContext(ar =>
+            {
+                var context = lookup.EndGetContext(ar);
+                Assert.Equal("CZ993A", context.Request.QueryString["ProductNumber"]);
+                byte[] body = Encoding.UTF8.GetBytes("[{\"ProductNumber\":\"CZ993A\",\"UpgradeCode\":\"{1}\",\"Version\":\"2.0\"}]");
+                context.Response.OutputStream.Write(body, 0, body.Length);
+                context.Response.Close();
+            }, null);
+            try
+            {
+                int status;
+                Get("/pit/run?ProductNumber=CZ993A&OS=win10", out status);
+                Assert.Equal(200, status);
+                string body = "";
+                for (int i = 0; i < 50 && !body.Contains("\"Progress\":100"); i++)
+                {
+                    Thread.Sleep(100);
+                    body = Get("/pit/results?ProductNumber=CZ993A&OS=win10", out status);
+                }
+                Assert.Contains("\"Status\":\"not installed\"", body);
+            }
+            finally
+            {
+                lookup.Close();
+            }
+        }
+    }
+}
