@@ -156,7 +156,7 @@ namespace IXVEVO.SSF.Common
 	{
 	  // A syswow64 folder on the system drive is taken to mean 64-bit Windows, and in that case
 	  // the path goes through the Wow6432Node key.
-	  m_DebugFlagRegKeyPath = "Software\\" + (File.Exists(Path.GetPathRoot(Environment.SystemDirectory) + "windows\\syswow64\\notepad.exe") ? "Wow6432Node\\" : string.Empty) + "MellaDor\\DORDALIOTest";
+	  m_DebugFlagRegKeyPath = "Software\\" + (File.Exists(Path.GetPathRoot(Environment.SystemDirectory + Path.DirectorySeparatorChar) + "windows\\syswow64\\notepad.exe") ? "Wow6432Node\\" : string.Empty) + "MellaDor\\DORDALIOTest";
 	}
 	debugFlagRegKeyPath = m_DebugFlagRegKeyPath;
 

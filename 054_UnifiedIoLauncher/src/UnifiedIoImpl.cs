@@ -1,7 +1,7 @@
 using IXVEVO.SSF.Common;
 using VellaTia.Contracts;
 using System;
-using UnifiedIODotNET;
+using HPUIODataProvider.UIOResources.UnifiedIODotNET;
 
 namespace UnifiedIoLauncher
 {
@@ -30,11 +30,11 @@ namespace UnifiedIoLauncher
 
 				switch(Source)
 				{
-					case UnifiedLedmSource.IpAddress:
+					case UnifiedLedmSource.Net:
 						Address = Address.CreateAddressFromIPAddress(BaseHost);
 						break;
 
-					case UnifiedLedmSource.PortName:
+					case UnifiedLedmSource.Usb:
 						Address = Address.CreateAddressFromPortName(BaseHost);
 						break;
 				}
