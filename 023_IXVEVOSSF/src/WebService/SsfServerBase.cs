@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
 using System.Net;
@@ -25,6 +26,8 @@ namespace IXVEVO.SSF.WebService
     public class ControllerRouter : IRouter
     {
         private readonly HashSet<string> _ignoredRoutes = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
+        // Controller types found so far by route, so a request does not search every assembly again.
+        private readonly ConcurrentDictionary<string, Type> _controllerTypes = new ConcurrentDictionary<string, Type>(StringComparer.OrdinalIgnoreCase);
 
         public void IgnoreRoute(string routeName)
         {
@@ -35,11 +38,16 @@ namespace IXVEVO.SSF.WebService
         {
             if (_ignoredRoutes.Contains(routeName))
                 return null;
-            var type = AppDomain.CurrentDomain.GetAssemblies().SelectMany(LoadableTypes)
-                .FirstOrDefault(t => typeof(IController).IsAssignableFrom(t) && !t.IsAbstract
-                    && string.Equals(t.Name, routeName + "Controller", StringComparison.OrdinalIgnoreCase));
-            if (type == null)
-                return null;
+            Type type;
+            if (!_controllerTypes.TryGetValue(routeName, out type))
+            {
+                type = AppDomain.CurrentDomain.GetAssemblies().SelectMany(LoadableTypes)
+                    .FirstOrDefault(t => typeof(IController).IsAssignableFrom(t) && !t.IsAbstract
+                        && string.Equals(t.Name, routeName + "Controller", StringComparison.OrdinalIgnoreCase));
+                if (type == null)
+                    return null;
+                _controllerTypes[routeName] = type;
+            }
             var withQuery = type.GetConstructor(new[] { typeof(string), typeof(ICache<ScanResult>), typeof(HttpListenerRequest) });
             try
             {
