@@ -1,4 +1,5 @@
 using System;
+using System.Diagnostics;
 using System.IO;
 using System.Net;
 using System.Text;
@@ -88,6 +89,32 @@ namespace SupportTests
                 Assert.Equal(400, (int)((HttpWebResponse)e.Response).StatusCode);
                 using (var reader = new StreamReader(e.Response.GetResponseStream()))
                     Assert.Contains("invalid_jsonp_callback", reader.ReadToEnd());
+            }
+        }
+
+        [Fact]
+        public void ElritraRecordsTheDownloadRequestAndKeepsTheUserSetting()
+        {
+            // Started as its own program, for ELRITRA names the files and the process after the entry assembly.
+            string exe = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "IXVEVO.SSF.WebService.dll");
+            var host = Process.Start(new ProcessStartInfo("mono", "\"" + exe + "\"") { UseShellExecute = false, RedirectStandardInput = true, RedirectStandardOutput = true });
+            try
+            {
+                Assert.StartsWith("Listening", host.StandardOutput.ReadLine());
+                int status;
+                string url = "http://example.com/" + Guid.NewGuid() + ".exe";
+                string query = "?RemoteFile=" + url + "&FileTitle=A&LC=en&CC=us&Source=web";
+                Get("http://localhost:8092/elritra/run" + query, "https://support.hp.com", out status);
+                Assert.Contains("\"Status\":\"OK\"", Get("http://localhost:8092/elritra/results" + query, "https://support.hp.com", out status));
+                SolutionsFrameworkService.ELRITRA.Utils.CommonUtils.InitFolders();
+                Assert.Contains("<DownloadUrl>" + url + "</DownloadUrl>", File.ReadAllText(SolutionsFrameworkService.ELRITRA.Utils.CommonUtils.ELRITRADataXmlFile));
+                Get("http://localhost:8092/elritrasettings?IsSetter=true&UserOptin=no", "https://support.hp.com", out status);
+                Assert.Contains("\"UserOptin\":\"no\"", Get("http://localhost:8092/elritrasettings?IsSetter=false", "https://support.hp.com", out status));
+            }
+            finally
+            {
+                host.StandardInput.WriteLine();
+                if (!host.WaitForExit(10000)) host.Kill();
             }
         }
 

@@ -67,7 +67,7 @@ namespace IXVEVO.SupportFramework.Common.Utilities
         {
             get
             {
-                return File.Exists(Path.GetPathRoot(Environment.SystemDirectory) + @"Windows\syswow64\notepad.exe");
+                return File.Exists(Path.GetPathRoot(Environment.SystemDirectory + Path.DirectorySeparatorChar) + @"Windows\syswow64\notepad.exe");
             }
         }
 
