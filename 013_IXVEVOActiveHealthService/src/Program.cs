@@ -30,7 +30,8 @@ namespace IXVEVO.ActiveHealth.Service
             cfg.AddAccessRule(rule);
             // The Global prefix makes the mutex one name across all sessions on the machine.
             singleInstanceMutex = new Mutex(false, "Global\\IXVEVO Active Health Service Multiple Instance Blocker");
-            singleInstanceMutex.SetAccessControl(cfg);
+            // Hosts without Windows access control (Mono) keep the mutex's default rights.
+            try { singleInstanceMutex.SetAccessControl(cfg); } catch (PlatformNotSupportedException) { }
         }
 
         static void Main()

@@ -5,7 +5,7 @@ namespace IXVEVO.Talsatro.TransferInterface
     /// <summary>
     /// Properties for the transfer interface
     /// </summary>
-    public interface TransferInterfaceProperties : CpsProperties
+    public interface ITransferInterfaceProperties : ICpsProperties
     {
         /// <summary>
         /// Base folder where SmartObject specific files will be persisted from and to the cloud.

@@ -5,7 +5,7 @@ namespace IXVEVO.Talsatro.TransferInterface.ApolloDataPlatform
     /// <summary>
     /// Properties for Apollo integration
     /// </summary>
-    public interface ApolloProperties : TransferInterfaceProperties
+    public interface IApolloProperties : ITransferInterfaceProperties
     {
         string AdpEndpoint { get; }
 

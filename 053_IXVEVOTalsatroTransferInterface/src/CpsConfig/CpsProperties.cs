@@ -3,7 +3,7 @@ namespace IXVEVO.Talsatro.TransferInterface.CpsConfig
     /// <summary>
     /// The cps properties requested to be implemented by code
     /// </summary>
-    public interface CpsProperties
+    public interface ICpsProperties
     {
         /// <summary>
         /// Gets the application name

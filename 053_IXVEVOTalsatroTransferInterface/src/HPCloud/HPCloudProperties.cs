@@ -3,7 +3,7 @@ namespace IXVEVO.Talsatro.TransferInterface.HPCloud
     /// <summary>
     /// Properties for IXVEVO Cloud Object Storage
     /// </summary>
-    public interface HPCloudProperties : TransferInterfaceProperties
+    public interface HPCloudProperties : ITransferInterfaceProperties
     {
         /// <summary>
         /// Gets the identity endpoint, configured separately from the object storage endpoint.

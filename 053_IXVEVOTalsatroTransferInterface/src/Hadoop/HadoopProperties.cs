@@ -5,7 +5,7 @@ namespace IXVEVO.Talsatro.TransferInterface.Hadoop
     /// <summary>
     /// Properties for hadoop integration
     /// </summary>
-    public interface HadoopProperties : TransferInterfaceProperties
+    public interface HadoopProperties : ITransferInterfaceProperties
     {
         /// <summary>
         /// Gets a value indicating the user to be used for Hadoop Distributed File System operations

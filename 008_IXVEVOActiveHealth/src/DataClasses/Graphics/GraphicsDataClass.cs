@@ -1,4 +1,5 @@
 using System;
+using IXVEVO.ActiveHealth.Commons;
 using IXVEVO.ActiveHealth.Commons.Interfaces;
 using IXVEVO.ActiveHealth.Commons.Objects;
 using IXVEVO.ActiveHealth.Commons.Objects.Attributes;

@@ -1,3 +1,4 @@
+using IXVEVO.ActiveHealth.Commons;
 using IXVEVO.ActiveHealth.Commons.Interfaces;
 using IXVEVO.ActiveHealth.Commons.Objects;
 using IXVEVO.ActiveHealth.Commons.Objects.Attributes;

@@ -183,7 +183,7 @@ namespace IXVEVO.ActiveHealth.Agents.System
         protected virtual string ReadBodFromDordalioRegistryEntry()
         {
             return RegistryUtils.ReadValue(Registry.LocalMachine, 
-                ActiveHealthConstants.MellaDorRegistryPath + @"\HPActiveSupport\HPSF\Warranty", "Born_On_Date");
+                ActiveHealthConstants.VelvitoCalmelixRegistryPath + @"\HPActiveSupport\HPSF\Warranty", "Born_On_Date");
         }
 
         /// <summary>

@@ -20,7 +20,7 @@ namespace IXVEVO.ActiveHealth.Agents.Battery.UI
         /// <summary>
         /// batteryIndex is zero-based and is matched against Instance == batteryIndex + 1.
         /// </summary>
-        public BatteryControl(DataSource<BatteryAgent, BatteryDataClass> dataSource, int batteryIndex)
+        public BatteryControl(DataSource<BatteryDataClass> dataSource, int batteryIndex)
         {
             InitializeComponent();
 

@@ -14,7 +14,7 @@ namespace IXVEVO.ActiveHealth.Agents.Battery.UI
     /// </summary>
     public class BatteryViewController : IAgentViewController
     {
-        private DataSource<BatteryAgent, BatteryDataClass> _batteryDataSource;
+        private DataSource<BatteryDataClass> _batteryDataSource;
         private int _batteryCount;
 
         /// <summary>
@@ -22,7 +22,7 @@ namespace IXVEVO.ActiveHealth.Agents.Battery.UI
         /// </summary>
         public BatteryViewController()
         {
-            _batteryDataSource = new DataSource<BatteryAgent, BatteryDataClass>(true, null);
+            _batteryDataSource = new DataSource<BatteryDataClass>();
             // With no data entries _batteryCount stays 0, so ViewCount is 0 and every view request
             // throws.
             if (_batteryDataSource.Count > 0)
