@@ -1,7 +1,15 @@
 using System;
 using System.Diagnostics;
+using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Threading;
+using IXVEVO.ActiveHealth.Agents.Graphics;
+using IXVEVO.ActiveHealth.API.Agents;
+using IXVEVO.ActiveHealth.API.DataGeneration;
+using IXVEVO.ActiveHealth.Commons;
+using IXVEVO.ActiveHealth.Commons.Objects;
+using IXVEVO.ActiveHealth.Commons.Properties;
 using Xunit;
 
 namespace SupportTests
@@ -35,6 +43,39 @@ namespace SupportTests
             using (var stream = new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
             using (var reader = new StreamReader(stream))
                 return reader.ReadToEnd();
+        }
+    
+        private class AgentList : IAgentLoader
+        {
+            private readonly Agent[] _agents;
+            public AgentList(params Agent[] agents) { _agents = agents; }
+            public List<Agent> LoadAgents() => _agents.ToList();
+        }
+
+        internal static void UseWmiRepository(string json)
+        {
+            string repository = Path.GetTempFileName();
+            File.WriteAllText(repository, json);
+            Environment.SetEnvironmentVariable("WMI_REPOSITORY", repository);
+        }
+
+        [Fact]
+        public void AgentRunnerWritesWhatTheAgentsCollectWithTheUnit()
+        {
+            UseWmiRepository(@"{""Win32_BIOS"": [{""SerialNumber"": ""SN-1""}], ""Win32_ComputerSystemProduct"": [{""UUID"": ""UUID-1""}],
+                ""Win32_VideoController"": [{""Name"": ""Adapter"", ""AdapterRAM"": 4294967296, ""CurrentHorizontalResolution"": 1920, ""CurrentVerticalResolution"": 1080, ""DeviceID"": ""VideoController1""}]}");
+            File.Delete(Path.Combine(ActiveHealthConstants.AgentStateFolder, typeof(GraphicsAgent).FullName + ".dat"));
+
+            // State files are written on commit, as for any change of the agents' files.
+            FileVersioning.Instance.BeginTransaction();
+            var files = new AgentRunner(new AgentList(new GraphicsAgent())).Run();
+            FileVersioning.Instance.Commit();
+
+            string json = File.ReadAllText(files.Single().FullName);
+            Assert.Contains("\"sn\": \"SN-1\"", json);
+            Assert.Contains("\"uuid\": \"UUID-1\"", json);
+            Assert.Contains("Adapter", json);
+            Assert.Contains("1920 x 1080", json);
         }
     }
 }

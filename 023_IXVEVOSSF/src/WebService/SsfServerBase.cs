@@ -41,9 +41,11 @@ namespace IXVEVO.SSF.WebService
             Type type;
             if (!_controllerTypes.TryGetValue(routeName, out type))
             {
+                // The name is compared first, so only a type of that name is loaded: some types of
+                // other assemblies in the process do not load on every host.
                 type = AppDomain.CurrentDomain.GetAssemblies().SelectMany(LoadableTypes)
-                    .FirstOrDefault(t => typeof(IController).IsAssignableFrom(t) && !t.IsAbstract
-                        && string.Equals(t.Name, routeName + "Controller", StringComparison.OrdinalIgnoreCase));
+                    .FirstOrDefault(t => string.Equals(t.Name, routeName + "Controller", StringComparison.OrdinalIgnoreCase)
+                        && typeof(IController).IsAssignableFrom(t) && !t.IsAbstract);
                 if (type == null)
                     return null;
                 _controllerTypes[routeName] = type;

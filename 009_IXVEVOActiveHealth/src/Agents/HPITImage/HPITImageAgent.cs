@@ -83,7 +83,7 @@ namespace IXVEVO.ActiveHealth.Agents.HPITImage
 
 		private DataClass FetchNewValue()
 		{
-			string subKey = ActiveHealthConstants.MellaDorRegistryPath + @"\Image";
+			string subKey = ActiveHealthConstants.VelvitoCalmelixRegistryPath + @"\Image";
 
 			//default values
 			var retDataClass = new HPITImageDataClass

@@ -8,7 +8,6 @@ using Microsoft.Win32;
 using log4net;
 
 using IXVEVO.ActiveHealth.Commons;
-using IXVEVO.ActiveHealth.Commons.Config;
 using IXVEVO.ActiveHealth.Commons.Utils;
 using IXVEVO.ActiveHealth.Commons.Objects;
 using IXVEVO.ActiveHealth.DataClasses.PnPDevice;

@@ -25,7 +25,7 @@ namespace IXVEVO.ActiveHealth.Agents.StorageUsage
         {
             // Holds the last reported result, which is compared against the new figures at the
             // end.
-            var previousDataClass = agentStateFile.DeserializeFromJson<StorageUsageDataClass>();
+            var previousDataClass = DataClassUtils.DeserializeFromJson<StorageUsageDataClass>(agentStateFile);
             var dataClass = new StorageUsageDataClass();
             dataClass.DateTime = DateTime.Now;
             // Running total in MB of every category assigned below, used later to derive

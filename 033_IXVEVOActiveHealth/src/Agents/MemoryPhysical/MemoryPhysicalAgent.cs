@@ -112,7 +112,7 @@ namespace IXVEVO.ActiveHealth.Agents.MemoryPhysical
             // Previous state is read from the agent's file; a null result (such as a first run) is
             // treated as no earlier modules.
             List<MemoryPhysicalDataClass> memoryDataListPrevious =
-               DataClassUtils.DeserializeArrayFromJson<MemoryPhysicalDataClass>(agentStateFile);
+               (List<MemoryPhysicalDataClass>)DataClassUtils.DeserializeArrayFromJson<MemoryPhysicalDataClass>(agentStateFile);
             if (memoryDataListPrevious == null)
             {
                 memoryDataListPrevious = new List<MemoryPhysicalDataClass>();

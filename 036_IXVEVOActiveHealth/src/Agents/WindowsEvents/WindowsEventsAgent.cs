@@ -196,7 +196,7 @@ namespace IXVEVO.ActiveHealth.Agents.WindowsEvents
                 // The state line is "channel#timestamp" in round-trip ("o") format, so
                 // DateTime.Parse in ReadLastDate restores the full precision.
                 string line = string.Format(LINE_FORMAT, config.Channel, STATE_FILE_SEPARATOR, ((DateTime)lastReadDate).ToString("o"));
-                FileVersioning.Instance.AddString(bufferFile, line);
+                FileVersioning.Instance.AppendString(bufferFile, line);
             }
         }
 

@@ -72,7 +72,6 @@ namespace IXVEVO.ActiveHealth.Agents.Battery.UI
                 AxislineStyle = LineStyle.Solid,
                 TickStyle = TickStyle.None,
                 MajorStep = 25,
-                TickStyle = TickStyle.None,
                 AxisTickToLabelDistance = 8,
                 Font = "IXVEVO Simplified",
                 FontSize = 10.5,
@@ -84,7 +83,7 @@ namespace IXVEVO.ActiveHealth.Agents.Battery.UI
             //Using blue for average smoothens the line and paints a graph which looks like an average graph
             var averageLine = new LineSeries
             {
-                Smooth = true,
+                InterpolationAlgorithm = InterpolationAlgorithms.CanonicalSpline,
                 MarkerType = MarkerType.None,
                 LineStyle = LineStyle.Dash,
                 Color = OxyColor.Parse("#0000FF")
@@ -110,7 +109,7 @@ namespace IXVEVO.ActiveHealth.Agents.Battery.UI
             //Using red for actual, smoothened line
             var actualLine = new LineSeries
             {
-                Smooth = true,
+                InterpolationAlgorithm = InterpolationAlgorithms.CanonicalSpline,
                 MarkerType = MarkerType.Circle,
                 LineStyle = LineStyle.Automatic,
                 Color = OxyColor.Parse("#FF0000")
