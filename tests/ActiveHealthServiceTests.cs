@@ -10,6 +10,7 @@ using IXVEVO.ActiveHealth.API.DataGeneration;
 using IXVEVO.ActiveHealth.Commons;
 using IXVEVO.ActiveHealth.Commons.Objects;
 using IXVEVO.ActiveHealth.Commons.Properties;
+using IXVEVO.ActiveHealth.Core.Agents;
 using Xunit;
 
 namespace SupportTests
@@ -76,6 +77,16 @@ namespace SupportTests
             Assert.Contains("\"uuid\": \"UUID-1\"", json);
             Assert.Contains("Adapter", json);
             Assert.Contains("1920 x 1080", json);
+        }
+    
+        [Fact]
+        public void CoreLoaderRemovesAgentsWhoseCountryOrPlatformRulesDoNotMatch()
+        {
+            var loader = new CoreAgentLoader();
+            string rules = "Battery={Country={US,BR}},Thermal={Country={^BR}},Bios={Platform={8470}},Graphics={Country={US},Platform={^8470}}";
+            Assert.Equal(new[] { "Thermal", "Bios", "Graphics" }, loader.GetAgentsToBeRemoved(rules, "BR", "1234"));
+            Assert.Equal(new[] { "Graphics" }, loader.GetAgentsToBeRemoved(rules, "US", "8470"));
+            Assert.Empty(loader.GetAgentsToBeRemoved(null, "US", "8470"));
         }
     }
 }

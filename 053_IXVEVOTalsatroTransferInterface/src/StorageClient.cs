@@ -1,7 +1,11 @@
+using System;
 using System.Collections.Generic;
 using System.IO;
+using System.IO.Compression;
 using System.Linq;
 using System.Net;
+using IXVEVO.Talsatro.TransferInterface.DependencyManagement;
+using IXVEVO.Talsatro.TransferInterface.DependencyManagement.Interfaces;
 
 namespace IXVEVO.Talsatro.TransferInterface
 {
@@ -11,7 +15,13 @@ namespace IXVEVO.Talsatro.TransferInterface
     /// </summary>
     public abstract class StorageClient
     {
+        private static readonly ILog LOG = Logging.GetLogger(typeof(StorageClient));
         protected readonly ITransferInterfaceProperties _properties;
+
+        /// <summary>
+        /// Files are sent gzip-compressed, named with ".gz" added.
+        /// </summary>
+        public bool CompressPayload { get; set; }
 
         protected StorageClient(ITransferInterfaceProperties properties)
         {
@@ -34,6 +44,55 @@ namespace IXVEVO.Talsatro.TransferInterface
         public abstract bool DeleteFile(string container, string fileName, bool wasOngoing = false);
         public abstract bool RenameFile(string sourcePath, string destPath);
         protected abstract bool InternalUploadFile(string container, string destinationFileName, FileInfo fileToUpload);
+
+        /// <summary>
+        /// Sends the file under its own name, trying up to tries times. When every try fails, the
+        /// file goes to the backlog (moved with move, else copied) and copy names it there.
+        /// </summary>
+        public bool UploadFile(string container, FileInfo file, out FileInfo copy, int tries, bool move)
+        {
+            copy = null;
+            for (int i = 0; i < tries; i++)
+                if (Send(container, file))
+                    return true;
+            new FolderManager(_properties, GetType()).CopyToRetryLater(file.FullName, out copy, move);
+            return false;
+        }
+
+        /// <summary>
+        /// Sends each backlog file that accept lets through, and deletes it once sent.
+        /// </summary>
+        public void FlushFailedFiles(string container, Func<string, bool> accept)
+        {
+            foreach (string path in new FolderManager(_properties, GetType()).BacklogFiles)
+                if (accept(path) && Send(container, new FileInfo(path)))
+                    File.Delete(path);
+        }
+
+        private bool Send(string container, FileInfo file)
+        {
+            FileInfo payload = file;
+            try
+            {
+                if (CompressPayload)
+                {
+                    payload = new FileInfo(Path.Combine(Path.GetTempPath(), file.Name + ".gz"));
+                    using (FileStream input = file.OpenRead())
+                    using (var output = new GZipStream(payload.Create(), CompressionMode.Compress))
+                        input.CopyTo(output);
+                }
+                return InternalUploadFile(container, payload.Name, payload);
+            }
+            catch (Exception e)
+            {
+                LOG.ErrorFormat("Upload of {0} failed: {1}", file.Name, e.Message);
+                return false;
+            }
+            finally
+            {
+                if (payload != file) payload.Delete();
+            }
+        }
 
         /// <summary>
         /// Deletes from the store what an earlier run left half sent.

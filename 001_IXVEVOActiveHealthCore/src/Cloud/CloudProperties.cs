@@ -85,6 +85,16 @@ namespace IXVEVO.ActiveHealth.Core.Cloud
                     (new ActiveHealthCpsFile(this).ReadStringProperty("CognitoIdentityPool"), typeof(Commons.Security.CryptoUtils).FullName); }
         }
 
+        public string AwsAccessKey
+        {
+            get { return new ActiveHealthCpsFile(this).ReadStringProperty("AwsAccessKey"); }
+        }
+
+        public string AwsSecretKey
+        {
+            get { return new ActiveHealthCpsFile(this).ReadStringProperty("AwsSecretKey"); }
+        }
+
         #endregion
 
     }

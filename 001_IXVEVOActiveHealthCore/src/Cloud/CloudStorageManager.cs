@@ -99,7 +99,7 @@ namespace IXVEVO.ActiveHealth.Core.Cloud
 					// longer matches are skipped and reported.
 					_cloudStorage.FlushFailedFiles(_container, file =>
 					{
-						if(HashStore.Instance.Validate(file) != HashStore.HashMatchingResult.OK)
+						if(HashStore.Instance.Validate(file) != HashStore.HashMatchingResult.MATCHES)
 						{
 							string message = string.Format("-- SECURITY WARNING -- Backlog file {0} has been tampered with, won't be uploaded", file);
 							LOG.Error(message);

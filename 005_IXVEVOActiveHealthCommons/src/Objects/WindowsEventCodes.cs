@@ -84,6 +84,7 @@ namespace IXVEVO.ActiveHealth.Commons.Objects
         WindowsEventsAgentDefaultError = 175,
         WindowsServices = 176,
         WindowsServicesError = 177,
-        WmiQueryFailed = 178
+        WmiQueryFailed = 178,
+        HPAppsGeneric = 179
     }
 }

@@ -2,14 +2,14 @@ using System;
 
 using IXVEVO.Talsatro.TransferInterface.CpsConfig;
 
-namespace IXVEVO.Talsatro.TransferInterface.AuthControl
+namespace IXVEVO.Talsatro.TransferInterface.AuthorizationControl
 {
 	
 	
 	/// <summary>
 	/// Authentication Controller class
 	/// </summary>
-	public class AuthController
+	public class AuthorizationController
 	{
 		
 		private const String ERROR_MESSAGE_APP_KILLED = "Transmission was suspended";
@@ -35,6 +35,11 @@ namespace IXVEVO.Talsatro.TransferInterface.AuthControl
 		private const String APP_DISABLE_PROPERTY = "AppDisable";	
 								
 		/// <summary>
+		/// True once the last DoAuthentication found no intervention flag set.
+		/// </summary>
+		public static bool IsAuthenticated { get; private set; }
+
+		/// <summary>
 		/// Authentication of configuration file.
 		/// 
 		/// This method reads the intervention flags from the
@@ -43,6 +48,7 @@ namespace IXVEVO.Talsatro.TransferInterface.AuthControl
 		/// </summary>
 		public static void DoAuthentication(ICpsProperties properties)
 		{
+			IsAuthenticated = false;
 			// A new config file reader is built on every call, so each check reads the properties
 			// as they are at that moment.
 			CpsConfigFile configFile = new CpsConfigFile(properties);
@@ -53,33 +59,33 @@ namespace IXVEVO.Talsatro.TransferInterface.AuthControl
 			// that the application must be uninstalled, this interface
 			// get this information and throws an exception to deal with
 			// this intervention mode
-			propValue = configFile.ReadBoolProperty(AuthController.APP_UNINSTALL_PROPERTY);
+			propValue = configFile.ReadBoolProperty(AuthorizationController.APP_UNINSTALL_PROPERTY);
 			// Flags are checked in a fixed order and the first one set throws, so only the first
 			// flag found is reported: uninstall, then disable, then stop, then hold. A null result
 			// (flag not readable) counts the same as false and moves on to the next flag.
 			if((propValue != null) && ((bool) propValue))
 			{
-				throw new AuthControlException(ERROR_MESSAGE_APP_UNINSTALL, ControlInterventionLevel.UNINSTALL);
+				throw new AuthorizationControlException(ERROR_MESSAGE_APP_UNINSTALL, ControlInterventionLevel.UNINSTALL);
 			}
 			
 			// if config interface has insructed into the config exe file
 			// that the application must be disabled, this interface
 			// get this information and throws an exception to deal with
 			// this intervention mode
-			propValue = configFile.ReadBoolProperty(AuthController.APP_DISABLE_PROPERTY);
+			propValue = configFile.ReadBoolProperty(AuthorizationController.APP_DISABLE_PROPERTY);
 			if((propValue != null) && (bool) propValue)
 			{
-				throw new AuthControlException(ERROR_MESSAGE_APP_DISABLE, ControlInterventionLevel.DISABLE);
+				throw new AuthorizationControlException(ERROR_MESSAGE_APP_DISABLE, ControlInterventionLevel.DISABLE);
 			}
 			
 			// if config interface has insructed into the config exe file
 			// that the application must be suspended, this interface
 			// get this information and throws an exception to deal with
 			// this intervention mode
-			propValue = configFile.ReadBoolProperty(AuthController.TRANSFER_KILLED_PROPERTY);
+			propValue = configFile.ReadBoolProperty(AuthorizationController.TRANSFER_KILLED_PROPERTY);
 			if((propValue != null) && ((bool) propValue))
 			{
-				throw new AuthControlException(ERROR_MESSAGE_APP_KILLED, ControlInterventionLevel.STOP);
+				throw new AuthorizationControlException(ERROR_MESSAGE_APP_KILLED, ControlInterventionLevel.STOP);
 			}
 			
 			
@@ -87,12 +93,12 @@ namespace IXVEVO.Talsatro.TransferInterface.AuthControl
 			// that the application must be disabled temporarily, this interface
 			// get this information and throws an exception to deal with
 			// this intervention mode
-			propValue = configFile.ReadBoolProperty(AuthController.TRANSFER_DISABLED_PROPERTY);
+			propValue = configFile.ReadBoolProperty(AuthorizationController.TRANSFER_DISABLED_PROPERTY);
 			if((propValue != null) && ((bool) propValue))
 			{
-				throw new AuthControlException(ERROR_MESSAGE_APP_DISABLED, ControlInterventionLevel.HOLD);
+				throw new AuthorizationControlException(ERROR_MESSAGE_APP_DISABLED, ControlInterventionLevel.HOLD);
 			}
-			
+			IsAuthenticated = true;
 		}
 				
 	}
@@ -102,7 +108,7 @@ namespace IXVEVO.Talsatro.TransferInterface.AuthControl
 	/// Carries the intervention level so callers can choose their reaction by level instead of by
 	/// message text.
 	/// </summary>
-	public class AuthControlException : Exception {
+	public class AuthorizationControlException : Exception {
 		
 		//--------------------------------------------
         //properties
@@ -115,7 +121,7 @@ namespace IXVEVO.Talsatro.TransferInterface.AuthControl
        	//--------------------------------------------
         //constructors
         //--------------------------------------------
-        public AuthControlException (String message, ControlInterventionLevel interventionLevel) : base(message) {
+        public AuthorizationControlException (String message, ControlInterventionLevel interventionLevel) : base(message) {
         	InterventionLevel = interventionLevel;
         }
 
