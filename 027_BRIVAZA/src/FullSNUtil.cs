@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using Microsoft.Win32;
 using IXVEVO.SupportFramework.Common.Utilities;
+using IXVEVO.SSF.Common;
 
 namespace BRIVAZA
 {

@@ -1,4 +1,6 @@
 using IXVEVO.SupportFramework.Common.Utilities;
+using IXVEVO.SSF.Common;
+using IXVEVO.SupportFramework.Service.Utilities;
 using System;
 
 namespace BRIVAZA
@@ -48,7 +50,7 @@ namespace BRIVAZA
             // lists themselves.
             if (oSRequest.Devices.Count <= 10)
             {
-                string resource = SerializeUtil.Serialize<OSRequest>(oSRequest);
+                string resource = SerializeUtils.Serialize<OSRequest>(oSRequest);
                 // Timeout is set on the static helper, so it applies to every later call through
                 // it, not just this one.
                 AWSUtil.Timeout = 180000;
@@ -60,7 +62,7 @@ namespace BRIVAZA
                 }
                 else
                 {
-                    WarrantyResponse warrantyResponse = SerializeUtil.Deserialize<WarrantyResponse>(text);
+                    WarrantyResponse warrantyResponse = SerializeUtils.Deserialize<WarrantyResponse>(text);
                     if (warrantyResponse == null)
                     {
                         this.ErrorText = "Deserialize error";

@@ -1,6 +1,5 @@
-using HP.ClientManagement.HPCA;
-using IXVEVO.SupportFramework.Category.Services.PreRequisite;
 using IXVEVO.SupportFramework.Common.Utilities;
+using IXVEVO.SSF.Common;
 using Microsoft.Win32;
 using System;
 using System.Collections;
@@ -25,7 +24,7 @@ namespace BRIVAZA
         static void Main(string[] args)
         {
             AppDomain.CurrentDomain.UnhandledException += new UnhandledExceptionEventHandler(CurrentDomain_UnhandledException);
-            DebugLog.Init(Application.ProductName, false, false);
+            DebugLog.Init(Application.ProductName, false);
             if (DebugLog.IsDebug)
             {
                 DebugLog.LogDebugMessage("============Begin " + Application.ProductName + " v" + Application.ProductVersion.ToString() + "============", DebugLog.IndentType.None);
@@ -114,7 +113,7 @@ namespace BRIVAZA
                     string fpn = split[0];
                     string fsn = split[1];
 
-                    WSD ws = new BRIVAZA.WSD(fpn, fsn);
+                    WSD ws = new BRIVAZA.WSD(fsn, fpn);
                     ws.run();
 
                 }

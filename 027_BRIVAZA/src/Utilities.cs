@@ -7,6 +7,7 @@ using System.Web.UI.WebControls;
 using Microsoft.Win32;
 using System.Management;
 using IXVEVO.SupportFramework.Common.Utilities;
+using IXVEVO.SSF.Common;
 using System.Security.Cryptography;
 using System.Windows;
 

@@ -8,12 +8,12 @@ using System.Net.Sockets;
 using System.Security.AccessControl;
 using System.Security.Principal;
 using System.Threading;
-using IXVEVO.DeviceAutomation;
 using System.Net.NetworkInformation;
-using IXVEVO.Framework.Mobile;
 using Microsoft.Win32;
 using System.Web.Script.Serialization;
 using IXVEVO.SupportFramework.Common.Utilities;
+using IXVEVO.SSF.Common;
+using IXVEVO.SupportFramework.Service.Utilities;
 
 namespace BRIVAZA
 {
@@ -617,7 +617,7 @@ namespace BRIVAZA
                     }
                     else
                     {
-                        Utilities.writeHPSF_Registry("SupportCode", SerializeUtil.Serialize<IList<string>>(osReply.SupportCode), serialNum);
+                        Utilities.writeHPSF_Registry("SupportCode", SerializeUtils.Serialize<IList<string>>(osReply.SupportCode), serialNum);
                         Utilities.writeHPSF_Registry("WarrantyType", serviceSubscription.WarrantyType?.ToString(), serialNum);
                         Utilities.writeHPSF_Registry("StatusCode", serviceSubscription.StatusCode?.ToString(), serialNum);
                     }

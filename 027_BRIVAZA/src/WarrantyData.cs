@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using IXVEVO.SupportFramework.Common.Utilities;
+using IXVEVO.SSF.Common;
 
 namespace BRIVAZA
 {
