@@ -79,6 +79,29 @@ namespace SupportTests
             Assert.Contains("1920 x 1080", json);
         }
     
+        private static List<FileInfo> RunGraphicsAgentOn(params string[] adapters)
+        {
+            UseWmiRepository(@"{""Win32_BIOS"": [{""SerialNumber"": ""SN-1""}], ""Win32_ComputerSystemProduct"": [{""UUID"": ""UUID-1""}], ""Win32_VideoController"": ["
+                + string.Join(",", adapters.Select(name => @"{""Name"": """ + name + @""", ""DeviceID"": """ + name + @"""}")) + "]}");
+            FileVersioning.Instance.BeginTransaction();
+            var files = new AgentRunner(new AgentList(new GraphicsAgent())).Run();
+            FileVersioning.Instance.Commit();
+            return files;
+        }
+
+        [Fact]
+        public void AgentReportsAGoneAdapterAsMissingOnceAndAnUnchangedOneNotAgain()
+        {
+            File.Delete(Path.Combine(ActiveHealthConstants.AgentStateFolder, typeof(GraphicsAgent).FullName + ".dat"));
+            RunGraphicsAgentOn("Adapter A", "Adapter B");
+
+            string json = File.ReadAllText(RunGraphicsAgentOn("Adapter B").Single().FullName);
+            Assert.Contains("\"missing\"", json);
+            Assert.Contains("Adapter A", json);
+            Assert.DoesNotContain("Adapter B", json);
+            Assert.Empty(RunGraphicsAgentOn("Adapter B"));
+        }
+
         [Fact]
         public void CoreLoaderRemovesAgentsWhoseCountryOrPlatformRulesDoNotMatch()
         {

@@ -50,5 +50,14 @@ namespace SupportTests
                 Assert.Equal("1", unit.GetValue("WarrantyType"));
             }
         }
+
+        [Fact]
+        public void SerialNumberOfTheWrongFormIsNotLookedUp()
+        {
+            Registry.LocalMachine.CreateSubKey(Warranty).SetValue("Optin", "1");
+            string exe = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "BRIVAZA.exe");
+            Process.Start(new ProcessStartInfo("mono", "\"" + exe + "\" /s M2U75A:TH02#") { UseShellExecute = false }).WaitForExit(60000);
+            Assert.Null(Registry.LocalMachine.OpenSubKey(Warranty + @"\TH02#"));
+        }
     }
 }
