@@ -17,6 +17,7 @@ namespace IXVEVO.Talsatro.TransferInterface
     {
         private static readonly ILog LOG = Logging.GetLogger(typeof(StorageClient));
         protected readonly ITransferInterfaceProperties _properties;
+        private readonly FolderManager _backlog;
 
         /// <summary>
         /// Files are sent gzip-compressed, named with ".gz" added.
@@ -26,6 +27,7 @@ namespace IXVEVO.Talsatro.TransferInterface
         protected StorageClient(ITransferInterfaceProperties properties)
         {
             _properties = properties;
+            _backlog = new FolderManager(properties, GetType());
         }
 
         /// <summary>
@@ -52,10 +54,9 @@ namespace IXVEVO.Talsatro.TransferInterface
         public bool UploadFile(string container, FileInfo file, out FileInfo copy, int tries, bool move)
         {
             copy = null;
-            for (int i = 0; i < tries; i++)
-                if (Send(container, file))
-                    return true;
-            new FolderManager(_properties, GetType()).CopyToRetryLater(file.FullName, out copy, move);
+            if (Send(container, file, tries))
+                return true;
+            _backlog.CopyToRetryLater(file.FullName, out copy, move);
             return false;
         }
 
@@ -64,12 +65,15 @@ namespace IXVEVO.Talsatro.TransferInterface
         /// </summary>
         public void FlushFailedFiles(string container, Func<string, bool> accept)
         {
-            foreach (string path in new FolderManager(_properties, GetType()).BacklogFiles)
-                if (accept(path) && Send(container, new FileInfo(path)))
+            foreach (string path in _backlog.BacklogFiles)
+                if (accept(path) && Send(container, new FileInfo(path), 1))
                     File.Delete(path);
         }
 
-        private bool Send(string container, FileInfo file)
+        /// <summary>
+        /// Compresses the file once, when asked to, then tries up to tries times to send it.
+        /// </summary>
+        private bool Send(string container, FileInfo file, int tries)
         {
             FileInfo payload = file;
             try
@@ -81,7 +85,19 @@ namespace IXVEVO.Talsatro.TransferInterface
                     using (var output = new GZipStream(payload.Create(), CompressionMode.Compress))
                         input.CopyTo(output);
                 }
-                return InternalUploadFile(container, payload.Name, payload);
+                for (int i = 0; i < tries; i++)
+                {
+                    try
+                    {
+                        if (InternalUploadFile(container, payload.Name, payload))
+                            return true;
+                    }
+                    catch (Exception e)
+                    {
+                        LOG.ErrorFormat("Upload of {0} failed: {1}", file.Name, e.Message);
+                    }
+                }
+                return false;
             }
             catch (Exception e)
             {

@@ -41,11 +41,13 @@ namespace IXVEVO.ActiveHealth.API.Agents.HPApps
                     if (key == null) continue;
                     foreach (string name in key.GetSubKeyNames())
                     {
-                        string path = store + "\\" + name;
-                        string publisher = RegistryUtils.ReadValue(Registry.LocalMachine, path, "Publisher");
-                        string displayName = RegistryUtils.ReadValue(Registry.LocalMachine, path, "DisplayName");
-                        if (displayName != null && publisher != null && PUBLISHERS.Any(maker => publisher.StartsWith(maker, StringComparison.OrdinalIgnoreCase)))
-                            apps.Add(new HPAppsDataClass { Name = displayName, Version = RegistryUtils.ReadValue(Registry.LocalMachine, path, "DisplayVersion"), Publisher = publisher, DateTime = DateTime.Now });
+                        using (RegistryKey app = key.OpenSubKey(name))
+                        {
+                            string publisher = app?.GetValue("Publisher")?.ToString();
+                            string displayName = app?.GetValue("DisplayName")?.ToString();
+                            if (displayName != null && publisher != null && PUBLISHERS.Any(maker => publisher.StartsWith(maker, StringComparison.OrdinalIgnoreCase)))
+                                apps.Add(new HPAppsDataClass { Name = displayName, Version = app.GetValue("DisplayVersion")?.ToString(), Publisher = publisher, DateTime = DateTime.Now });
+                        }
                     }
                 }
             }
