@@ -8,7 +8,7 @@ namespace ContactTechnicalSupport
     /// <summary>
     /// class that implement Dynamic Invoke mechanism.
     /// </summary>
-    class DynamicInvoke
+    public class DynamicInvoke
     {
         // debugLogFlag = 0   -- not loaded from registry;
         //              > 0   -- debug log On;

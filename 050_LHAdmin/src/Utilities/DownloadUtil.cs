@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Net;
 using Microsoft.Win32;
+using IXVEVO.SupportFramework.Common.Security;
 
 namespace LHAdmin.Utilities
 {
@@ -20,7 +21,7 @@ namespace LHAdmin.Utilities
         /// </summary>
         internal static string GetRedirectorURL()
         {
-            if (!IXVEVO.SupportFramework.Common.Utilities.DebugLog.IsDebug)
+            if (!IXVEVO.SSF.Common.DebugLog.IsDebug)
             {
                 return DORDALIOProductUrl;
             }
@@ -111,7 +112,7 @@ namespace LHAdmin.Utilities
             {
                 // The signature is checked last, and the file stays on disk even when the check
                 // fails.
-                return SoftPaqSecurity.VerifyHPSignature(destinationPath);
+                return WinTrust.VerifyHPSignature(destinationPath);
             }
 
             return false;
