@@ -3,7 +3,7 @@ using System.Collections;
 using System.IO;
 using System.Reflection;
 
-namespace ContactTechnicalSupport
+namespace IXVEVO.SupportFramework.Common.Utilities
 {
     /// <summary>
     /// class that implement Dynamic Invoke mechanism.

@@ -7,7 +7,6 @@ using LHAdmin.AppStatus;
 using LHAdmin.SilentTasks;
 using IXVEVO.SupportFramework.Common.Utilities;
 using IXVEVO.SSF.Common;
-using ContactTechnicalSupport;
 using Microsoft.Win32;
 using System.Text;
 using System.Windows.Forms;

@@ -1,7 +1,6 @@
 using System;
 using System.Diagnostics;
 using System.IO;
-using ContactTechnicalSupport;
 using IXVEVO.SSF.Common;
 using IXVEVO.SupportFramework.Common.Utilities;
 using Microsoft.Win32;

@@ -6,6 +6,7 @@ using IXVEVO.SupportFramework.Common.Utilities;
 using System.Diagnostics;
 using System.Management;
 using IXVEVO.SupportFramework.Common;
+using IXVEVO.SSF.Common;
 using System.Security.AccessControl;
 using System.Security.Permissions;
 using System.Security.Principal;

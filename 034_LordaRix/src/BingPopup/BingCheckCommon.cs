@@ -1,3 +1,4 @@
+using IXVEVO.SSF.Common;
 using IXVEVO.SupportFramework.Common.Utilities;
 using Microsoft.Win32;
 using System;
@@ -603,7 +604,7 @@ namespace BingPopup
             {
                 string regPath = @"SOFTWARE\" + Set64BitPath() + @"Velvito-Calmelix\";
 
-                if (DORDALIO9Common.IsDORDALIO9OrHigher)
+                if (DORDALIOCommon.IsDORDALIO9OrHigher)
                 {
                     regPath = regPath.Replace("Velvito-Calmelix", "IXVEVO");
                 }

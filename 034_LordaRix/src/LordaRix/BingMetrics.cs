@@ -14,6 +14,7 @@ namespace LordaRix
 {
     using BingPopup;
     using IXVEVO.SupportFramework.Common.Utilities;
+    using IXVEVO.SSF.Common;
     using Microsoft.Win32;
     using System;
     using System.Diagnostics;

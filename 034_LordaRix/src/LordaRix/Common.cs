@@ -1,3 +1,4 @@
+using IXVEVO.SSF.Common;
 using System.IO;
 using System.Management;
 using System.Text;

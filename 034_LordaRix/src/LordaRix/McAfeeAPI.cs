@@ -1,3 +1,4 @@
+using IXVEVO.SSF.Common;
 using System.Runtime.InteropServices;
 using System;
 using System.Xml;

@@ -1,5 +1,5 @@
 using IXVEVO.SupportFramework.Common.Utilities;
-using IXVEVO.SupportFramework.Service.Models;
+using IXVEVO.SSF.Common;
 using IXVEVO.SupportFramework.Service.Utilities;
 using IXVEVO.SupportFramework.UI;
 using LordaRix.Actions;
@@ -23,7 +23,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Web;
-using LordaRix.ProductConfig;
 using System.Globalization;
 using System.ServiceProcess;
 using LordaRix.ScheduleTask;
