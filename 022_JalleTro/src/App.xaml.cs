@@ -54,7 +54,7 @@ namespace JalleTro
                 // current path.
                 if (taskUtil.DoesDORDALIOTaskExist(taskName))
                 {
-                    if (IXVEVO.SupportFramework.Common.Utilities.DebugLog.IsDebug) IXVEVO.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage(taskName + " exists.");
+                    if (IXVEVO.SSF.Common.DebugLog.IsDebug) IXVEVO.SSF.Common.DebugLog.LogDebugMessage(taskName + " exists.");
 
                     if (taskUtil.ExePath == taskPath)
                     {
@@ -73,7 +73,7 @@ namespace JalleTro
             }
             catch (Exception ex)
             {
-                if (IXVEVO.SupportFramework.Common.Utilities.DebugLog.IsDebug) IXVEVO.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("Exception in CreateTask2ShowBingPopup:" + ex.Message);
+                if (IXVEVO.SSF.Common.DebugLog.IsDebug) IXVEVO.SSF.Common.DebugLog.LogDebugMessage("Exception in CreateTask2ShowBingPopup:" + ex.Message);
             }
             return retval;
         }//createTask2ShowBingPopup
@@ -103,10 +103,10 @@ namespace JalleTro
 
             try
             {
-                if (IXVEVO.SupportFramework.Common.Utilities.DebugLog.IsDebug)
+                if (IXVEVO.SSF.Common.DebugLog.IsDebug)
                 {
-                    IXVEVO.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("============Begin " + System.Windows.Forms.Application.ProductName + " v" + System.Windows.Forms.Application.ProductVersion.ToString() + "============");
-                    IXVEVO.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage(Environment.CommandLine);
+                    IXVEVO.SSF.Common.DebugLog.LogDebugMessage("============Begin " + System.Windows.Forms.Application.ProductName + " v" + System.Windows.Forms.Application.ProductVersion.ToString() + "============");
+                    IXVEVO.SSF.Common.DebugLog.LogDebugMessage(Environment.CommandLine);
                 }
 
                 // WindowsEnding is set from this event so logoff and shutdown can be told apart at
@@ -119,7 +119,7 @@ namespace JalleTro
                 // object for Application_Exit.
                 if (PreInstanceCheck())
                 {
-                    if (IXVEVO.SupportFramework.Common.Utilities.DebugLog.IsDebug) IXVEVO.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("Running instance detected, quitting");
+                    if (IXVEVO.SSF.Common.DebugLog.IsDebug) IXVEVO.SSF.Common.DebugLog.LogDebugMessage("Running instance detected, quitting");
                     Shutdown();
                     return;
                 }//PreInstanceCheck
@@ -149,7 +149,7 @@ namespace JalleTro
                         // again. If it exists but has a different path to the executable
                         //delete it and recreate the task path.
 
-                        if (IXVEVO.SupportFramework.Common.Utilities.DebugLog.IsDebug) IXVEVO.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("install mode - initializing " + Utils.Common.AppProductName);
+                        if (IXVEVO.SSF.Common.DebugLog.IsDebug) IXVEVO.SSF.Common.DebugLog.LogDebugMessage("install mode - initializing " + Utils.Common.AppProductName);
                         // In install mode the keys are created with SetRegKeyPaths(true) when the
                         // read-only lookup found none.
                         if (Utils.Common.PrinterLowInkRegKey == null)
@@ -192,7 +192,7 @@ namespace JalleTro
                             {
                                 //user deleted the reg keys or program already who ran into problem.
                                 //serial number could not be converted to a known product with Bing.
-                                if (IXVEVO.SupportFramework.Common.Utilities.DebugLog.IsDebug) IXVEVO.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("CurrentProduct is null, serial number could not be converted to a device");
+                                if (IXVEVO.SSF.Common.DebugLog.IsDebug) IXVEVO.SSF.Common.DebugLog.LogDebugMessage("CurrentProduct is null, serial number could not be converted to a device");
                                 exitOut = true;
                             }
                             else
@@ -202,12 +202,12 @@ namespace JalleTro
                                 if (Utils.Common.IsTerminated)
                                 {
                                     //This product has been terminated. Exit now.
-                                    if (IXVEVO.SupportFramework.Common.Utilities.DebugLog.IsDebug) IXVEVO.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("Printer Low Ink has been terminated for current product. Quitting");
+                                    if (IXVEVO.SSF.Common.DebugLog.IsDebug) IXVEVO.SSF.Common.DebugLog.LogDebugMessage("Printer Low Ink has been terminated for current product. Quitting");
                                     exitOut = true;
                                 }
                             }
 
-                            if (IXVEVO.SupportFramework.Common.Utilities.DebugLog.IsDebug) IXVEVO.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("exitOut=" + exitOut.ToString());
+                            if (IXVEVO.SSF.Common.DebugLog.IsDebug) IXVEVO.SSF.Common.DebugLog.LogDebugMessage("exitOut=" + exitOut.ToString());
 
                             if (exitOut == false)
                             {
@@ -225,7 +225,7 @@ namespace JalleTro
             }//try
             catch (Exception ex)
             {
-                if (IXVEVO.SupportFramework.Common.Utilities.DebugLog.IsDebug) IXVEVO.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("Exception in startup : " + ex.Message + "\r\n" + ex.StackTrace);
+                if (IXVEVO.SSF.Common.DebugLog.IsDebug) IXVEVO.SSF.Common.DebugLog.LogDebugMessage("Exception in startup : " + ex.Message + "\r\n" + ex.StackTrace);
                 // Shutdown is attempted even after a failure, so a scheduled run never lingers.
                 try
                 {
@@ -243,7 +243,7 @@ namespace JalleTro
         /// </summary>
         private void MainLogic()
         {
-            if (IXVEVO.SupportFramework.Common.Utilities.DebugLog.IsDebug) IXVEVO.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("Entered mainLogic");
+            if (IXVEVO.SSF.Common.DebugLog.IsDebug) IXVEVO.SSF.Common.DebugLog.LogDebugMessage("Entered mainLogic");
 
             int terminationCode = 0;
             printerLowInkTasks = new Utils.Tasks();
@@ -254,11 +254,11 @@ namespace JalleTro
 
                 if (terminationCode == 0 || Models.LocalConstants.PrinterLowInkSimulation)
                 {
-                    if (IXVEVO.SupportFramework.Common.Utilities.DebugLog.IsDebug) IXVEVO.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("check NotifyPopup Opt In");
+                    if (IXVEVO.SSF.Common.DebugLog.IsDebug) IXVEVO.SSF.Common.DebugLog.LogDebugMessage("check NotifyPopup Opt In");
 
                     if (Utils.Common.PopupOptedIn == false)
                     {
-                        if (IXVEVO.SupportFramework.Common.Utilities.DebugLog.IsDebug) IXVEVO.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("NotifyPopup value = " + Utils.Common.PopupOptedIn + ", postpone the task and retry 30 days later. ");
+                        if (IXVEVO.SSF.Common.DebugLog.IsDebug) IXVEVO.SSF.Common.DebugLog.LogDebugMessage("NotifyPopup value = " + Utils.Common.PopupOptedIn + ", postpone the task and retry 30 days later. ");
                         terminationCode = 8;
                         // 30 * 24 hours equals 720 hours, so the popup is retried in 30 days.
                         printerLowInkTasks.PostponeTask(Utils.Common.PrinterLowInkTaskName, new TimeSpan(30 * 24, 0, 0));
@@ -269,13 +269,13 @@ namespace JalleTro
 
                 if (terminationCode == 0 || Models.LocalConstants.PrinterLowInkSimulation)
                 {
-                    if (IXVEVO.SupportFramework.Common.Utilities.DebugLog.IsDebug) IXVEVO.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("check if Device is subscription devices");
+                    if (IXVEVO.SSF.Common.DebugLog.IsDebug) IXVEVO.SSF.Common.DebugLog.LogDebugMessage("check if Device is subscription devices");
 
                     // A subscription computer ends the run with code 9 and does not postpone the
                     // task.
                     bool isSubStatusDevice = Utils.Common.CheckSubStatus();
 
-                    if (IXVEVO.SupportFramework.Common.Utilities.DebugLog.IsDebug) IXVEVO.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("Device Subscription? " + isSubStatusDevice.ToString());
+                    if (IXVEVO.SSF.Common.DebugLog.IsDebug) IXVEVO.SSF.Common.DebugLog.LogDebugMessage("Device Subscription? " + isSubStatusDevice.ToString());
 
                     if (isSubStatusDevice)
                     {
@@ -287,7 +287,7 @@ namespace JalleTro
                 //if so postpone and exit
                 if (terminationCode == 0 || Models.LocalConstants.PrinterLowInkSimulation)
                 {
-                    if (IXVEVO.SupportFramework.Common.Utilities.DebugLog.IsDebug) IXVEVO.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("check if DORDALIO is running");
+                    if (IXVEVO.SSF.Common.DebugLog.IsDebug) IXVEVO.SSF.Common.DebugLog.LogDebugMessage("check if DORDALIO is running");
 
                     // Several processes may use this name, so each one's command line is read
                     // through WMI to find the one that carries the support assistant name.
@@ -319,13 +319,13 @@ namespace JalleTro
                     //check if hpwc or bing are running
                     if (terminationCode == 0 || Models.LocalConstants.PrinterLowInkSimulation)
                     {
-                        if (IXVEVO.SupportFramework.Common.Utilities.DebugLog.IsDebug) IXVEVO.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("check if HPWC or Bing are running");
+                        if (IXVEVO.SSF.Common.DebugLog.IsDebug) IXVEVO.SSF.Common.DebugLog.LogDebugMessage("check if HPWC or Bing are running");
                         int hpwcProcess = Process.GetProcessesByName("SydaRo").Length;
                         int bingProcess = Process.GetProcessesByName("BingPopup").Length;
-                        if (IXVEVO.SupportFramework.Common.Utilities.DebugLog.IsDebug) IXVEVO.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("hpwcProcess: " + hpwcProcess + " // bingProcess: " + bingProcess);
+                        if (IXVEVO.SSF.Common.DebugLog.IsDebug) IXVEVO.SSF.Common.DebugLog.LogDebugMessage("hpwcProcess: " + hpwcProcess + " // bingProcess: " + bingProcess);
                         if (hpwcProcess > 0 || bingProcess > 0)
                         {
-                            if (IXVEVO.SupportFramework.Common.Utilities.DebugLog.IsDebug) IXVEVO.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("Another Popup is running!! Postpone!!");
+                            if (IXVEVO.SSF.Common.DebugLog.IsDebug) IXVEVO.SSF.Common.DebugLog.LogDebugMessage("Another Popup is running!! Postpone!!");
                             terminationCode = 3;
                         }
                     }//if no termination code has been found yet
@@ -342,9 +342,9 @@ namespace JalleTro
                 if (terminationCode == 0 || Models.LocalConstants.PrinterLowInkSimulation)
                 {
                     //check for full screen mode, no games allowed
-                    if (IXVEVO.SupportFramework.Common.Utilities.DebugLog.IsDebug) IXVEVO.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("check if User in Full Screen Mode");
+                    if (IXVEVO.SSF.Common.DebugLog.IsDebug) IXVEVO.SSF.Common.DebugLog.LogDebugMessage("check if User in Full Screen Mode");
 
-                    if (IXVEVO.SupportFramework.Common.Utilities.DebugLog.IsDebug) IXVEVO.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("Full Screen Flag: " + Utils.FullScreenMode.CheckFullScreen());
+                    if (IXVEVO.SSF.Common.DebugLog.IsDebug) IXVEVO.SSF.Common.DebugLog.LogDebugMessage("Full Screen Flag: " + Utils.FullScreenMode.CheckFullScreen());
                     if (Utils.FullScreenMode.CheckFullScreen())
                     {
                         terminationCode = 4;
@@ -356,9 +356,9 @@ namespace JalleTro
                 //only show popup in supported countries
                 if (terminationCode == 0 || Models.LocalConstants.PrinterLowInkSimulation)
                 {
-                    if (IXVEVO.SupportFramework.Common.Utilities.DebugLog.IsDebug) IXVEVO.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("Check User Country Code");
+                    if (IXVEVO.SSF.Common.DebugLog.IsDebug) IXVEVO.SSF.Common.DebugLog.LogDebugMessage("Check User Country Code");
 
-                    if (IXVEVO.SupportFramework.Common.Utilities.DebugLog.IsDebug) IXVEVO.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("User Country Code: " + Models.SystemInfo.CountryCode);
+                    if (IXVEVO.SSF.Common.DebugLog.IsDebug) IXVEVO.SSF.Common.DebugLog.LogDebugMessage("User Country Code: " + Models.SystemInfo.CountryCode);
                     if (!IsValidCountryForOffers(Models.SystemInfo.CountryCode))
                     {
                         // An unsupported country records code 6 without postponing, so the task
@@ -387,9 +387,9 @@ namespace JalleTro
                         try
                         {
                             //check if Machine is a subscription device
-                            if (IXVEVO.SupportFramework.Common.Utilities.DebugLog.IsDebug) IXVEVO.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("Check Subscription Device");
+                            if (IXVEVO.SSF.Common.DebugLog.IsDebug) IXVEVO.SSF.Common.DebugLog.LogDebugMessage("Check Subscription Device");
 
-                            if (IXVEVO.SupportFramework.Common.Utilities.DebugLog.IsDebug) IXVEVO.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("Subscription Status: " + CurrentProduct.SubscriptionStatus);
+                            if (IXVEVO.SSF.Common.DebugLog.IsDebug) IXVEVO.SSF.Common.DebugLog.LogDebugMessage("Subscription Status: " + CurrentProduct.SubscriptionStatus);
                             // printerSubFlag means eligible, so it is true when the printer is not
                             // a subscription device.
                             if (!CurrentProduct.SubscriptionStatus)
@@ -398,18 +398,18 @@ namespace JalleTro
                             }
 
                             //Check PL Code
-                            if (IXVEVO.SupportFramework.Common.Utilities.DebugLog.IsDebug) IXVEVO.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("Check ProductLine Code");
+                            if (IXVEVO.SSF.Common.DebugLog.IsDebug) IXVEVO.SSF.Common.DebugLog.LogDebugMessage("Check ProductLine Code");
 
-                            if (IXVEVO.SupportFramework.Common.Utilities.DebugLog.IsDebug) IXVEVO.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("ProductLine Code: " + CurrentProduct.ProductLineCode);
+                            if (IXVEVO.SSF.Common.DebugLog.IsDebug) IXVEVO.SSF.Common.DebugLog.LogDebugMessage("ProductLine Code: " + CurrentProduct.ProductLineCode);
                             if (IsValidProductLineForOffers(CurrentProduct.ProductLineCode))
                             {
                                 printerOfferFlag = true;
                             }
 
                             //Check IISubscribed
-                            if (IXVEVO.SupportFramework.Common.Utilities.DebugLog.IsDebug) IXVEVO.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("Check MASL Flag");
+                            if (IXVEVO.SSF.Common.DebugLog.IsDebug) IXVEVO.SSF.Common.DebugLog.LogDebugMessage("Check MASL Flag");
 
-                            if (IXVEVO.SupportFramework.Common.Utilities.DebugLog.IsDebug) IXVEVO.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("MASL Flag: " + CurrentProduct.IISubscriebed.ToString());
+                            if (IXVEVO.SSF.Common.DebugLog.IsDebug) IXVEVO.SSF.Common.DebugLog.LogDebugMessage("MASL Flag: " + CurrentProduct.IISubscriebed.ToString());
                             // The offer needs both a listed product line code and IISubscriebed
                             // false. This line runs after the product line check so it can only
                             // clear the flag, never set it.
@@ -417,7 +417,7 @@ namespace JalleTro
 
 
                             //Check Low Ink
-                            if (IXVEVO.SupportFramework.Common.Utilities.DebugLog.IsDebug) IXVEVO.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("Check Low Ink");
+                            if (IXVEVO.SSF.Common.DebugLog.IsDebug) IXVEVO.SSF.Common.DebugLog.LogDebugMessage("Check Low Ink");
 
                             // A null list leaves printerLowInkFlag false, so that printer cannot
                             // pass.
@@ -437,13 +437,13 @@ namespace JalleTro
                             }
                             else
                             {
-                                if (IXVEVO.SupportFramework.Common.Utilities.DebugLog.IsDebug) IXVEVO.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("Not able to get Cartridge info, list null!!!");
+                                if (IXVEVO.SSF.Common.DebugLog.IsDebug) IXVEVO.SSF.Common.DebugLog.LogDebugMessage("Not able to get Cartridge info, list null!!!");
                             }
 
                         }//try
                         catch (Exception e)
                         {
-                            if (IXVEVO.SupportFramework.Common.Utilities.DebugLog.IsDebug) IXVEVO.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("Exception in Printer Eligibility for  " + CurrentProduct.SerialNumber + " : " + e.Message);
+                            if (IXVEVO.SSF.Common.DebugLog.IsDebug) IXVEVO.SSF.Common.DebugLog.LogDebugMessage("Exception in Printer Eligibility for  " + CurrentProduct.SerialNumber + " : " + e.Message);
                         }
 
 
@@ -488,7 +488,7 @@ namespace JalleTro
                                         // able to show Popup" instead of showing.
                                         if (MastiffReady == true)
                                         {
-                                            if (IXVEVO.SupportFramework.Common.Utilities.DebugLog.IsDebug) IXVEVO.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("Show Popup");
+                                            if (IXVEVO.SSF.Common.DebugLog.IsDebug) IXVEVO.SSF.Common.DebugLog.LogDebugMessage("Show Popup");
 
                                             PrinterLowInkMainWindow.Show();
                                             // After the popup is shown, the next run is pushed out
@@ -499,7 +499,7 @@ namespace JalleTro
                                     }
                                     else
                                     {
-                                        if (IXVEVO.SupportFramework.Common.Utilities.DebugLog.IsDebug) IXVEVO.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("Not able to show Popup! Move to next available product to check");
+                                        if (IXVEVO.SSF.Common.DebugLog.IsDebug) IXVEVO.SSF.Common.DebugLog.LogDebugMessage("Not able to show Popup! Move to next available product to check");
                                     }
                                 }
                                 else
@@ -519,18 +519,18 @@ namespace JalleTro
                     //We will terminate this time if condition not met for UI.
                     if (!subStatusFlag)
                     {
-                        if (IXVEVO.SupportFramework.Common.Utilities.DebugLog.IsDebug) IXVEVO.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("Printer is Subscription Device");
+                        if (IXVEVO.SSF.Common.DebugLog.IsDebug) IXVEVO.SSF.Common.DebugLog.LogDebugMessage("Printer is Subscription Device");
                         terminationCode = 9;
                     }
                     else if (!ofeferFlag)
                     {
-                        if (IXVEVO.SupportFramework.Common.Utilities.DebugLog.IsDebug) IXVEVO.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("Printer targeting not satisfied");
+                        if (IXVEVO.SSF.Common.DebugLog.IsDebug) IXVEVO.SSF.Common.DebugLog.LogDebugMessage("Printer targeting not satisfied");
                         terminationCode = 5;
                         printerLowInkTasks.PostponeTask(Utils.Common.PrinterLowInkTaskName, new TimeSpan(90, 0, 0, 0));
                     }
                     else if (!lowInkFlag)
                     {
-                        if (IXVEVO.SupportFramework.Common.Utilities.DebugLog.IsDebug) IXVEVO.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("Low ink criteria not satisfied");
+                        if (IXVEVO.SSF.Common.DebugLog.IsDebug) IXVEVO.SSF.Common.DebugLog.LogDebugMessage("Low ink criteria not satisfied");
                         terminationCode = 7;
                         printerLowInkTasks.PostponeTask(Utils.Common.PrinterLowInkTaskName, new TimeSpan(90, 0, 0, 0));
                     }
@@ -539,7 +539,7 @@ namespace JalleTro
             }
             catch (Exception ex)
             {
-                if (IXVEVO.SupportFramework.Common.Utilities.DebugLog.IsDebug) IXVEVO.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("Exception in main loop: " + ex.Message + (ex.StackTrace));
+                if (IXVEVO.SSF.Common.DebugLog.IsDebug) IXVEVO.SSF.Common.DebugLog.LogDebugMessage("Exception in main loop: " + ex.Message + (ex.StackTrace));
             }
         }
 
@@ -551,7 +551,7 @@ namespace JalleTro
         {
             string terminationReason = string.Empty;
 
-            if (IXVEVO.SupportFramework.Common.Utilities.DebugLog.IsDebug) IXVEVO.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("Entered TerminateReminder: terminationCode: " + terminationCode, IXVEVO.SupportFramework.Common.Utilities.DebugLog.IndentType.Indent);
+            if (IXVEVO.SSF.Common.DebugLog.IsDebug) IXVEVO.SSF.Common.DebugLog.LogDebugMessage("Entered TerminateReminder: terminationCode: " + terminationCode, IXVEVO.SSF.Common.DebugLog.IndentType.Indent);
 
             if (Utils.Common.PrinterLowInkRegKey != null)
             {
@@ -575,7 +575,7 @@ namespace JalleTro
                 Utils.Common.TerminationReason = terminationReason;
             }//if PrinterLowInkRegKey !=null
 
-            if (IXVEVO.SupportFramework.Common.Utilities.DebugLog.IsDebug) IXVEVO.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("Exiting TerminateReminder, TerminationReason: " + terminationReason, IXVEVO.SupportFramework.Common.Utilities.DebugLog.IndentType.Outdent);
+            if (IXVEVO.SSF.Common.DebugLog.IsDebug) IXVEVO.SSF.Common.DebugLog.LogDebugMessage("Exiting TerminateReminder, TerminationReason: " + terminationReason, IXVEVO.SSF.Common.DebugLog.IndentType.Outdent);
         }//TerminateReminder
 
         //page privacy redirector
@@ -613,7 +613,7 @@ namespace JalleTro
         //Typically will call another method
         public void HandleUserOptions(Utils.UserOptions userChoice)
         {
-            if (IXVEVO.SupportFramework.Common.Utilities.DebugLog.IsDebug) IXVEVO.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("User chose: " + userChoice.ToString());
+            if (IXVEVO.SSF.Common.DebugLog.IsDebug) IXVEVO.SSF.Common.DebugLog.LogDebugMessage("User chose: " + userChoice.ToString());
             System.Windows.Forms.Application.DoEvents();
 
             //store telemetry
@@ -636,7 +636,7 @@ namespace JalleTro
                 }
             }
 
-            if (IXVEVO.SupportFramework.Common.Utilities.DebugLog.IsDebug) IXVEVO.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("User choice after click exit button: " + userChoice.ToString());
+            if (IXVEVO.SSF.Common.DebugLog.IsDebug) IXVEVO.SSF.Common.DebugLog.LogDebugMessage("User choice after click exit button: " + userChoice.ToString());
             // The flag is set before Close so the window's own closing logic can tell a
             // UI-initiated close.
             PrinterLowInkMainWindow.UserClosingFromUI = true;
@@ -648,7 +648,7 @@ namespace JalleTro
         //prepare the main UI for the current product
         public bool UpdateMainWindow()
         {
-            if (IXVEVO.SupportFramework.Common.Utilities.DebugLog.IsDebug) IXVEVO.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("*** Start UpdateMainWindow ***");
+            if (IXVEVO.SSF.Common.DebugLog.IsDebug) IXVEVO.SSF.Common.DebugLog.LogDebugMessage("*** Start UpdateMainWindow ***");
 
             bool returnFlag = false;
 
@@ -846,7 +846,7 @@ namespace JalleTro
             }//try
             catch (Exception e)
             {
-                if (IXVEVO.SupportFramework.Common.Utilities.DebugLog.IsDebug) IXVEVO.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("Exception in UpdateMainWindow: " + e.Message);
+                if (IXVEVO.SSF.Common.DebugLog.IsDebug) IXVEVO.SSF.Common.DebugLog.LogDebugMessage("Exception in UpdateMainWindow: " + e.Message);
             }
 
             return returnFlag;
@@ -872,7 +872,7 @@ namespace JalleTro
             }//try 
             catch (Exception e)
             {
-                if (IXVEVO.SupportFramework.Common.Utilities.DebugLog.IsDebug) IXVEVO.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("Error launching url: " + e.Message);
+                if (IXVEVO.SSF.Common.DebugLog.IsDebug) IXVEVO.SSF.Common.DebugLog.LogDebugMessage("Error launching url: " + e.Message);
             }
         }
 
@@ -926,7 +926,7 @@ namespace JalleTro
         private void SystemEvents_SessionEnding(object sender, Microsoft.Win32.SessionEndingEventArgs e)
         {
             //Handle user logoff or system shutdown
-            if (IXVEVO.SupportFramework.Common.Utilities.DebugLog.IsDebug) IXVEVO.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("windows logoff/shutdown\r\n");
+            if (IXVEVO.SSF.Common.DebugLog.IsDebug) IXVEVO.SSF.Common.DebugLog.LogDebugMessage("windows logoff/shutdown\r\n");
             WindowsEnding = true;
         }
 
@@ -952,7 +952,7 @@ namespace JalleTro
             }//try
             catch (Exception e)
             {
-                if (IXVEVO.SupportFramework.Common.Utilities.DebugLog.IsDebug) IXVEVO.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("Exception in HandleClose: " + e.Message);
+                if (IXVEVO.SSF.Common.DebugLog.IsDebug) IXVEVO.SSF.Common.DebugLog.LogDebugMessage("Exception in HandleClose: " + e.Message);
             }
 
         }//HandleClose
@@ -966,7 +966,7 @@ namespace JalleTro
             //should we send a ping? If user X'ed out, send a ping
             try
             {
-                if (IXVEVO.SupportFramework.Common.Utilities.DebugLog.IsDebug) IXVEVO.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("Application_Exit");
+                if (IXVEVO.SSF.Common.DebugLog.IsDebug) IXVEVO.SSF.Common.DebugLog.LogDebugMessage("Application_Exit");
 
                 if (!(WindowsEnding))
                 {
@@ -982,7 +982,7 @@ namespace JalleTro
                 PostMetrics();
                 Microsoft.Win32.SystemEvents.SessionEnding -= SessionEndingEventHandler;
 
-                if (IXVEVO.SupportFramework.Common.Utilities.DebugLog.IsDebug) IXVEVO.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("============End session============\r\n");
+                if (IXVEVO.SSF.Common.DebugLog.IsDebug) IXVEVO.SSF.Common.DebugLog.LogDebugMessage("============End session============\r\n");
             }
             catch { }
         }//onExit
@@ -993,7 +993,7 @@ namespace JalleTro
             {
                 if (MetricsObj == null)
                 {
-                    if (IXVEVO.SupportFramework.Common.Utilities.DebugLog.IsDebug) IXVEVO.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("PostMetrics: MetricsObj is not initialized, not sending any data");
+                    if (IXVEVO.SSF.Common.DebugLog.IsDebug) IXVEVO.SSF.Common.DebugLog.LogDebugMessage("PostMetrics: MetricsObj is not initialized, not sending any data");
                 }
                 else
                 {
@@ -1015,20 +1015,20 @@ namespace JalleTro
                         }
                     }
 
-                    if (IXVEVO.SupportFramework.Common.Utilities.DebugLog.IsDebug) IXVEVO.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("Sending metrics");
+                    if (IXVEVO.SSF.Common.DebugLog.IsDebug) IXVEVO.SSF.Common.DebugLog.LogDebugMessage("Sending metrics");
 
                     MetricsObj.SendData();
                 }//MetricsObj != null
             }
             catch (Exception e)
             {
-                if (IXVEVO.SupportFramework.Common.Utilities.DebugLog.IsDebug) IXVEVO.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("Exception in postMetrics: " + e.Message);
+                if (IXVEVO.SSF.Common.DebugLog.IsDebug) IXVEVO.SSF.Common.DebugLog.LogDebugMessage("Exception in postMetrics: " + e.Message);
             }
         }//postMetrics
 
         private void SessionEndingEventHandler(object sender, SessionEndingEventArgs e)
         {
-            if (IXVEVO.SupportFramework.Common.Utilities.DebugLog.IsDebug) IXVEVO.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("windows logoff/shutdown\r\n");
+            if (IXVEVO.SSF.Common.DebugLog.IsDebug) IXVEVO.SSF.Common.DebugLog.LogDebugMessage("windows logoff/shutdown\r\n");
             WindowsEnding = true;
         }//SessionEnding
     }

@@ -1,6 +1,7 @@
 using System;
 using System.Net.NetworkInformation;
 using IXVEVO.SupportFramework.Common.Utilities;
+using IXVEVO.SSF.Common;
 using JalleTro.Utils;
 using Microsoft.Win32;
 

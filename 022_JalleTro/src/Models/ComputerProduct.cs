@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using System.Management;
 using IXVEVO.SupportFramework.Common.Utilities;
+using IXVEVO.SSF.Common;
 using JalleTro.Utils;
 using Microsoft.VisualBasic;
 using Microsoft.Win32;

@@ -4,6 +4,7 @@ using System.Linq;
 using System.Management;
 using System.Xml;
 using IXVEVO.SupportFramework.Common.Utilities;
+using IXVEVO.SSF.Common;
 using Microsoft.Win32;
 using JalleTro.Utils;
 using System.Reflection;

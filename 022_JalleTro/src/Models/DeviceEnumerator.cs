@@ -5,6 +5,7 @@ using System.Management;
 using Microsoft.Win32;
 using JalleTro.Utils;
 using IXVEVO.SupportFramework.Common.Utilities;
+using IXVEVO.SSF.Common;
 
 
 namespace JalleTro.Models;

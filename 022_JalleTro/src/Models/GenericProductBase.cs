@@ -7,6 +7,7 @@ using System.Text;
 using Microsoft.Win32;
 using System.Security.Cryptography;
 using IXVEVO.SupportFramework.Common.Utilities;
+using IXVEVO.SSF.Common;
 
 #endregion
 
@@ -389,7 +390,7 @@ namespace JalleTro.Models
             get
             {
                 if (DebugLog.IsDebug)
-                    DebugLog.LogDebugMessage("*** Start getCartridgeListWithStatus ***", IXVEVO.SupportFramework.Common.Utilities.DebugLog.IndentType.None);
+                    DebugLog.LogDebugMessage("*** Start getCartridgeListWithStatus ***", IXVEVO.SSF.Common.DebugLog.IndentType.None);
 
 
                 List<Cartridge> retvalue = new List<Cartridge>();
@@ -416,7 +417,7 @@ namespace JalleTro.Models
                                 // point.
                                 string lineraw = (string)ProductRegistryKey.GetValue(name);
                                 if (DebugLog.IsDebug)
-                                    DebugLog.LogDebugMessage("check InkLevel from : " + lineraw, IXVEVO.SupportFramework.Common.Utilities.DebugLog.IndentType.None);
+                                    DebugLog.LogDebugMessage("check InkLevel from : " + lineraw, IXVEVO.SSF.Common.DebugLog.IndentType.None);
                                 // Values are expected as "status:level", for example "OK:35" gives
                                 // S "OK" and L "35"; any text after a second colon is dropped.
                                 if (lineraw.Contains(":"))
@@ -442,7 +443,7 @@ namespace JalleTro.Models
                 catch (Exception ex)
                 {
                     if (DebugLog.IsDebug)
-                        DebugLog.LogDebugMessage("Exception in getCartridgeListWithStatus : " + ex.Message, IXVEVO.SupportFramework.Common.Utilities.DebugLog.IndentType.None);
+                        DebugLog.LogDebugMessage("Exception in getCartridgeListWithStatus : " + ex.Message, IXVEVO.SSF.Common.DebugLog.IndentType.None);
                     return retvalue;
                 }
 
@@ -645,7 +646,7 @@ namespace JalleTro.Models
                 catch (Exception ex)
                 {
                     if (DebugLog.IsDebug)
-                        DebugLog.LogDebugMessage("Exception in GetDateValueFromRegistry getting " + regName + ": " + ex.Message, IXVEVO.SupportFramework.Common.Utilities.DebugLog.IndentType.None);
+                        DebugLog.LogDebugMessage("Exception in GetDateValueFromRegistry getting " + regName + ": " + ex.Message, IXVEVO.SSF.Common.DebugLog.IndentType.None);
                 }
             }
             return dtDate;

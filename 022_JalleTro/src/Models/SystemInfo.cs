@@ -3,6 +3,7 @@ using System.Management;
 using System.Text.RegularExpressions;
 using System.Web.UI;
 using IXVEVO.SupportFramework.Common.Utilities;
+using IXVEVO.SSF.Common;
 using Microsoft.Win32;
 
 namespace JalleTro.Models
@@ -77,7 +78,7 @@ namespace JalleTro.Models
             if (prevCountryCode != m_CountryCode || prevLanguageCode != m_LanguageCode)
             {
                 if (DebugLog.IsDebug)
-                    DebugLog.LogDebugMessage("UpdateLangCountry: CountryCode=" + m_CountryCode + "; LanguageCode=" + m_LanguageCode + " previousCountryCode=" + prevCountryCode + "; previousLanguageCode=" + prevLanguageCode, IXVEVO.SupportFramework.Common.Utilities.DebugLog.IndentType.None);
+                    DebugLog.LogDebugMessage("UpdateLangCountry: CountryCode=" + m_CountryCode + "; LanguageCode=" + m_LanguageCode + " previousCountryCode=" + prevCountryCode + "; previousLanguageCode=" + prevLanguageCode, IXVEVO.SSF.Common.DebugLog.IndentType.None);
             }
 
             m_OOBECountryCode = Utils.LangCountry.GetOOBECountryCode();

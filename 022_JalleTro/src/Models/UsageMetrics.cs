@@ -1,6 +1,7 @@
 #region Imports
 
 using IXVEVO.SupportFramework.Common.Utilities;
+using IXVEVO.SSF.Common;
 using Microsoft.Win32;
 using System;
 using System.Globalization;
@@ -66,7 +67,7 @@ namespace JalleTro.Models
             catch (Exception ex)
             {
                 if (DebugLog.IsDebug)
-                    DebugLog.LogDebugMessage("Exception in AddTracking: " + ex.Message, IXVEVO.SupportFramework.Common.Utilities.DebugLog.IndentType.None);
+                    DebugLog.LogDebugMessage("Exception in AddTracking: " + ex.Message, IXVEVO.SSF.Common.DebugLog.IndentType.None);
             }
         }  
 

@@ -1,4 +1,5 @@
 using IXVEVO.SupportFramework.Common.Utilities;
+using IXVEVO.SSF.Common;
 using System;
 using System.Diagnostics.CodeAnalysis;
 using System.Reflection;

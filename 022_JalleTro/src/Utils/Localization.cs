@@ -8,6 +8,7 @@ using System.Xml;
 using JalleTro.Models;
 using JalleTro.Resources.Controls;
 using IXVEVO.SupportFramework.Common.Utilities;
+using IXVEVO.SSF.Common;
 
 
 namespace JalleTro.Utils

@@ -1,8 +1,9 @@
 using IXVEVO.SupportFramework.Common.Utilities;
+using IXVEVO.SSF.Common;
 using JalleTro.Models;
 using JalleTro.Resources.UserControls;
 using JalleTro.Utils;
-using JalleTro.Utils.Common;
+using static JalleTro.Utils.Common;
 using JalleTro.ViewModel;
 using Microsoft.Win32;
 using System;

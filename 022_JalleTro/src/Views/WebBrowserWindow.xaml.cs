@@ -1,5 +1,6 @@
 using IXVEVO.SupportFramework.Common.Utilities;
-using JalleTro.Utils.Common;
+using IXVEVO.SSF.Common;
+using static JalleTro.Utils.Common;
 using System;
 using System.Windows;
 using System.Windows.Forms;

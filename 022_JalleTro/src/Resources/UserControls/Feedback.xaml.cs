@@ -1,4 +1,5 @@
 using IXVEVO.SupportFramework.Common.Utilities;
+using IXVEVO.SSF.Common;
 using JalleTro.Resources.Controls;
 using JalleTro.Utils;
 using JalleTro.ViewModel;
