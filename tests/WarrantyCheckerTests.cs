@@ -16,7 +16,10 @@ namespace SupportTests
         public void CheckOfAProductAndSerialStoresTheDatesThatTheServiceGives()
         {
             // The user's consent to send the numbers, and no earlier check of this serial number.
-            Registry.LocalMachine.CreateSubKey(Warranty).SetValue("Optin", "1");
+            using (RegistryKey warranty = Registry.LocalMachine.CreateSubKey(Warranty))
+            {
+                warranty.SetValue("Optin", "1");
+            }
             Registry.LocalMachine.DeleteSubKeyTree(Warranty + @"\TH026BG1JV", false);
             string request = null;
             // Stands in for the warranty service at the address of the checker's settings.
@@ -51,13 +54,32 @@ namespace SupportTests
             }
         }
 
-        [Fact]
-        public void SerialNumberOfTheWrongFormIsNotLookedUp()
+        [Theory]
+        [InlineData("0", "TH026BG1JW")]  // the user has not consented
+        [InlineData("1", "TH02#")]       // a serial number of the wrong form
+        public void NoLookUpWithoutConsentOrOfASerialNumberOfTheWrongForm(string optin, string serial)
         {
-            Registry.LocalMachine.CreateSubKey(Warranty).SetValue("Optin", "1");
-            string exe = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "BRIVAZA.exe");
-            Process.Start(new ProcessStartInfo("mono", "\"" + exe + "\" /s M2U75A:TH02#") { UseShellExecute = false }).WaitForExit(60000);
-            Assert.Null(Registry.LocalMachine.OpenSubKey(Warranty + @"\TH02#"));
+            using (RegistryKey warranty = Registry.LocalMachine.CreateSubKey(Warranty))
+            {
+                warranty.SetValue("Optin", optin);
+            }
+            Registry.LocalMachine.DeleteSubKeyTree(Warranty + @"\" + serial, false);
+            bool asked = false;
+            var service = new HttpListener();
+            service.Prefixes.Add("http://localhost:8094/");
+            service.Start();
+            service.BeginGetContext(ar => { try { service.EndGetContext(ar).Response.Close(); asked = true; } catch (Exception) { } }, null);
+            try
+            {
+                string exe = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "BRIVAZA.exe");
+                Process.Start(new ProcessStartInfo("mono", "\"" + exe + "\" /s M2U75A:" + serial) { UseShellExecute = false }).WaitForExit(60000);
+            }
+            finally
+            {
+                service.Close();
+            }
+            Assert.False(asked);
+            Assert.Null(Registry.LocalMachine.OpenSubKey(Warranty + @"\" + serial));
         }
     }
 }
