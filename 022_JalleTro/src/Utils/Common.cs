@@ -54,14 +54,7 @@ namespace JalleTro.Utils
         public static bool IsTerminated
         {
             get { return PrinterLowInkRegKey != null && Convert.ToBoolean(PrinterLowInkRegKey.GetValue("Terminated", "False")); }
-            set
-            {
-                if (PrinterLowInkRegKey != null)
-                {
-                    PrinterLowInkRegKey.SetValue("Terminated", value.ToString());
-                    PrinterLowInkRegKey.SetValue("TerminationReason", TerminationReason ?? string.Empty);
-                }
-            }
+            set { PrinterLowInkRegKey?.SetValue("Terminated", value.ToString()); }
         }
 
         /// <summary>The framework's NotifyPopup setting; popups are shown unless it is "0".</summary>
