@@ -119,7 +119,7 @@ namespace SupportTests
         }
 
         [Fact]
-        public void PitScanReportsTheLookedUpSoftwareAsNotInstalled()
+        public void PitScansReportTheLookedUpSoftwareAsNotInstalled()
         {
             Environment.SetEnvironmentVariable("ProgramFiles(x86)", Path.GetTempPath());
             Environment.SetEnvironmentVariable("ProgramFiles", Path.GetTempPath());
@@ -128,26 +128,36 @@ namespace SupportTests
             var lookup = new HttpListener();
             lookup.Prefixes.Add("http://localhost:8093/");
             lookup.Start();
-            lookup.BeginGetContext(ar =>
+            AsyncCallback answer = null;
+            answer = ar =>
             {
-                var context = lookup.EndGetContext(ar);
-                Assert.Equal("CZ993A", context.Request.QueryString["ProductNumber"]);
-                byte[] body = Encoding.UTF8.GetBytes("[{\"ProductNumber\":\"CZ993A\",\"UpgradeCode\":\"{1}\",\"Version\":\"2.0\"}]");
+                HttpListenerContext context;
+                try { context = lookup.EndGetContext(ar); } catch (Exception) { return; }
+                lookup.BeginGetContext(answer, null);
+                string product = context.Request.QueryString["ProductNumber"];
+                byte[] body = Encoding.UTF8.GetBytes("[{\"ProductNumber\":\"" + product + "\",\"UpgradeCode\":\"{1}\",\"Version\":\"2.0\"}]");
+                context.Response.ContentLength64 = body.Length;
                 context.Response.OutputStream.Write(body, 0, body.Length);
                 context.Response.Close();
-            }, null);
+            };
+            lookup.BeginGetContext(answer, null);
             try
             {
-                int status;
-                Get("/pit/run?ProductNumber=CZ993A&OS=win10", out status);
-                Assert.Equal(200, status);
-                string body = "";
-                for (int i = 0; i < 50 && !body.Contains("\"Progress\":100"); i++)
+                // More scans than the two connections that the runtime keeps to one host.
+                foreach (string product in new[] { "CZ993A", "CZ994A", "CZ995A" })
                 {
-                    Thread.Sleep(100);
-                    body = Get("/pit/results?ProductNumber=CZ993A&OS=win10", out status);
+                    int status;
+                    Get("/pit/run?ProductNumber=" + product + "&OS=win10", out status);
+                    Assert.Equal(200, status);
+                    string body = "";
+                    for (int i = 0; i < 50 && !body.Contains("\"Progress\":100"); i++)
+                    {
+                        Thread.Sleep(100);
+                        body = Get("/pit/results?ProductNumber=" + product + "&OS=win10", out status);
+                    }
+                    Assert.Contains("\"ProductNumber\":\"" + product + "\"", body);
+                    Assert.Contains("\"Status\":\"not installed\"", body);
                 }
-                Assert.Contains("\"Status\":\"not installed\"", body);
             }
             finally
             {

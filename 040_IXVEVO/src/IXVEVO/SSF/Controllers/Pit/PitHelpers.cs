@@ -152,16 +152,21 @@ namespace IXVEVO.SSF.Controllers.Pit
                                                                 swlsArgs.PID, swlsArgs.OS);
 
             var webRequest = (HttpWebRequest)WebRequest.Create(String.Format("{0}/solutions/software{1}", _basePidsUri, queryString));
-            // The response and stream are never disposed; non-success HTTP status codes throw from
-            // GetResponse.
-            var responseStream = webRequest.GetResponse().GetResponseStream();
-            if (responseStream == null)
+            // The response and its reader are disposed, so the connection goes back to the pool;
+            // non-success HTTP status codes throw from GetResponse.
+            string outputText;
+            using (var response = webRequest.GetResponse())
             {
-                return null;
+                var responseStream = response.GetResponseStream();
+                if (responseStream == null)
+                {
+                    return null;
+                }
+
+
+                using (var reader = new StreamReader(responseStream))
+                    outputText = reader.ReadToEnd();
             }
-
-
-            var outputText = new StreamReader(responseStream).ReadToEnd();
 
             JavaScriptSerializer serializer = new JavaScriptSerializer();
             // Property names in the JSON must match SwlsObject; unknown fields are ignored and
