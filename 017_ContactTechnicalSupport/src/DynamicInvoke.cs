@@ -152,7 +152,7 @@ namespace IXVEVO.SupportFramework.Common.Utilities
             if (debugLogFlag == 0)
             {
                 // first time. read from registry.
-                object debugSwitch = Microsoft.Win32.Registry.GetValue("HKEY_LOCAL_MACHINE\\Software\\" + ((File.Exists(Path.GetPathRoot(Environment.SystemDirectory) + "windows\\syswow64\\regsvr32.exe")) ? "Wow6432Node\\" : "") + "MellaDor\\DORDALIOTest\\DynamicInvoke", "debug", "false");
+                object debugSwitch = Microsoft.Win32.Registry.GetValue("HKEY_LOCAL_MACHINE\\Software\\" + ((File.Exists(Path.GetPathRoot(Environment.SystemDirectory + Path.DirectorySeparatorChar) + "windows\\syswow64\\regsvr32.exe")) ? "Wow6432Node\\" : "") + "MellaDor\\DORDALIOTest\\DynamicInvoke", "debug", "false");
                 debugLogFlag = Convert.ToBoolean(debugSwitch) ? 1 : -1;
             }
 

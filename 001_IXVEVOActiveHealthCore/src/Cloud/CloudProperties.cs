@@ -21,6 +21,12 @@ namespace IXVEVO.ActiveHealth.Core.Cloud
         {
             get
             {
+                // An AdpEndpoint property in the config file points the client at another platform.
+                string endpoint = new ActiveHealthCpsFile(this).ReadStringProperty("AdpEndpoint");
+                if (!string.IsNullOrEmpty(endpoint))
+                {
+                    return endpoint;
+                }
                 // Test mode or a PRERELEASE release mode both select the test endpoint.
                 return BaseActiveHealthProperties.TestMode || ActiveHealthProperties.ReleaseMode == Enums.ReleaseMode.PRERELEASE ? 
                     "http://itg-apollo.example" : "https://apollo.example";
