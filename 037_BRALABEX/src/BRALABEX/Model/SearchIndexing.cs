@@ -8,9 +8,9 @@
  * worker is idle. All state is static, so overlapping runs would write the same fields.
  */
 using BRALABEX.Utils;
-using BRALABEX.Utils.CommonUtils;
-using BRALABEX.Utils.DataReporting;
-using BRALABEX.Utils.HPPTUXMLLogging;
+using static BRALABEX.Utils.CommonUtils;
+using static BRALABEX.Utils.DataReporting;
+using static BRALABEX.Utils.HPPTUXMLLogging;
 using BRALABEX.ViewModel;
 using System;
 using System.ComponentModel;
@@ -144,9 +144,9 @@ namespace BRALABEX.Model
 			}
 			catch (Exception error)
 			{
-				if (IXVEVO.SupportFramework.Common.Utilities.DebugLog.IsDebug)
+				if (IXVEVO.SSF.Common.DebugLog.IsDebug)
 				{
-					IXVEVO.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("exception executing DisableSearchIndexing Start(): " + Environment.NewLine + error.ToString(), IXVEVO.SupportFramework.Common.Utilities.DebugLog.IndentType.None);
+					IXVEVO.SSF.Common.DebugLog.LogDebugMessage("exception executing DisableSearchIndexing Start(): " + Environment.NewLine + error.ToString(), IXVEVO.SSF.Common.DebugLog.IndentType.None);
 				}
 				LogWrite.AddEntry("FATAL ERROR-" + error.GetType().ToString() + "-Class: BRALABEX.Model.SearchIndexing:" + error.Message.ToString());
 				LogWrite.AddEntry(">>>>>>>>>>>>>>>>Disable Search Indexing END<<<<<<<<<<<<<<<<<<<<<");
@@ -214,9 +214,9 @@ namespace BRALABEX.Model
 				}
 				else
 				{
-					if (IXVEVO.SupportFramework.Common.Utilities.DebugLog.IsDebug)
+					if (IXVEVO.SSF.Common.DebugLog.IsDebug)
 					{
-						IXVEVO.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("exception executing Disable Search Indexing Worker_DoWork(): " + Environment.NewLine + error.ToString(), IXVEVO.SupportFramework.Common.Utilities.DebugLog.IndentType.None);
+						IXVEVO.SSF.Common.DebugLog.LogDebugMessage("exception executing Disable Search Indexing Worker_DoWork(): " + Environment.NewLine + error.ToString(), IXVEVO.SSF.Common.DebugLog.IndentType.None);
 					}
 					LogWrite.AddEntry("FATAL ERROR-" + error.GetType().ToString() + "-Class: BRALABEX.Model.SearchIndexing:" + error.Message.ToString());
 					LogWrite.AddEntry(">>>>>>>>>>>>>>>>System File checker END<<<<<<<<<<<<<<<<<<<<<");

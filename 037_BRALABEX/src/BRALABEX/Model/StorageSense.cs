@@ -16,9 +16,9 @@ using System.Management;
 using System.Security.Principal;
 using BRALABEX.ViewModel;
 using System.Security.AccessControl;
-using BRALABEX.Utils.HPPTUXMLLogging;
-using BRALABEX.Utils.CommonUtils;
-using BRALABEX.Utils.DataReporting;
+using static BRALABEX.Utils.HPPTUXMLLogging;
+using static BRALABEX.Utils.CommonUtils;
+using static BRALABEX.Utils.DataReporting;
 
 namespace BRALABEX.Model
 {
@@ -124,9 +124,9 @@ namespace BRALABEX.Model
             }
             catch (Exception error)
             {
-                if (IXVEVO.SupportFramework.Common.Utilities.DebugLog.IsDebug)
+                if (IXVEVO.SSF.Common.DebugLog.IsDebug)
                 {
-                    IXVEVO.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("exception executing EnableStorageSense Start(): " + Environment.NewLine + error.ToString(), IXVEVO.SupportFramework.Common.Utilities.DebugLog.IndentType.None);
+                    IXVEVO.SSF.Common.DebugLog.LogDebugMessage("exception executing EnableStorageSense Start(): " + Environment.NewLine + error.ToString(), IXVEVO.SSF.Common.DebugLog.IndentType.None);
                 }
                 LogWrite.AddEntry("FATAL ERROR-" + error.GetType().ToString() + "-Class: BRALABEX.Model.StorageSense:" + error.Message.ToString());
                 LogWrite.AddEntry(">>>>>>>>>>>>>>>>Enable Storage Sense END<<<<<<<<<<<<<<<<<<<<<");
@@ -163,9 +163,9 @@ namespace BRALABEX.Model
             }
             catch (Exception error)
             {
-                if (IXVEVO.SupportFramework.Common.Utilities.DebugLog.IsDebug)
+                if (IXVEVO.SSF.Common.DebugLog.IsDebug)
                 {
-                    IXVEVO.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("exception executing EnableStorageSense Worker_DoWork(): " + Environment.NewLine + error.ToString(), IXVEVO.SupportFramework.Common.Utilities.DebugLog.IndentType.None);
+                    IXVEVO.SSF.Common.DebugLog.LogDebugMessage("exception executing EnableStorageSense Worker_DoWork(): " + Environment.NewLine + error.ToString(), IXVEVO.SSF.Common.DebugLog.IndentType.None);
                 }
                 LogWrite.AddEntry("FATAL ERROR-" + error.GetType().ToString() + "-Class: BRALABEX.Model.StorageSense:" + error.Message.ToString());
                 LogWrite.AddEntry(">>>>>>>>>>>>>>>>System File checker END<<<<<<<<<<<<<<<<<<<<<");

@@ -9,6 +9,7 @@
  */
 using HP.OCF.StateData;
 using IXVEVO.SupportFramework.Common.Utilities;
+using IXVEVO.SSF.Common;
 using BRALABEX.Utils;
 using BRALABEX.ViewModel;
 using System;
@@ -72,7 +73,7 @@ namespace BRALABEX.Model
         /// </summary>
 
         /// <Return param = "result"></Return>
-        public static async Task<int> Start(MainWindowVM obj, int percentageAssigned, StateDataHandler sdHandler)
+        public static async Task<int> Start(MainWindowVM obj, int percentageAssigned, Utils.StateDataHandler sdHandler)
         {
             try
             {

@@ -10,9 +10,11 @@
  * running browser processes.
  */
 using IXVEVO.SupportFramework.Common.Utilities;
+using IXVEVO.SSF.Common;
 using BRALABEX.Utils;
 using BRALABEX.ViewModel;
 using HP.OCF.StateData;
+using Hp.Bridge.Client.SDKs.PerfTuneupNativeSDK;
 using Microsoft.Win32;
 using System;
 using System.ComponentModel;
@@ -66,7 +68,7 @@ namespace BRALABEX.Model
         /// null, in which case every state-data post is skipped. Returns the value the worker
         /// reported (1 or -1), or -1 if anything in this method throws.
         /// </summary>
-        public static async Task<int> ExecuteWebBrowsersCleanUp(MainWindowVM obj, int percentageAssigned, StateDataHandler sdHandler)
+        public static async Task<int> ExecuteWebBrowsersCleanUp(MainWindowVM obj, int percentageAssigned, Utils.StateDataHandler sdHandler)
         {
             try
             {

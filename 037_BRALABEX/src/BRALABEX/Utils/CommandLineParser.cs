@@ -1,7 +1,7 @@
 using IXVEVO.SupportFramework.Common.Utilities;
 using System;
 using System.Reflection;
-using static IXVEVO.SupportFramework.Common.Utilities.DebugLog;
+using static IXVEVO.SSF.Common.DebugLog;
 
 namespace BRALABEX.Utils
 {

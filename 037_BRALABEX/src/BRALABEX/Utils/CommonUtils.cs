@@ -1,4 +1,5 @@
 using IXVEVO.SupportFramework.Common.Utilities;
+using IXVEVO.SSF.Common;
 using IXVEVO.SupportFramework.Localization;
 using BRALABEX.Utils;
 using BRALABEX.View;

@@ -1,4 +1,5 @@
 using IXVEVO.SupportFramework.Common.Utilities;
+using IXVEVO.SSF.Common;
 using Microsoft.Win32;
 using System;
 using System.Reflection;

@@ -151,9 +151,9 @@ namespace BRALABEX.Utils
             }
             catch (Exception ex)
             {
-                if (IXVEVO.SupportFramework.Common.Utilities.DebugLog.IsDebug)
+                if (IXVEVO.SSF.Common.DebugLog.IsDebug)
                 {
-                    IXVEVO.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("Exception in AddTracking: " + ex.Message, IXVEVO.SupportFramework.Common.Utilities.DebugLog.IndentType.None);
+                    IXVEVO.SSF.Common.DebugLog.LogDebugMessage("Exception in AddTracking: " + ex.Message, IXVEVO.SSF.Common.DebugLog.IndentType.None);
                 }
             }
         }
@@ -288,18 +288,18 @@ namespace BRALABEX.Utils
 
             if (!WinTrust.VerifyHPSignature(pluginPath))
             {
-                if (IXVEVO.SupportFramework.Common.Utilities.DebugLog.IsDebug)
+                if (IXVEVO.SSF.Common.DebugLog.IsDebug)
                 {
-                    IXVEVO.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("SendData: HPSFReport.exe is not signed", IXVEVO.SupportFramework.Common.Utilities.DebugLog.IndentType.None);
+                    IXVEVO.SSF.Common.DebugLog.LogDebugMessage("SendData: HPSFReport.exe is not signed", IXVEVO.SSF.Common.DebugLog.IndentType.None);
                 }
                 return "error";
             }
 
             if (!CIPOptin)
             {
-                if (IXVEVO.SupportFramework.Common.Utilities.DebugLog.IsDebug)
+                if (IXVEVO.SSF.Common.DebugLog.IsDebug)
                 {
-                    IXVEVO.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("SendData: CIP is not set", IXVEVO.SupportFramework.Common.Utilities.DebugLog.IndentType.None);
+                    IXVEVO.SSF.Common.DebugLog.LogDebugMessage("SendData: CIP is not set", IXVEVO.SSF.Common.DebugLog.IndentType.None);
                 }
                 return "error";
             }
@@ -314,9 +314,9 @@ namespace BRALABEX.Utils
 
                 if (!HasData)
                 {
-                    if (IXVEVO.SupportFramework.Common.Utilities.DebugLog.IsDebug)
+                    if (IXVEVO.SSF.Common.DebugLog.IsDebug)
                     {
-                        IXVEVO.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("Metrics:SendData - No Report data collected, not sending metrics for this session", IXVEVO.SupportFramework.Common.Utilities.DebugLog.IndentType.None);
+                        IXVEVO.SSF.Common.DebugLog.LogDebugMessage("Metrics:SendData - No Report data collected, not sending metrics for this session", IXVEVO.SSF.Common.DebugLog.IndentType.None);
                     }
                     return "error";
                 }
@@ -400,9 +400,9 @@ namespace BRALABEX.Utils
             }
             catch (Exception ex)
             {
-                if (IXVEVO.SupportFramework.Common.Utilities.DebugLog.IsDebug)
+                if (IXVEVO.SSF.Common.DebugLog.IsDebug)
                 {
-                    IXVEVO.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("SendData exception: " + ex.Message, IXVEVO.SupportFramework.Common.Utilities.DebugLog.IndentType.None);
+                    IXVEVO.SSF.Common.DebugLog.LogDebugMessage("SendData exception: " + ex.Message, IXVEVO.SSF.Common.DebugLog.IndentType.None);
                 }
                 return "0";
             }

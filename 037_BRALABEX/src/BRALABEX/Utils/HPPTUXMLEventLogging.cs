@@ -74,9 +74,9 @@ namespace BRALABEX.Utils
             }
             catch (Exception ex)
             {
-                if (IXVEVO.SupportFramework.Common.Utilities.DebugLog.IsDebug)
+                if (IXVEVO.SSF.Common.DebugLog.IsDebug)
                 {
-                    IXVEVO.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("exception in DetectLogging(): " + Environment.NewLine + ex.ToString(), IXVEVO.SupportFramework.Common.Utilities.DebugLog.IndentType.None);
+                    IXVEVO.SSF.Common.DebugLog.LogDebugMessage("exception in DetectLogging(): " + Environment.NewLine + ex.ToString(), IXVEVO.SSF.Common.DebugLog.IndentType.None);
                 }
             }
         }
@@ -120,9 +120,9 @@ namespace BRALABEX.Utils
             }
             catch (Exception ex)
             {
-                if (IXVEVO.SupportFramework.Common.Utilities.DebugLog.IsDebug)
+                if (IXVEVO.SSF.Common.DebugLog.IsDebug)
                 {
-                    IXVEVO.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("exception in CreateXMLLog: " + Environment.NewLine + ex.ToString(), IXVEVO.SupportFramework.Common.Utilities.DebugLog.IndentType.None);
+                    IXVEVO.SSF.Common.DebugLog.LogDebugMessage("exception in CreateXMLLog: " + Environment.NewLine + ex.ToString(), IXVEVO.SSF.Common.DebugLog.IndentType.None);
                 }
             }
         }
@@ -206,9 +206,9 @@ namespace BRALABEX.Utils
             }
             catch (Exception ex)
             {
-                if (IXVEVO.SupportFramework.Common.Utilities.DebugLog.IsDebug)
+                if (IXVEVO.SSF.Common.DebugLog.IsDebug)
                 {
-                    IXVEVO.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("exception in CreateXMLLogDirectory(): " + Environment.NewLine + ex.ToString(), IXVEVO.SupportFramework.Common.Utilities.DebugLog.IndentType.None);
+                    IXVEVO.SSF.Common.DebugLog.LogDebugMessage("exception in CreateXMLLogDirectory(): " + Environment.NewLine + ex.ToString(), IXVEVO.SSF.Common.DebugLog.IndentType.None);
                 }
             }
 
@@ -241,9 +241,9 @@ namespace BRALABEX.Utils
             }
             catch (Exception ex)
             {
-                if (IXVEVO.SupportFramework.Common.Utilities.DebugLog.IsDebug)
+                if (IXVEVO.SSF.Common.DebugLog.IsDebug)
                 {
-                    IXVEVO.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("exception in DeleteXMLLogDirectory(): " + Environment.NewLine + ex.ToString(), IXVEVO.SupportFramework.Common.Utilities.DebugLog.IndentType.None);
+                    IXVEVO.SSF.Common.DebugLog.LogDebugMessage("exception in DeleteXMLLogDirectory(): " + Environment.NewLine + ex.ToString(), IXVEVO.SSF.Common.DebugLog.IndentType.None);
                 }
             }
 
@@ -305,9 +305,9 @@ namespace BRALABEX.Utils
             }
             catch (Exception ex)
             {
-                if (IXVEVO.SupportFramework.Common.Utilities.DebugLog.IsDebug)
+                if (IXVEVO.SSF.Common.DebugLog.IsDebug)
                 {
-                    IXVEVO.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("exception in Set64BitPath(): " + Environment.NewLine + ex.ToString(), IXVEVO.SupportFramework.Common.Utilities.DebugLog.IndentType.None);
+                    IXVEVO.SSF.Common.DebugLog.LogDebugMessage("exception in Set64BitPath(): " + Environment.NewLine + ex.ToString(), IXVEVO.SSF.Common.DebugLog.IndentType.None);
                 }
                 return "";
             }

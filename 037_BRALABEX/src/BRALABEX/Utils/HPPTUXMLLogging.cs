@@ -142,9 +142,9 @@ namespace BRALABEX.Utils
             }
             catch (Exception ex)
             {
-                if (IXVEVO.SupportFramework.Common.Utilities.DebugLog.IsDebug)
+                if (IXVEVO.SSF.Common.DebugLog.IsDebug)
                 {
-                    IXVEVO.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("exception in DetectLogging(): " + Environment.NewLine + ex.ToString(), IXVEVO.SupportFramework.Common.Utilities.DebugLog.IndentType.None);
+                    IXVEVO.SSF.Common.DebugLog.LogDebugMessage("exception in DetectLogging(): " + Environment.NewLine + ex.ToString(), IXVEVO.SSF.Common.DebugLog.IndentType.None);
                 }
             }
         }
@@ -190,9 +190,9 @@ namespace BRALABEX.Utils
             }
             catch (Exception ex)
             {
-                if (IXVEVO.SupportFramework.Common.Utilities.DebugLog.IsDebug)
+                if (IXVEVO.SSF.Common.DebugLog.IsDebug)
                 {
-                    IXVEVO.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("exception in CreateXMLLog: " + Environment.NewLine + ex.ToString(), IXVEVO.SupportFramework.Common.Utilities.DebugLog.IndentType.None);
+                    IXVEVO.SSF.Common.DebugLog.LogDebugMessage("exception in CreateXMLLog: " + Environment.NewLine + ex.ToString(), IXVEVO.SSF.Common.DebugLog.IndentType.None);
                 }
             }
         }
@@ -305,9 +305,9 @@ namespace BRALABEX.Utils
             }
             catch (Exception ex)
             {
-                if (IXVEVO.SupportFramework.Common.Utilities.DebugLog.IsDebug)
+                if (IXVEVO.SSF.Common.DebugLog.IsDebug)
                 {
-                    IXVEVO.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("exception in CreateXMLLogDirectory(): " + Environment.NewLine + ex.ToString(), IXVEVO.SupportFramework.Common.Utilities.DebugLog.IndentType.None);
+                    IXVEVO.SSF.Common.DebugLog.LogDebugMessage("exception in CreateXMLLogDirectory(): " + Environment.NewLine + ex.ToString(), IXVEVO.SSF.Common.DebugLog.IndentType.None);
                 }
             }
 
@@ -339,9 +339,9 @@ namespace BRALABEX.Utils
             }
             catch (Exception ex)
             {
-                if (IXVEVO.SupportFramework.Common.Utilities.DebugLog.IsDebug)
+                if (IXVEVO.SSF.Common.DebugLog.IsDebug)
                 {
-                    IXVEVO.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("exception in DeleteXMLLogDirectory(): " + Environment.NewLine + ex.ToString(), IXVEVO.SupportFramework.Common.Utilities.DebugLog.IndentType.None);
+                    IXVEVO.SSF.Common.DebugLog.LogDebugMessage("exception in DeleteXMLLogDirectory(): " + Environment.NewLine + ex.ToString(), IXVEVO.SSF.Common.DebugLog.IndentType.None);
                 }
             }
 
@@ -398,9 +398,9 @@ namespace BRALABEX.Utils
             }
             catch (Exception ex)
             {
-                if (IXVEVO.SupportFramework.Common.Utilities.DebugLog.IsDebug)
+                if (IXVEVO.SSF.Common.DebugLog.IsDebug)
                 {
-                    IXVEVO.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("exception in Set64BitPath(): " + Environment.NewLine + ex.ToString(), IXVEVO.SupportFramework.Common.Utilities.DebugLog.IndentType.None);
+                    IXVEVO.SSF.Common.DebugLog.LogDebugMessage("exception in Set64BitPath(): " + Environment.NewLine + ex.ToString(), IXVEVO.SSF.Common.DebugLog.IndentType.None);
                 }
                 return "";
             }

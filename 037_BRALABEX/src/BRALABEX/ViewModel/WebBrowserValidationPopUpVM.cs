@@ -1,7 +1,8 @@
 using IXVEVO.SupportFramework.UI.ViewModel;
+using RalraVex.ViewModels;
 using BRALABEX.Model;
 using System;
-using static IXVEVO.SupportFramework.Common.Utilities.DebugLog;
+using static IXVEVO.SSF.Common.DebugLog;
 using IXVEVO.SupportFramework.UI.Navigation;
 namespace BRALABEX.ViewModel
 {

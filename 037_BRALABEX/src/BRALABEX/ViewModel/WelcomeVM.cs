@@ -1,12 +1,12 @@
 using IXVEVO.SupportFramework.UI.Navigation;
-using IXVEVO.SupportFramework.UI.View;
 using IXVEVO.SupportFramework.UI.ViewModel;
+using RalraVex.ViewModels;
 using BRALABEX.Utils;
 using Microsoft.Win32;
 using System;
 using System.Threading.Tasks;
 using System.Windows.Input;
-using static IXVEVO.SupportFramework.Common.Utilities.DebugLog;
+using static IXVEVO.SSF.Common.DebugLog;
 
 namespace BRALABEX.ViewModel
 {
