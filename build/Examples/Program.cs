@@ -1,10 +1,11 @@
 using System;
 using System.IO;
+using System.Linq;
 using IXVEVO.ActiveHealth.Commons.Objects;
 using IXVEVO.ActiveHealth.Commons.Properties;
-using IXVEVO.ActiveHealth.Core.Agents;
 using IXVEVO.ActiveHealth.Core.Cloud;
 using IXVEVO.ActiveHealth.Core.Json;
+using IXVEVO.Talsatro.TransferInterface;
 using IXVEVO.Talsatro.TransferInterface.AuthorizationControl;
 
 namespace LibraryExamples
@@ -76,8 +77,7 @@ namespace LibraryExamples
 
         private static int Backlog()
         {
-            string folder = Path.Combine(new BaseCloudProperties().CloudClientBaseFolder, "Retry Later");
-            Console.WriteLine("backlog: " + (Directory.Exists(folder) ? Directory.GetFiles(folder).Length : 0) + " file(s) in " + folder);
+            Console.WriteLine("backlog: " + new FolderManager(new BaseCloudProperties(), typeof(Program)).BacklogFiles.Count() + " file(s)");
             return 0;
         }
 
