@@ -39,21 +39,13 @@ namespace SupportTests
             // Stands in for the data platform: refuses while accept is false, else keeps each post.
             bool accept = false;
             string received = "";
-            var platform = new HttpListener();
-            platform.Prefixes.Add("http://localhost:18095/");
-            platform.Start();
-            AsyncCallback answer = null;
-            answer = ar =>
+            var platform = StandInServer.Serve("http://localhost:18095/", context =>
             {
-                HttpListenerContext context;
-                try { context = platform.EndGetContext(ar); } catch (Exception) { return; }
-                platform.BeginGetContext(answer, null);
                 if (accept)
                     received += context.Request.Url.AbsolutePath + " " + new StreamReader(context.Request.InputStream).ReadToEnd() + "\n";
                 context.Response.StatusCode = accept ? 200 : 503;
                 context.Response.Close();
-            };
-            platform.BeginGetContext(answer, null);
+            });
             try
             {
                 string output = Run("upload " + refused);

@@ -125,22 +125,14 @@ namespace SupportTests
             Environment.SetEnvironmentVariable("ProgramFiles", Path.GetTempPath());
             Environment.SetEnvironmentVariable("ProgramData", Path.GetTempPath());
             // Stands in for the lookup service at the address of the web service's settings.
-            var lookup = new HttpListener();
-            lookup.Prefixes.Add("http://localhost:8093/");
-            lookup.Start();
-            AsyncCallback answer = null;
-            answer = ar =>
+            var lookup = StandInServer.Serve("http://localhost:8093/", context =>
             {
-                HttpListenerContext context;
-                try { context = lookup.EndGetContext(ar); } catch (Exception) { return; }
-                lookup.BeginGetContext(answer, null);
                 string product = context.Request.QueryString["ProductNumber"];
                 byte[] body = Encoding.UTF8.GetBytes("[{\"ProductNumber\":\"" + product + "\",\"UpgradeCode\":\"{1}\",\"Version\":\"2.0\"}]");
                 context.Response.ContentLength64 = body.Length;
                 context.Response.OutputStream.Write(body, 0, body.Length);
                 context.Response.Close();
-            };
-            lookup.BeginGetContext(answer, null);
+            });
             try
             {
                 // More scans than the two connections that the runtime keeps to one host.
