@@ -12,7 +12,8 @@ using System.Xml;
 using Microsoft.Win32;
 using Microsoft.VisualBasic;
 
-using IXVEVO.SupportFramework.Common.Utilities;
+using IXVEVO.SSF.Common;
+using SystemInfo = JalleTro.Models.SystemInfo;
 
 using HPWC = SydaRo;
 using HPWU = SydaRo.Utils;
@@ -61,7 +62,7 @@ namespace SydaRo.Models
         public warrantyInfo.SecondCPStatus CurrentSecondCPtatus;
         public warrantyInfo.OOWWStatus CurrentOOWStatus;
         public string EntitlementXmlFile = string.Empty;
-        public HPWC.GenericProductBase AssociatedProduct;
+        public GenericProductBase AssociatedProduct;
         public bool IsValidEntitlement = false;
 
         /// <summary>
@@ -161,7 +162,7 @@ namespace SydaRo.Models
         /// </summary>
         public static bool IsProductLineEligible(string plCode, int HardwareFamilyCode = 0)
         {
-            string m_Region = SydaRo.Utils.LangCountry.GetRegion(SystemInfo.CountryCode);
+            string m_Region = JalleTro.Utils.LangCountry.GetRegion(SystemInfo.CountryCode);
 
             // Consumer and Commercial Printer
 
@@ -240,7 +241,7 @@ namespace SydaRo.Models
         {
             if (countryCode == string.Empty)
                 countryCode = SystemInfo.CountryCode;
-            string m_Region = SydaRo.Utils.LangCountry.GetRegion(countryCode);
+            string m_Region = JalleTro.Utils.LangCountry.GetRegion(countryCode);
             if (m_Region == "NA" || m_Region == "EMEA" || IsAPJCountry(m_Region, countryCode) || m_Region == "LA")
                 return true;
             else
@@ -431,7 +432,7 @@ namespace SydaRo.Models
                 region = SystemInfo.Region;
             if (countryCode == "")
                 countryCode = SystemInfo.CountryCode;
-            return (Utils.LangCountry.GetRegion(countryCode) == "APJ");
+            return (JalleTro.Utils.LangCountry.GetRegion(countryCode) == "APJ");
         }
 
         public bool IsAPJCountryForPostWarranty()
@@ -547,8 +548,8 @@ namespace SydaRo.Models
             // Registry paths are set up lazily on first use.
             if (SydaRo.Utils.Common.WarrantyCheckerRegKeyPath == null)
                 SydaRo.Utils.Common.SetRegKeyPaths(false, "");
-            if (IXVEVO.SupportFramework.Common.Utilities.DebugLog.IsDebug)
-                IXVEVO.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("Entered warrantyInfo.Initialize", IXVEVO.SupportFramework.Common.Utilities.DebugLog.IndentType.Indent);
+            if (IXVEVO.SSF.Common.DebugLog.IsDebug)
+                IXVEVO.SSF.Common.DebugLog.LogDebugMessage("Entered warrantyInfo.Initialize", IXVEVO.SSF.Common.DebugLog.IndentType.Indent);
 
             if (!isForParsing)
             {
@@ -559,8 +560,8 @@ namespace SydaRo.Models
                 InitialCampaignCode = CampaignCode;
             }
 
-            if (IXVEVO.SupportFramework.Common.Utilities.DebugLog.IsDebug)
-                IXVEVO.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("Exiting warrantyInfo.Initialize", IXVEVO.SupportFramework.Common.Utilities.DebugLog.IndentType.Outdent);
+            if (IXVEVO.SSF.Common.DebugLog.IsDebug)
+                IXVEVO.SSF.Common.DebugLog.LogDebugMessage("Exiting warrantyInfo.Initialize", IXVEVO.SSF.Common.DebugLog.IndentType.Outdent);
         }
         /// <summary>
         /// A non-empty pLine selects parsing mode: dates and stages are not computed.
@@ -610,21 +611,21 @@ namespace SydaRo.Models
         /// </summary>
         public void SetWarrantyDates()
         {
-            if (IXVEVO.SupportFramework.Common.Utilities.DebugLog.IsDebug)
-                IXVEVO.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("SetWarrantyDates, parsing entitlement if available", IXVEVO.SupportFramework.Common.Utilities.DebugLog.IndentType.None);
+            if (IXVEVO.SSF.Common.DebugLog.IsDebug)
+                IXVEVO.SSF.Common.DebugLog.LogDebugMessage("SetWarrantyDates, parsing entitlement if available", IXVEVO.SSF.Common.DebugLog.IndentType.None);
             if (parseEntitlement())
             {
-                if (IXVEVO.SupportFramework.Common.Utilities.DebugLog.IsDebug)
-                    IXVEVO.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("ES xml was parsed in warrantyInfo new object", IXVEVO.SupportFramework.Common.Utilities.DebugLog.IndentType.None);
+                if (IXVEVO.SSF.Common.DebugLog.IsDebug)
+                    IXVEVO.SSF.Common.DebugLog.LogDebugMessage("ES xml was parsed in warrantyInfo new object", IXVEVO.SSF.Common.DebugLog.IndentType.None);
             }
             else
             {
-                if (IXVEVO.SupportFramework.Common.Utilities.DebugLog.IsDebug)
-                    IXVEVO.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("Entitlement is not available, looking for SimulatedBOD" + "=" + AssociatedProduct.SimulatedBOD, IXVEVO.SupportFramework.Common.Utilities.DebugLog.IndentType.None);
+                if (IXVEVO.SSF.Common.DebugLog.IsDebug)
+                    IXVEVO.SSF.Common.DebugLog.LogDebugMessage("Entitlement is not available, looking for SimulatedBOD" + "=" + AssociatedProduct.SimulatedBOD, IXVEVO.SSF.Common.DebugLog.IndentType.None);
                 if (AssociatedProduct.SimulatedBOD != string.Empty)
                 {
-                    if (IXVEVO.SupportFramework.Common.Utilities.DebugLog.IsDebug)
-                        IXVEVO.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("Using SimulatedBOD of " + AssociatedProduct.SimulatedBOD + " as WSD", IXVEVO.SupportFramework.Common.Utilities.DebugLog.IndentType.None);
+                    if (IXVEVO.SSF.Common.DebugLog.IsDebug)
+                        IXVEVO.SSF.Common.DebugLog.LogDebugMessage("Using SimulatedBOD of " + AssociatedProduct.SimulatedBOD + " as WSD", IXVEVO.SSF.Common.DebugLog.IndentType.None);
 
                     // DateTime.Parse uses the current culture, so SimulatedBOD must be written in
                     // a form that culture accepts.
@@ -635,8 +636,8 @@ namespace SydaRo.Models
                 else
                 {
                     WarrantyStartDate = AssociatedProduct.BornOnDate;
-                    if (IXVEVO.SupportFramework.Common.Utilities.DebugLog.IsDebug)
-                        IXVEVO.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("Using BOD of the product: " + WarrantyStartDate + " as WSD", IXVEVO.SupportFramework.Common.Utilities.DebugLog.IndentType.None);
+                    if (IXVEVO.SSF.Common.DebugLog.IsDebug)
+                        IXVEVO.SSF.Common.DebugLog.LogDebugMessage("Using BOD of the product: " + WarrantyStartDate + " as WSD", IXVEVO.SSF.Common.DebugLog.IndentType.None);
                     // An unknown BOD (year 1) leaves the end date at MinValue rather than adding
                     // years to it.
                     if (WarrantyStartDate.Year == 1)
@@ -652,8 +653,8 @@ namespace SydaRo.Models
         public bool RunESQuery(string otherProductsSKUList = "")
         {
             ESRunning = true;
-            if (IXVEVO.SupportFramework.Common.Utilities.DebugLog.IsDebug)
-                IXVEVO.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("About to run BRIVAZA", IXVEVO.SupportFramework.Common.Utilities.DebugLog.IndentType.None);
+            if (IXVEVO.SSF.Common.DebugLog.IsDebug)
+                IXVEVO.SSF.Common.DebugLog.LogDebugMessage("About to run BRIVAZA", IXVEVO.SSF.Common.DebugLog.IndentType.None);
             try
             {
                 // The tool runs synchronously, and ESRunning stays true until it exits or the
@@ -712,12 +713,12 @@ namespace SydaRo.Models
                 // OptedIn is forced on for the run and put back after the tool exits.
                 if (!savedOptinSetting)
                 {
-                    if (IXVEVO.SupportFramework.Common.Utilities.DebugLog.IsDebug)
-                        IXVEVO.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("temporarily setting Optin before running BRIVAZA", IXVEVO.SupportFramework.Common.Utilities.DebugLog.IndentType.None);
+                    if (IXVEVO.SSF.Common.DebugLog.IsDebug)
+                        IXVEVO.SSF.Common.DebugLog.LogDebugMessage("temporarily setting Optin before running BRIVAZA", IXVEVO.SSF.Common.DebugLog.IndentType.None);
                     SydaRo.Utils.Common.OptedIn = true;
                 }
-                if (IXVEVO.SupportFramework.Common.Utilities.DebugLog.IsDebug)
-                    IXVEVO.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("Running " + si.FileName + " " + si.Arguments + " ...", IXVEVO.SupportFramework.Common.Utilities.DebugLog.IndentType.None);
+                if (IXVEVO.SSF.Common.DebugLog.IsDebug)
+                    IXVEVO.SSF.Common.DebugLog.LogDebugMessage("Running " + si.FileName + " " + si.Arguments + " ...", IXVEVO.SSF.Common.DebugLog.IndentType.None);
 
                 System.Diagnostics.Process procBRIVAZA = System.Diagnostics.Process.Start(si);
                 // Polling every 100 ms with DoEvents keeps the window responsive while the tool
@@ -729,8 +730,8 @@ namespace SydaRo.Models
                 }
                 if (!savedOptinSetting)
                 {
-                    if (IXVEVO.SupportFramework.Common.Utilities.DebugLog.IsDebug)
-                        IXVEVO.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("Resetting Optin after running BRIVAZA to " + savedOptinSetting.ToString(), IXVEVO.SupportFramework.Common.Utilities.DebugLog.IndentType.None);
+                    if (IXVEVO.SSF.Common.DebugLog.IsDebug)
+                        IXVEVO.SSF.Common.DebugLog.LogDebugMessage("Resetting Optin after running BRIVAZA to " + savedOptinSetting.ToString(), IXVEVO.SSF.Common.DebugLog.IndentType.None);
                     SydaRo.Utils.Common.OptedIn = savedOptinSetting;
                 }
                 if (elapsedTime != string.Empty)
@@ -745,8 +746,8 @@ namespace SydaRo.Models
             }
             catch (Exception ex)
             {
-                if (IXVEVO.SupportFramework.Common.Utilities.DebugLog.IsDebug)
-                    IXVEVO.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("Error running BRIVAZA: " + ex.Message, IXVEVO.SupportFramework.Common.Utilities.DebugLog.IndentType.None);
+                if (IXVEVO.SSF.Common.DebugLog.IsDebug)
+                    IXVEVO.SSF.Common.DebugLog.LogDebugMessage("Error running BRIVAZA: " + ex.Message, IXVEVO.SSF.Common.DebugLog.IndentType.None);
 
                 ESRunning = false;
                 return false;
@@ -789,16 +790,16 @@ namespace SydaRo.Models
             }
             catch (Exception ex)
             {
-                if (IXVEVO.SupportFramework.Common.Utilities.DebugLog.IsDebug)
-                    IXVEVO.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("Error in ParseWarningNode: " + ex.Message, IXVEVO.SupportFramework.Common.Utilities.DebugLog.IndentType.None);
+                if (IXVEVO.SSF.Common.DebugLog.IsDebug)
+                    IXVEVO.SSF.Common.DebugLog.LogDebugMessage("Error in ParseWarningNode: " + ex.Message, IXVEVO.SSF.Common.DebugLog.IndentType.None);
             }
         }
 
         // parseentilment doesn't have new element like buildnumber. currently only get output from parsing, later it would support updating db permanently
         public bool parseEntitlement(string xmlFile = "")
         {
-            if (IXVEVO.SupportFramework.Common.Utilities.DebugLog.IsDebug)
-                IXVEVO.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("Entered parseEntitlement for " + AssociatedProduct.ToString() + " xmlFile=" + xmlFile, IXVEVO.SupportFramework.Common.Utilities.DebugLog.IndentType.Indent);
+            if (IXVEVO.SSF.Common.DebugLog.IsDebug)
+                IXVEVO.SSF.Common.DebugLog.LogDebugMessage("Entered parseEntitlement for " + AssociatedProduct.ToString() + " xmlFile=" + xmlFile, IXVEVO.SSF.Common.DebugLog.IndentType.Indent);
 
             // Validity and error ids are reset on every call, so a second parse starts from a
             // clean state for these two.
@@ -828,36 +829,36 @@ namespace SydaRo.Models
                         else
                             ErrorIds = ((string)wcKey.GetValue("MsgCodes", string.Empty)).Trim();
 
-                        if (IXVEVO.SupportFramework.Common.Utilities.DebugLog.IsDebug)
-                            IXVEVO.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("Getting wsd from registry", IXVEVO.SupportFramework.Common.Utilities.DebugLog.IndentType.None);
+                        if (IXVEVO.SSF.Common.DebugLog.IsDebug)
+                            IXVEVO.SSF.Common.DebugLog.LogDebugMessage("Getting wsd from registry", IXVEVO.SSF.Common.DebugLog.IndentType.None);
                         // The casts assume string values. A value of another registry type throws,
                         // and the catch below then leaves every date unset.
                         string wsdFromReg = (string)(wcKey.GetValue("WSD", string.Empty));
                         if (IsValidWSDStr(wsdFromReg))
                         {
-                            if (IXVEVO.SupportFramework.Common.Utilities.DebugLog.IsDebug)
-                                IXVEVO.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("wsd date is valid", IXVEVO.SupportFramework.Common.Utilities.DebugLog.IndentType.None);
+                            if (IXVEVO.SSF.Common.DebugLog.IsDebug)
+                                IXVEVO.SSF.Common.DebugLog.LogDebugMessage("wsd date is valid", IXVEVO.SSF.Common.DebugLog.IndentType.None);
 
                             warrantyStartDateFromXml = ConvertWSDStrToDate(wsdFromReg);
 
                         }
-                        if (IXVEVO.SupportFramework.Common.Utilities.DebugLog.IsDebug)
-                            IXVEVO.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("Getting wed from registry", IXVEVO.SupportFramework.Common.Utilities.DebugLog.IndentType.None);
+                        if (IXVEVO.SSF.Common.DebugLog.IsDebug)
+                            IXVEVO.SSF.Common.DebugLog.LogDebugMessage("Getting wed from registry", IXVEVO.SSF.Common.DebugLog.IndentType.None);
                         string wedFromReg = (string)(wcKey.GetValue("WED", string.Empty));
                         if (IsValidWSDStr(wedFromReg))
                         {
-                            if (IXVEVO.SupportFramework.Common.Utilities.DebugLog.IsDebug)
-                                IXVEVO.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("wed date is valid", IXVEVO.SupportFramework.Common.Utilities.DebugLog.IndentType.None);
+                            if (IXVEVO.SSF.Common.DebugLog.IsDebug)
+                                IXVEVO.SSF.Common.DebugLog.LogDebugMessage("wed date is valid", IXVEVO.SSF.Common.DebugLog.IndentType.None);
 
                             warrantyEndDateFromXml = ConvertWSDStrToDate(wedFromReg);
                         }
-                        if (IXVEVO.SupportFramework.Common.Utilities.DebugLog.IsDebug)
-                            IXVEVO.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("Getting ced from registry", IXVEVO.SupportFramework.Common.Utilities.DebugLog.IndentType.None);
+                        if (IXVEVO.SSF.Common.DebugLog.IsDebug)
+                            IXVEVO.SSF.Common.DebugLog.LogDebugMessage("Getting ced from registry", IXVEVO.SSF.Common.DebugLog.IndentType.None);
                         string cedFromReg = (string)(wcKey.GetValue("CED", string.Empty));
                         if (IsValidWSDStr(cedFromReg))
                         {
-                            if (IXVEVO.SupportFramework.Common.Utilities.DebugLog.IsDebug)
-                                IXVEVO.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("wed date is valid", IXVEVO.SupportFramework.Common.Utilities.DebugLog.IndentType.None);
+                            if (IXVEVO.SSF.Common.DebugLog.IsDebug)
+                                IXVEVO.SSF.Common.DebugLog.LogDebugMessage("wed date is valid", IXVEVO.SSF.Common.DebugLog.IndentType.None);
 
                             contractEndDateFromXml = ConvertWSDStrToDate(cedFromReg);
                         }
@@ -879,8 +880,8 @@ namespace SydaRo.Models
                 }
                 catch (Exception ex)
                 {
-                    if (IXVEVO.SupportFramework.Common.Utilities.DebugLog.IsDebug)
-                        IXVEVO.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("Exception in registry parseEntitlement: " + ex.Message, IXVEVO.SupportFramework.Common.Utilities.DebugLog.IndentType.None);
+                    if (IXVEVO.SSF.Common.DebugLog.IsDebug)
+                        IXVEVO.SSF.Common.DebugLog.LogDebugMessage("Exception in registry parseEntitlement: " + ex.Message, IXVEVO.SSF.Common.DebugLog.IndentType.None);
                 }
             }
             else
@@ -896,8 +897,8 @@ namespace SydaRo.Models
                 // and the better of the two is kept.
                 if (!SydaRo.Utils.Common.UseOSWSDFullSN && AssociatedProduct.SerialNumberForWarranty.Length == 10 && AssociatedProduct.FullSerialNumber.Length > 10 && !AssociatedProduct.SerialNumberForWarranty.Equals(AssociatedProduct.FullSerialNumber))
                 {
-                    if (IXVEVO.SupportFramework.Common.Utilities.DebugLog.IsDebug)
-                        IXVEVO.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("Serial number is greater than 10, entering Harlow logic", IXVEVO.SupportFramework.Common.Utilities.DebugLog.IndentType.None);
+                    if (IXVEVO.SSF.Common.DebugLog.IsDebug)
+                        IXVEVO.SSF.Common.DebugLog.LogDebugMessage("Serial number is greater than 10, entering Harlow logic", IXVEVO.SSF.Common.DebugLog.IndentType.None);
                     string folderPathOfExistingEntitlementFile = EntitlementXmlFile.Substring(0, EntitlementXmlFile.LastIndexOf(@"\") + 1);
                     string currentSerialNumber = AssociatedProduct.FullSerialNumber;
                     string alternateXmlFileName = folderPathOfExistingEntitlementFile + currentSerialNumber + ".xml";
@@ -920,8 +921,8 @@ namespace SydaRo.Models
                         else if (wcAlternateLength.ESReplyState == ESErrorType.Severe || wcAlternateLength.ESReplyState == ESErrorType.Recheck)
                         {
                             prioritizationReason = "Partial serial ES errors";
-                            if (IXVEVO.SupportFramework.Common.Utilities.DebugLog.IsDebug)
-                                IXVEVO.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("Exiting parseEntitlement, returning true from Harlow logic", IXVEVO.SupportFramework.Common.Utilities.DebugLog.IndentType.None);
+                            if (IXVEVO.SSF.Common.DebugLog.IsDebug)
+                                IXVEVO.SSF.Common.DebugLog.LogDebugMessage("Exiting parseEntitlement, returning true from Harlow logic", IXVEVO.SSF.Common.DebugLog.IndentType.None);
                             IsValidEntitlement = true;
 
                         }
@@ -966,8 +967,8 @@ namespace SydaRo.Models
                         if (useFullSerial)
                         {
                             AssociatedProduct.UseFullSerial = true;
-                            if (IXVEVO.SupportFramework.Common.Utilities.DebugLog.IsDebug)
-                                IXVEVO.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("Exiting parseEntitlement, returning result of 14 digit serial parsing from Harlow logic with PrioritizationReason: " + prioritizationReason, IXVEVO.SupportFramework.Common.Utilities.DebugLog.IndentType.None);
+                            if (IXVEVO.SSF.Common.DebugLog.IsDebug)
+                                IXVEVO.SSF.Common.DebugLog.LogDebugMessage("Exiting parseEntitlement, returning result of 14 digit serial parsing from Harlow logic with PrioritizationReason: " + prioritizationReason, IXVEVO.SSF.Common.DebugLog.IndentType.None);
 
                             IsValidEntitlement = true;
                             // The dates of the full serial replace the local ones. They are
@@ -983,8 +984,8 @@ namespace SydaRo.Models
             }
             if (IsValidEntitlement)
             {
-                if (IXVEVO.SupportFramework.Common.Utilities.DebugLog.IsDebug)
-                    IXVEVO.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("Calculating base warranty", IXVEVO.SupportFramework.Common.Utilities.DebugLog.IndentType.None);
+                if (IXVEVO.SSF.Common.DebugLog.IsDebug)
+                    IXVEVO.SSF.Common.DebugLog.LogDebugMessage("Calculating base warranty", IXVEVO.SSF.Common.DebugLog.IndentType.None);
                 // The start date is assigned first, which sets the default EOS date. Base warranty
                 // years are recomputed only without a care pack. With a care pack,
                 // BaseWarrantyPeriod and UsingAssumedBaseWarranty stay as they were.
@@ -1001,18 +1002,18 @@ namespace SydaRo.Models
                     overallWarrantyEndDate = ContractEndDate;
             }
             if (DebugLog.IsDebug)
-                DebugLog.LogDebugMessage("Exiting parseEntitlement returning " + IsValidEntitlement.ToString(), IXVEVO.SupportFramework.Common.Utilities.DebugLog.IndentType.Outdent);
+                DebugLog.LogDebugMessage("Exiting parseEntitlement returning " + IsValidEntitlement.ToString(), IXVEVO.SSF.Common.DebugLog.IndentType.Outdent);
             return IsValidEntitlement;
         }
         private void parseESXml(string xmlFile, ref DateTime warrantyStartDateFromXml, ref DateTime warrantyEndDateFromXml, ref DateTime contractEndDateFromXml)
         {
-            if (IXVEVO.SupportFramework.Common.Utilities.DebugLog.IsDebug)
-                IXVEVO.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("Entered parseESXml for " + AssociatedProduct.ToString() + " xmlFile=" + xmlFile, IXVEVO.SupportFramework.Common.Utilities.DebugLog.IndentType.Indent);
+            if (IXVEVO.SSF.Common.DebugLog.IsDebug)
+                IXVEVO.SSF.Common.DebugLog.LogDebugMessage("Entered parseESXml for " + AssociatedProduct.ToString() + " xmlFile=" + xmlFile, IXVEVO.SSF.Common.DebugLog.IndentType.Indent);
 
             try
             {
-                if (IXVEVO.SupportFramework.Common.Utilities.DebugLog.IsDebug)
-                    IXVEVO.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("Looking for EntitlementXmlFile, " + EntitlementXmlFile, IXVEVO.SupportFramework.Common.Utilities.DebugLog.IndentType.None);
+                if (IXVEVO.SSF.Common.DebugLog.IsDebug)
+                    IXVEVO.SSF.Common.DebugLog.LogDebugMessage("Looking for EntitlementXmlFile, " + EntitlementXmlFile, IXVEVO.SSF.Common.DebugLog.IndentType.None);
                 bool entitlementXmlFound = false;
                 bool entitlementXmlLoaded = false;
                 if (File.Exists(EntitlementXmlFile))
@@ -1031,8 +1032,8 @@ namespace SydaRo.Models
                     {  // get here if neither .\System\Serial.xml or c:\BRIVAZALogs\Serial.xml exists - fail this attempt
                         // The path is cleared so that EntitlementXmlFile shows no file was found.
                         EntitlementXmlFile = string.Empty;
-                        if (IXVEVO.SupportFramework.Common.Utilities.DebugLog.IsDebug)
-                            IXVEVO.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("entitlementXmlFile, " + EntitlementXmlFile + " doesn't exist", IXVEVO.SupportFramework.Common.Utilities.DebugLog.IndentType.None);
+                        if (IXVEVO.SSF.Common.DebugLog.IsDebug)
+                            IXVEVO.SSF.Common.DebugLog.LogDebugMessage("entitlementXmlFile, " + EntitlementXmlFile + " doesn't exist", IXVEVO.SSF.Common.DebugLog.IndentType.None);
                     }
                 }
                 if (entitlementXmlFound)
@@ -1045,13 +1046,13 @@ namespace SydaRo.Models
                     }
                     catch (Exception ex)
                     {
-                        if (IXVEVO.SupportFramework.Common.Utilities.DebugLog.IsDebug)
-                            IXVEVO.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("error loading entitlementXmlFile, " + EntitlementXmlFile + ": " + ex.Message, IXVEVO.SupportFramework.Common.Utilities.DebugLog.IndentType.None);
+                        if (IXVEVO.SSF.Common.DebugLog.IsDebug)
+                            IXVEVO.SSF.Common.DebugLog.LogDebugMessage("error loading entitlementXmlFile, " + EntitlementXmlFile + ": " + ex.Message, IXVEVO.SSF.Common.DebugLog.IndentType.None);
                     }
                     if (entitlementXmlLoaded)
                     {
-                        if (IXVEVO.SupportFramework.Common.Utilities.DebugLog.IsDebug)
-                            IXVEVO.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("parsing entitlementXmlFile, " + EntitlementXmlFile, IXVEVO.SupportFramework.Common.Utilities.DebugLog.IndentType.None);
+                        if (IXVEVO.SSF.Common.DebugLog.IsDebug)
+                            IXVEVO.SSF.Common.DebugLog.LogDebugMessage("parsing entitlementXmlFile, " + EntitlementXmlFile, IXVEVO.SSF.Common.DebugLog.IndentType.None);
                         // Warnings are collected before the root is checked, so an EIAError
                         // document can contribute both header warnings and its own root warning.
                         XmlNode warnings = entitlementXmlDoc.DocumentElement.SelectSingleNode(@"EsHeader/Warnings");
@@ -1071,14 +1072,14 @@ namespace SydaRo.Models
                             XmlNode warrantyStartNode = entitlementXmlDoc.DocumentElement.SelectSingleNode(@"CombinedUnitEntitlement/OverallWarrantyStartDate");
                             if (warrantyStartNode == null)
                             {
-                                if (IXVEVO.SupportFramework.Common.Utilities.DebugLog.IsDebug)
-                                    IXVEVO.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("OverallwarrantyStartDate doesn't exist", IXVEVO.SupportFramework.Common.Utilities.DebugLog.IndentType.None);
+                                if (IXVEVO.SSF.Common.DebugLog.IsDebug)
+                                    IXVEVO.SSF.Common.DebugLog.LogDebugMessage("OverallwarrantyStartDate doesn't exist", IXVEVO.SSF.Common.DebugLog.IndentType.None);
                             }
                             else
                             {
                                 warrantyStartDateFromXml = GetDateFromESString(warrantyStartNode.InnerText);
-                                if (IXVEVO.SupportFramework.Common.Utilities.DebugLog.IsDebug)
-                                    IXVEVO.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("Looking for carepacks", IXVEVO.SupportFramework.Common.Utilities.DebugLog.IndentType.None);
+                                if (IXVEVO.SSF.Common.DebugLog.IsDebug)
+                                    IXVEVO.SSF.Common.DebugLog.LogDebugMessage("Looking for carepacks", IXVEVO.SSF.Common.DebugLog.IndentType.None);
                                 XmlNode wComment = entitlementXmlDoc.DocumentElement.SelectSingleNode(@"CombinedUnitEntitlement/Warranty/WarrantyComment");
                                 // Any warranty comment that does not mention "refurbish", in any
                                 // letter case, marks a care pack.
@@ -1110,8 +1111,8 @@ namespace SydaRo.Models
                                         }
                                     }
                                 }
-                                if (IXVEVO.SupportFramework.Common.Utilities.DebugLog.IsDebug)
-                                    IXVEVO.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("carePackFound = " + carePackFound.ToString(), IXVEVO.SupportFramework.Common.Utilities.DebugLog.IndentType.None);
+                                if (IXVEVO.SSF.Common.DebugLog.IsDebug)
+                                    IXVEVO.SSF.Common.DebugLog.LogDebugMessage("carePackFound = " + carePackFound.ToString(), IXVEVO.SSF.Common.DebugLog.IndentType.None);
 
                                 XmlNode warrantyEndNode = entitlementXmlDoc.DocumentElement.SelectSingleNode(@"CombinedUnitEntitlement/OverallWarrantyEndDate");
                                 // Each date is overwritten only if its node exists. Otherwise the
@@ -1147,11 +1148,11 @@ namespace SydaRo.Models
             }
             catch (Exception ex)
             {
-                if (IXVEVO.SupportFramework.Common.Utilities.DebugLog.IsDebug)
-                    IXVEVO.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("Exception in parseESXml: " + ex.Message, IXVEVO.SupportFramework.Common.Utilities.DebugLog.IndentType.None);
+                if (IXVEVO.SSF.Common.DebugLog.IsDebug)
+                    IXVEVO.SSF.Common.DebugLog.LogDebugMessage("Exception in parseESXml: " + ex.Message, IXVEVO.SSF.Common.DebugLog.IndentType.None);
             }
-            if (IXVEVO.SupportFramework.Common.Utilities.DebugLog.IsDebug)
-                IXVEVO.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("Exiting parseESXml", IXVEVO.SupportFramework.Common.Utilities.DebugLog.IndentType.Outdent);
+            if (IXVEVO.SSF.Common.DebugLog.IsDebug)
+                IXVEVO.SSF.Common.DebugLog.LogDebugMessage("Exiting parseESXml", IXVEVO.SSF.Common.DebugLog.IndentType.Outdent);
 
         }
         void SetBaseWarranty(DateTime warrantyStartDateFromXml)
@@ -1194,8 +1195,8 @@ namespace SydaRo.Models
             }
             catch (Exception ex)
             {
-                if (IXVEVO.SupportFramework.Common.Utilities.DebugLog.IsDebug)
-                    IXVEVO.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("Exception in GetDateFromESString converting datetime for " + dateStr + " : " + ex.Message, IXVEVO.SupportFramework.Common.Utilities.DebugLog.IndentType.None);
+                if (IXVEVO.SSF.Common.DebugLog.IsDebug)
+                    IXVEVO.SSF.Common.DebugLog.LogDebugMessage("Exception in GetDateFromESString converting datetime for " + dateStr + " : " + ex.Message, IXVEVO.SSF.Common.DebugLog.IndentType.None);
             }
             return dt;
         }
@@ -1376,18 +1377,18 @@ namespace SydaRo.Models
 
         public void SetWarrantyPeriodStates()
         {
-            if (IXVEVO.SupportFramework.Common.Utilities.DebugLog.IsDebug)
-                IXVEVO.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("Entered SetWarrantyPeriodStates for " + AssociatedProduct.ToString(), IXVEVO.SupportFramework.Common.Utilities.DebugLog.IndentType.Indent);
+            if (IXVEVO.SSF.Common.DebugLog.IsDebug)
+                IXVEVO.SSF.Common.DebugLog.LogDebugMessage("Entered SetWarrantyPeriodStates for " + AssociatedProduct.ToString(), IXVEVO.SSF.Common.DebugLog.IndentType.Indent);
 
             SetReminderLimitsForCurrentCountry();
             // If no start date is known, WarrantyStartDate is DateTime.MinValue and this count is
             // very large. That skips all the early BOD stages.
             int daysAfterBOD = (int)(DateTime.Now - WarrantyStartDate).TotalDays;
-            if (IXVEVO.SupportFramework.Common.Utilities.DebugLog.IsDebug)
-                IXVEVO.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("daysAfterBOD=" + daysAfterBOD.ToString(), IXVEVO.SupportFramework.Common.Utilities.DebugLog.IndentType.None);
+            if (IXVEVO.SSF.Common.DebugLog.IsDebug)
+                IXVEVO.SSF.Common.DebugLog.LogDebugMessage("daysAfterBOD=" + daysAfterBOD.ToString(), IXVEVO.SSF.Common.DebugLog.IndentType.None);
             int daysPastEndDate = GetDaysFromExpiryDate();
-            if (IXVEVO.SupportFramework.Common.Utilities.DebugLog.IsDebug)
-                IXVEVO.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("daysPastEndDate=" + daysPastEndDate.ToString(), IXVEVO.SupportFramework.Common.Utilities.DebugLog.IndentType.None);
+            if (IXVEVO.SSF.Common.DebugLog.IsDebug)
+                IXVEVO.SSF.Common.DebugLog.LogDebugMessage("daysPastEndDate=" + daysPastEndDate.ToString(), IXVEVO.SSF.Common.DebugLog.IndentType.None);
             // The order of the ladder matters. The three BOD stages (under 2, 12 and 32 days) are
             // tested first, so a new product gets them even when its end date is close. Only after
             // day 32 do the days-to-end thresholds of -60, -30, -15 and 0 apply.
@@ -1398,23 +1399,23 @@ namespace SydaRo.Models
             }
             else if (daysAfterBOD < DaysAfterBODFor2ndReminder)
             {
-                if (IXVEVO.SupportFramework.Common.Utilities.DebugLog.IsDebug)
-                    IXVEVO.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("days from BOD is between " + DaysAfterBODFor1stReminder + " and " + DaysAfterBODFor2ndReminder, IXVEVO.SupportFramework.Common.Utilities.DebugLog.IndentType.None);
+                if (IXVEVO.SSF.Common.DebugLog.IsDebug)
+                    IXVEVO.SSF.Common.DebugLog.LogDebugMessage("days from BOD is between " + DaysAfterBODFor1stReminder + " and " + DaysAfterBODFor2ndReminder, IXVEVO.SSF.Common.DebugLog.IndentType.None);
 
                 CurrentInWarrantyStatus = warrantyInfo.InWarrantyStatus.Day2AfterBOD;
             }
 
             else if (daysAfterBOD < DaysAfterBODFor3rdReminder)
             {
-                if (IXVEVO.SupportFramework.Common.Utilities.DebugLog.IsDebug)
-                    IXVEVO.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("days from BOD is between " + DaysAfterBODFor2ndReminder + " and " + DaysAfterBODFor3rdReminder, IXVEVO.SupportFramework.Common.Utilities.DebugLog.IndentType.None);
+                if (IXVEVO.SSF.Common.DebugLog.IsDebug)
+                    IXVEVO.SSF.Common.DebugLog.LogDebugMessage("days from BOD is between " + DaysAfterBODFor2ndReminder + " and " + DaysAfterBODFor3rdReminder, IXVEVO.SSF.Common.DebugLog.IndentType.None);
                 CurrentInWarrantyStatus = warrantyInfo.InWarrantyStatus.Day12AfterBOD;
             }
 
             else if (daysPastEndDate < -60 && daysAfterBOD < DaysAfterBODForFinalReminder)
             {
-                if (IXVEVO.SupportFramework.Common.Utilities.DebugLog.IsDebug)
-                    IXVEVO.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("APJ: setting CurrentInWarrantyStatus to Day32AfterBOD", IXVEVO.SupportFramework.Common.Utilities.DebugLog.IndentType.None);
+                if (IXVEVO.SSF.Common.DebugLog.IsDebug)
+                    IXVEVO.SSF.Common.DebugLog.LogDebugMessage("APJ: setting CurrentInWarrantyStatus to Day32AfterBOD", IXVEVO.SSF.Common.DebugLog.IndentType.None);
                 CurrentInWarrantyStatus = warrantyInfo.InWarrantyStatus.Day32AfterBOD;
             }
 
@@ -1434,8 +1435,8 @@ namespace SydaRo.Models
 
                 if (daysPastEndDate < -30)
                 {
-                    if (IXVEVO.SupportFramework.Common.Utilities.DebugLog.IsDebug)
-                        IXVEVO.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("Between ED-60 and ED-30", IXVEVO.SupportFramework.Common.Utilities.DebugLog.IndentType.None);
+                    if (IXVEVO.SSF.Common.DebugLog.IsDebug)
+                        IXVEVO.SSF.Common.DebugLog.LogDebugMessage("Between ED-60 and ED-30", IXVEVO.SSF.Common.DebugLog.IndentType.None);
                     CurrentInWarrantyStatus = warrantyInfo.InWarrantyStatus.Day60BeforeED;
                     CurrentPostWarrantyStatus = warrantyInfo.PostWarrantyStatus.Day60BeforeED;
                 }
@@ -1445,13 +1446,13 @@ namespace SydaRo.Models
                     CurrentInWarrantyStatus = warrantyInfo.InWarrantyStatus.Day30BeforeED;
                     if (daysPastEndDate < -15)
                     {
-                        if (IXVEVO.SupportFramework.Common.Utilities.DebugLog.IsDebug)
-                            IXVEVO.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("Between ED-30 and ED-15", IXVEVO.SupportFramework.Common.Utilities.DebugLog.IndentType.None);
+                        if (IXVEVO.SSF.Common.DebugLog.IsDebug)
+                            IXVEVO.SSF.Common.DebugLog.LogDebugMessage("Between ED-30 and ED-15", IXVEVO.SSF.Common.DebugLog.IndentType.None);
                     }
                     else if (daysPastEndDate < 0)
                     {
-                        if (IXVEVO.SupportFramework.Common.Utilities.DebugLog.IsDebug)
-                            IXVEVO.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("Between ED-15 and ED", IXVEVO.SupportFramework.Common.Utilities.DebugLog.IndentType.None);
+                        if (IXVEVO.SSF.Common.DebugLog.IsDebug)
+                            IXVEVO.SSF.Common.DebugLog.LogDebugMessage("Between ED-15 and ED", IXVEVO.SSF.Common.DebugLog.IndentType.None);
                         CurrentInWarrantyStatus = warrantyInfo.InWarrantyStatus.Day15BeforeED;
                     }
                     else
@@ -1461,8 +1462,8 @@ namespace SydaRo.Models
                         // overwrites the InWarrantyStatusOnly set above.
                         if (IsPostwarrantyExcludedCountry())
                         {
-                            if (IXVEVO.SupportFramework.Common.Utilities.DebugLog.IsDebug)
-                                IXVEVO.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage(SystemInfo.CountryCode + " - " + EligibilityPeriodDaysAfterExpiryForPW.ToString() + " days past expiry date", IXVEVO.SupportFramework.Common.Utilities.DebugLog.IndentType.None);
+                            if (IXVEVO.SSF.Common.DebugLog.IsDebug)
+                                IXVEVO.SSF.Common.DebugLog.LogDebugMessage(SystemInfo.CountryCode + " - " + EligibilityPeriodDaysAfterExpiryForPW.ToString() + " days past expiry date", IXVEVO.SSF.Common.DebugLog.IndentType.None);
 
                             CurrentUIType = HPWC.Resources.Controls.WarrantyWindow.StatusType.PostWarrantyStatusOnly;
                         }
@@ -1478,20 +1479,20 @@ namespace SydaRo.Models
                         // straight to AfterGracePeriod on the end date.
                         if (daysPastEndDate < LastReminderStartDayAfterExpiryForPW)
                         {
-                            if (IXVEVO.SupportFramework.Common.Utilities.DebugLog.IsDebug)
-                                IXVEVO.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("Between ED and ED+" + LastReminderStartDayAfterExpiryForPW.ToString(), IXVEVO.SupportFramework.Common.Utilities.DebugLog.IndentType.None);
+                            if (IXVEVO.SSF.Common.DebugLog.IsDebug)
+                                IXVEVO.SSF.Common.DebugLog.LogDebugMessage("Between ED and ED+" + LastReminderStartDayAfterExpiryForPW.ToString(), IXVEVO.SSF.Common.DebugLog.IndentType.None);
                             CurrentPostWarrantyStatus = warrantyInfo.PostWarrantyStatus.AfterExpiry;
                         }
                         else if (EligibilityPeriodDaysAfterExpiryForPW > 0 && daysPastEndDate < EligibilityPeriodDaysAfterExpiryForPW)
                         {
-                            if (IXVEVO.SupportFramework.Common.Utilities.DebugLog.IsDebug)
-                                IXVEVO.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("Between ED+" + LastReminderStartDayAfterExpiryForPW.ToString() + " and ED+" + EligibilityPeriodDaysAfterExpiryForPW.ToString(), IXVEVO.SupportFramework.Common.Utilities.DebugLog.IndentType.None);
+                            if (IXVEVO.SSF.Common.DebugLog.IsDebug)
+                                IXVEVO.SSF.Common.DebugLog.LogDebugMessage("Between ED+" + LastReminderStartDayAfterExpiryForPW.ToString() + " and ED+" + EligibilityPeriodDaysAfterExpiryForPW.ToString(), IXVEVO.SSF.Common.DebugLog.IndentType.None);
                             CurrentPostWarrantyStatus = warrantyInfo.PostWarrantyStatus.AfterLastReminderDay;
                         }
                         else
                         {
-                            if (IXVEVO.SupportFramework.Common.Utilities.DebugLog.IsDebug)
-                                IXVEVO.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage(SystemInfo.CountryCode + " - " + EligibilityPeriodDaysAfterExpiryForPW.ToString() + " days past expiry date", IXVEVO.SupportFramework.Common.Utilities.DebugLog.IndentType.None);
+                            if (IXVEVO.SSF.Common.DebugLog.IsDebug)
+                                IXVEVO.SSF.Common.DebugLog.LogDebugMessage(SystemInfo.CountryCode + " - " + EligibilityPeriodDaysAfterExpiryForPW.ToString() + " days past expiry date", IXVEVO.SSF.Common.DebugLog.IndentType.None);
                             CurrentPostWarrantyStatus = warrantyInfo.PostWarrantyStatus.AfterGracePeriod;
                             // Past the PW grace period, the EOS date decides what follows. On or
                             // after EOS the product moves to the out-of-warranty stages, and
@@ -1552,8 +1553,8 @@ namespace SydaRo.Models
             {
                 if (CurrentUIType == HPWC.Resources.Controls.WarrantyWindow.StatusType.InWarranty || CurrentUIType == HPWC.Resources.Controls.WarrantyWindow.StatusType.PostWarranty)
                 {
-                    if (IXVEVO.SupportFramework.Common.Utilities.DebugLog.IsDebug)
-                        IXVEVO.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("Setting status only type", IXVEVO.SupportFramework.Common.Utilities.DebugLog.IndentType.None);
+                    if (IXVEVO.SSF.Common.DebugLog.IsDebug)
+                        IXVEVO.SSF.Common.DebugLog.LogDebugMessage("Setting status only type", IXVEVO.SSF.Common.DebugLog.IndentType.None);
                     CurrentUIType = CurrentUIType == SydaRo.Resources.Controls.WarrantyWindow.StatusType.InWarranty ? SydaRo.Resources.Controls.WarrantyWindow.StatusType.InWarrantyStatusOnly : SydaRo.Resources.Controls.WarrantyWindow.StatusType.PostWarrantyStatusOnly;
                 }
             }
@@ -1565,8 +1566,8 @@ namespace SydaRo.Models
                     CurrentUIType = HPWC.Resources.Controls.WarrantyWindow.StatusType.InWarrantyStatusOnly;
 
             }
-            if (IXVEVO.SupportFramework.Common.Utilities.DebugLog.IsDebug)
-                IXVEVO.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("Exiting SetWarrantyPeriodStates with CurrentUIType=" + CurrentUIType.ToString(), IXVEVO.SupportFramework.Common.Utilities.DebugLog.IndentType.Outdent);
+            if (IXVEVO.SSF.Common.DebugLog.IsDebug)
+                IXVEVO.SSF.Common.DebugLog.LogDebugMessage("Exiting SetWarrantyPeriodStates with CurrentUIType=" + CurrentUIType.ToString(), IXVEVO.SSF.Common.DebugLog.IndentType.Outdent);
         }
 
         /// <summary>

@@ -7,8 +7,6 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
 using System.ComponentModel;
-using SydaRo.Properties;
-using SydaRo.WarrantyData;
 using System.Windows.Forms;    //for screen resolution. 
 
 namespace SydaRo.Views

@@ -12,6 +12,7 @@ using SydaRo.Utils;
 using SydaRo.Resources.UserControls;
 using SydaRo.Views;
 using SydaRo.Models;
+using SystemInfo = JalleTro.Models.SystemInfo;
 using System.Windows.Threading;
 using System.Windows.Interop;
 using System.IO.IsolatedStorage;
@@ -346,7 +347,7 @@ namespace SydaRo.Resources.Controls
 				if (AssociatedProduct.Warranty.IsFinalReminderPeriod() == false
 					&& AssociatedProduct.Warranty.IsPastEligibilityPeriod() == false && AssociatedProduct.Warranty.WarrantyEndDate.Year != 1)
 				{
-					Collection userChoiceList = AssociatedProduct.Warranty.GetUserChoices(false);
+					List<warrantyInfo.UserOptions> userChoiceList = AssociatedProduct.Warranty.GetUserChoices(false);
 					if (userChoiceList != null && userChoiceList.Count > 0)
 					{
 						DateTime nextScheduleTime = AssociatedProduct.NextScheduledTaskDate;
@@ -432,7 +433,7 @@ namespace SydaRo.Resources.Controls
 			}
 			// Assumes product.Warranty is not null; the schedule links are only shown when
 			// UpdateView got past its Warranty null check.
-			Collection userChoiceList = product.Warranty.GetUserChoices(false);
+			List<warrantyInfo.UserOptions> userChoiceList = product.Warranty.GetUserChoices(false);
 			if (userChoiceList != null && userChoiceList.Count > 0)
 			{
 				// Clears options left by another product, since the popup is shared by every row

@@ -1,0 +1,13 @@
+using System.Windows.Controls;
+
+namespace SydaRo.Resources.Controls
+{
+    /// <summary>A part of a product's row (ProductView's template); Common fills it.</summary>
+    public partial class ProductInfo : UserControl
+    {
+        public ProductInfo()
+        {
+            InitializeComponent();
+        }
+    }
+}
