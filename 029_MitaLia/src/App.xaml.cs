@@ -9,6 +9,9 @@ using System.Security.Principal;
 using System.Text.RegularExpressions;
 using System.Windows;
 using IXVEVO.SSF.Controllers.Pit;
+using IXVEVO.SupportFramework.Common.Utilities;
+using static MitaLia.Enums;
+using LogUtil = IXVEVO.SSF.Common.DebugLog;
 
 namespace MitaLia
 {

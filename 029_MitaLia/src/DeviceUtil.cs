@@ -8,6 +8,7 @@ using System.Net.NetworkInformation;
 using MitaLia.Localization;
 using System.Web;
 using Microsoft.Win32;
+using LogUtil = IXVEVO.SSF.Common.DebugLog;
 
 namespace MitaLia
 {

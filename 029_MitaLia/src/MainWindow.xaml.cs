@@ -1,6 +1,7 @@
 namespace MitaLia
 {
     using IXVEVO.SupportFramework.Localization;
+    using LogUtil = IXVEVO.SSF.Common.DebugLog;
     using IXVEVO.SupportFramework.SharedCommon;
     using MitaLia.Properties;
     using System;

@@ -12,6 +12,7 @@ using System.Windows.Automation;
 using System.Net.NetworkInformation;
 using System.Timers;
 using MitaLia.Localization;
+using LogUtil = IXVEVO.SSF.Common.DebugLog;
 
 namespace MitaLia
 {
@@ -45,7 +46,7 @@ namespace MitaLia
             SourceInitialized += new EventHandler(MainWindow_SourceInitialized);
             this.Loaded += new RoutedEventHandler(Reboot_Loaded);
 
-            HP.SupportFramework.Localization.Translations translations = HP.SupportFramework.Localization.Translations.Instance;
+            IXVEVO.SupportFramework.Localization.Translations translations = IXVEVO.SupportFramework.Localization.Translations.Instance;
 
             this.btnLater.Content = translations.GetTranslationFromKey("Pop_RestartLater");
             AutomationProperties.SetName(btnLater, btnLater.Content.ToString());

@@ -9,6 +9,7 @@ using System.Windows.Input;
 using System.Threading;
 using IXVEVO.SupportFramework.Localization;
 using MitaLia.Localization;
+using LogUtil = IXVEVO.SSF.Common.DebugLog;
 
 namespace MitaLia
 {

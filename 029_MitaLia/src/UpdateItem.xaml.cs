@@ -10,6 +10,7 @@ using System.Windows.Input;
 using System.Windows.Media.Animation;
 using MitaLia.Localization;
 using IXVEVO.SupportFramework.Localization;
+using LogUtil = IXVEVO.SSF.Common.DebugLog;
 
 namespace MitaLia
 {

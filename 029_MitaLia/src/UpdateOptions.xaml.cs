@@ -16,6 +16,7 @@ using System.Windows.Threading;
 using House.Windows;
 using House.Windows.Media;
 using System.Windows.Forms;
+using LogUtil = IXVEVO.SSF.Common.DebugLog;
 
 namespace MitaLia
 {

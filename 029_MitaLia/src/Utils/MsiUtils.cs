@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.Threading;
 using System.Windows;
+using LogUtil = IXVEVO.SSF.Common.DebugLog;
 
 namespace MitaLia.Utils
 {

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using IXVEVO.SUDFClient.Common;
+using IXVEVO.SSF.Common;
 using IXVEVO.SUDFClient.Detector;
 using IXVEVO.SUDFClient.Model;
 using IXVEVO.SUDFClient.Report;

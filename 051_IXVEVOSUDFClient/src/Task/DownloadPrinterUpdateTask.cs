@@ -1,8 +1,10 @@
 using System;
 using IXVEVO.SUDFClient.Common;
+using IXVEVO.SSF.Common;
 using IXVEVO.SUDFClient.Model;
 using IXVEVO.SUDFClient.ScanParams;
 using IXVEVO.SUDFClient.Report;
+using SerializeUtil = IXVEVO.SupportFramework.Service.Utilities.SerializeUtils;
 using System.Web.Script.Serialization;
 using System.Linq;
 

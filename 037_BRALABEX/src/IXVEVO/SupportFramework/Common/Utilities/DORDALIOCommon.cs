@@ -39,6 +39,7 @@ namespace IXVEVO.SupportFramework.Common.Utilities
                 }
                 return m_IsDORDALIO9OrHigher;
             }
+            set { m_IsDORDALIO9OrHigher = value; }
         }
 
         public static bool IsHPx

@@ -95,7 +95,7 @@ namespace IXVEVO.SSF.Controllers.Pit
         /// </summary>
         /// <param name="installer">The local one</param>
         /// <param name="swls">The remote one</param>
-        private static string CompareVersion(string installer, string swls)
+        public static string CompareVersion(string installer, string swls)
         {
             string status = string.Empty;
             if (!string.IsNullOrEmpty(installer))
