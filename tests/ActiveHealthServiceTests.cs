@@ -15,6 +15,7 @@ using Xunit;
 
 namespace SupportTests
 {
+    [Collection("WMI repository")]
     public class ActiveHealthServiceTests
     {
         [Fact]

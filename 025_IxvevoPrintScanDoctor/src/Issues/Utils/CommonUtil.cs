@@ -1038,7 +1038,7 @@ namespace Ixvevo.PrintScanDoctor.Issues.Utils
         /// Concatenates one bracketed entry per exception; for an AggregateException, nested
         /// aggregates are flattened first so every leaf exception contributes in order.
         /// </summary>
-        internal static string GetInternalErrorString(Exception ex, string internalErrorKey)
+        internal static string GetInternalErrorString(Exception ex, string internalErrorKey = "")
         {
             LoggerUtil.LogEntry(' ');
 

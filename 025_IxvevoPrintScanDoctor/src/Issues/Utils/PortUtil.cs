@@ -9,11 +9,9 @@
  * creates the port only if it is missing, and switches the queue to it through SetPrinterPort. The
  * only static field is the portPrefixes array.
  */
-using Ixvevo.PrintScanDoctor.Common;
 using Ixvevo.PrintScanDoctor.Enums;
 using Ixvevo.PrintScanDoctor.Helpers;
 using Ixvevo.PrintScanDoctor.Issues.Shared;
-using Ixvevo.PrintScanDoctor.NetworkManagement;
 using System;
 using System.Collections.Generic;
 using System.Linq;

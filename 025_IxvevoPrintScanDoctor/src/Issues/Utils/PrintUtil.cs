@@ -13,15 +13,10 @@ using System.Collections.Generic;
 using System.Threading.Tasks;
 using Ixvevo.Bridge.Client.SDKs.PsdrSDK;
 using Ixvevo.Bridge.Client.SDKs.PsdrSDK.Enums;
-using Ixvevo.Debug;
 using Ixvevo.PrintScanDoctor.Helpers;
 using Newtonsoft.Json.Linq;
-using Ixvevo.PrintScanDoctor.Common;
-using Ixvevo.PrintScanDoctor.Constants;
 using Ixvevo.PrintScanDoctor.Enums;
 using Ixvevo.PrintScanDoctor.IoDevice.Enums.Windows;
-using Ixvevo.PrintScanDoctor.Utils;
-using Ixvevo.PrintScanDoctor.Configuration;
 
 namespace Ixvevo.PrintScanDoctor.Issues.Utils
 {
