@@ -6,6 +6,14 @@ using Microsoft.Win32;
 
 namespace IXVEVO.SupportFramework.Common.DORDALIOIssues
 {
+    public enum ActionTypeEnum
+    {
+        None,
+        Update,
+        Message,
+        INFO
+    }
+
     /// <summary>An issue, update or message of the computer; its values are those of its key.</summary>
     public class ActionItemBase
     {
@@ -26,7 +34,7 @@ namespace IXVEVO.SupportFramework.Common.DORDALIOIssues
 
         public string Guid { get { return Value("Guid"); } }
         // Type and importance are never null, as the framework's enums are not.
-        public string ActionType { get { return Value("ActionType") ?? ""; } }
+        public ActionTypeEnum ActionType { get { ActionTypeEnum type; return System.Enum.TryParse(Value("ActionType"), out type) ? type : ActionTypeEnum.None; } }
         public string ActionImportance { get { return Value("ActionImportance") ?? ""; } }
         public bool IsApplicable { get { return Value("IsApplicable") != "0"; } }
         public string PersistantTime { get { return Value("PersistantTime"); } }

@@ -17,3 +17,53 @@ namespace WUApiLib
         }
     }
 }
+
+namespace WUApiLib
+{
+    using System.Collections;
+    using System.Collections.Generic;
+
+    /// <summary>A search of Windows Update; this host has no update source, so it finds no update.</summary>
+    public class UpdateSession
+    {
+        public UpdateSearcher CreateUpdateSearcher()
+        {
+            return new UpdateSearcher();
+        }
+    }
+
+    public class UpdateSearcher
+    {
+        public ISearchResult Search(string criteria)
+        {
+            return new SearchResult();
+        }
+    }
+
+    public interface ISearchResult
+    {
+        UpdateCollection Updates { get; }
+    }
+
+    public interface IUpdate
+    {
+        string Title { get; }
+        int Type { get; }
+        string MsrcSeverity { get; }
+        bool IsMandatory { get; }
+    }
+
+    public class UpdateCollection : IEnumerable
+    {
+        private readonly List<IUpdate> updates = new List<IUpdate>();
+
+        public int Count => updates.Count;
+
+        public IEnumerator GetEnumerator() => updates.GetEnumerator();
+    }
+
+    internal class SearchResult : ISearchResult
+    {
+        public UpdateCollection Updates { get; } = new UpdateCollection();
+    }
+}

@@ -1,4 +1,5 @@
 using IXVEVO.SupportFramework.Common.Utilities;
+using IXVEVO.SSF.Common;
 using ObvoFen.Models;
 using System;
 using System.Collections.Generic;
@@ -33,7 +34,7 @@ namespace ObvoFen
                 string appDir = Assembly.GetExecutingAssembly().Location.Substring(0, Assembly.GetExecutingAssembly().Location.LastIndexOf(@"\"));
                 Directory.SetCurrentDirectory(appDir);
 
-                DebugLog.Init("Printer Offline Check", false, false);
+                DebugLog.Init("Printer Offline Check", false);
                 if (DebugLog.IsDebug)
                 {
                     DebugLog.LogDebugMessage($"============Begin {Assembly.GetExecutingAssembly().GetName().Name} v{CommonUtils.AppVersion}============", DebugLog.IndentType.None);
@@ -56,7 +57,7 @@ namespace ObvoFen
                 // against the app folder.
                 Directory.SetCurrentDirectory("..");
 
-                DynamicInvoke.Invoke("HP.OCF.Common.dll", "HP.OCF.Common.Utils.Log", "Init", initParameters: null, GenericArguments: null, invokeForStaticMethod: true, traceOnly: false);
+                DynamicInvoke.Invoke("HP.OCF.Common.dll", "HP.OCF.Common.Utils.Log", "Init");
 
                 Directory.SetCurrentDirectory(appDir);
 

@@ -14,6 +14,7 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media.Imaging;
 using IXVEVO.SupportFramework.Common.Utilities;
+using IXVEVO.SSF.Common;
 using IXVEVO.SupportFramework.Localization;
 using IXVEVO.SupportFramework.UI.Controls;
 using ObvoFen.ViewModels;
@@ -270,9 +271,9 @@ namespace ObvoFen.Models
         /// <typeparam name="T">The return type of the method</typeparam>
         /// <param name="methodName">The method to call</param>
         /// <param name="arguments">Method's arguments</param>
-        /// <param name="classObject">This is always null, except when an instance class is needed (when isInstance = true)</param>
+        /// <param name="instance">This is always null, except when an instance class is needed (when isInstance = true)</param>
         /// <returns></returns>
-        internal static T InvokeHPFrameworkServiceInterface<T>(string methodName, object arguments = null, object classObject = null)
+        internal static T InvokeHPFrameworkServiceInterface<T>(string methodName, object arguments = null, object instance = null)
         {
             object returnObj = null;
             string currentDirectory = string.Empty;
@@ -288,7 +289,7 @@ namespace ObvoFen.Models
                     Directory.SetCurrentDirectory("..");
                 }
 
-                returnObj = DynamicInvoke.Invoke(serviceInterfaceDLLSubpath, serviceInterfaceClassName, methodName, arguments, classObject, false, false);
+                returnObj = DynamicInvoke.Invoke(serviceInterfaceDLLSubpath, serviceInterfaceClassName, methodName, arguments, instance, false, false);
             }
             catch (Exception Ex)
             {

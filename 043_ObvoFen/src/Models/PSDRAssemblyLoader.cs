@@ -6,6 +6,7 @@ using System.Reflection;
 using System.Xml.Linq;
 
 using IXVEVO.SupportFramework.Common.Utilities;
+using IXVEVO.SSF.Common;
 
 namespace ObvoFen.Models
 {

@@ -3,6 +3,7 @@ using System.Linq;
 using Ixvevo.PrintScanDoctor;
 using Ixvevo.PrintScanDoctor.Enums;
 using IXVEVO.SupportFramework.Common.Utilities;
+using IXVEVO.SSF.Common;
 
 namespace ObvoFen.Models
 {

@@ -6,6 +6,7 @@ using System.Threading.Tasks;
 
 using IXVEVO.SupportFramework.Common.DORDALIOIssues;
 using IXVEVO.SupportFramework.Common.Utilities;
+using IXVEVO.SSF.Common;
 
 using ObvoFen.TestHelper.Testing;
 

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 
 using IXVEVO.SupportFramework.Common.Utilities;
+using IXVEVO.SSF.Common;
 
 namespace ObvoFen.Models
 {

@@ -56,6 +56,12 @@ namespace IXVEVO.SupportFramework.Common.Utilities
             }
         }
 
+        /// <summary>The program runs under the framework 8 (from neither the framework 9's nor HPX's folder).</summary>
+        public static bool IsDORDALIO8
+        {
+            get { return !IsDORDALIO9OrHigher && !IsHPx; }
+        }
+
         public static string Set64BitPath()
         {
             return Is64BitSystem ? @"Wow6432Node\" : string.Empty;
