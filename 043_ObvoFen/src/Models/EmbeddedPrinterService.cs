@@ -10,13 +10,21 @@ namespace ObvoFen.Models
     {
         private static string ConfigUri(PrinterDevice printer) => "http://" + printer.Location + "/FirmwareUpdate/WebFWUpdate/Config";
 
+        /// <summary>The printer's firmware update page, and in it the AutomaticUpdate element (null when it has none).</summary>
+        private static XElement ReadConfig(WebClient client, PrinterDevice printer, out XElement automaticUpdate)
+        {
+            XElement config = XElement.Parse(client.DownloadString(ConfigUri(printer)));
+            automaticUpdate = config.Descendants().FirstOrDefault(e => e.Name.LocalName == "AutomaticUpdate");
+            return config;
+        }
+
         internal static EAutoFirmwareUpdateStatus GetPrinterAutomaticFirmwareUpdateStatus(PrinterDevice printer)
         {
             if (string.IsNullOrEmpty(printer?.Location))
                 return EAutoFirmwareUpdateStatus.NotDetected;
             using (WebClient client = new WebClient())
             {
-                XElement automaticUpdate = XElement.Parse(client.DownloadString(ConfigUri(printer))).Descendants().FirstOrDefault(e => e.Name.LocalName == "AutomaticUpdate");
+                ReadConfig(client, printer, out XElement automaticUpdate);
                 if (automaticUpdate == null)
                     return EAutoFirmwareUpdateStatus.NotDetected;
                 return automaticUpdate.Value.Equals("enabled", StringComparison.OrdinalIgnoreCase) ? EAutoFirmwareUpdateStatus.Enabled : EAutoFirmwareUpdateStatus.Disabled;
@@ -30,8 +38,7 @@ namespace ObvoFen.Models
             {
                 using (WebClient client = new WebClient())
                 {
-                    XElement config = XElement.Parse(client.DownloadString(ConfigUri(printer)));
-                    XElement automaticUpdate = config.Descendants().FirstOrDefault(e => e.Name.LocalName == "AutomaticUpdate");
+                    XElement config = ReadConfig(client, printer, out XElement automaticUpdate);
                     if (automaticUpdate == null)
                         return false;
                     automaticUpdate.Value = enable ? "enabled" : "disabled";

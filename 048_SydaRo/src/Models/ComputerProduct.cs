@@ -16,8 +16,6 @@ namespace SydaRo.Models
         public ComputerProduct(warrantyInfo warranty)
         {
             Warranty = warranty;
-            if (Common.WarrantyCheckerRegKeyPath == null)
-                Common.SetRegKeyPaths(false, "");
             ProductLineGroup = "NPC";
             SerialNumber = Wmi("Win32_BIOS", "SerialNumber");
             ProductNumber = Wmi("Win32_ComputerSystem", "SystemSKUNumber");

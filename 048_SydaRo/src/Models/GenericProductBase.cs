@@ -68,8 +68,6 @@ namespace SydaRo.Models
         {
             get
             {
-                if (Common.WarrantyCheckerRegKeyPath == null)
-                    Common.SetRegKeyPaths(false, "");
                 return Common.HPSFWarrantyRegKey == null ? null : IsPCProduct ? Common.HPSFWarrantyRegKey : Common.HPSFWarrantyRegKey.OpenSubKey(SerialNumberForWarranty);
             }
         }
@@ -77,8 +75,6 @@ namespace SydaRo.Models
         /// <summary>The checker's subkey of this product (created for writing).</summary>
         public RegistryKey CheckerKey(bool writable)
         {
-            if (Common.WarrantyCheckerRegKeyPath == null)
-                Common.SetRegKeyPaths(false, "");
             if (Common.WarrantyCheckerRegKey == null)
                 return null;
             return writable ? Common.WarrantyCheckerRegKey.CreateSubKey(SerialNumber) : Common.WarrantyCheckerRegKey.OpenSubKey(SerialNumber);

@@ -28,8 +28,26 @@ namespace SydaRo.Utils
         }
 
         public static string WarrantyCheckerRegKeyPath { get; private set; }
-        public static RegistryKey WarrantyCheckerRegKey { get; private set; }
-        public static RegistryKey HPSFWarrantyRegKey { get; private set; }
+
+        private static RegistryKey warrantyCheckerRegKey;
+        private static RegistryKey hpsfWarrantyRegKey;
+
+        /// <summary>The checker's key; read before SetRegKeyPaths, it opens the keys as they are.</summary>
+        public static RegistryKey WarrantyCheckerRegKey
+        {
+            get { EnsureRegKeyPaths(); return warrantyCheckerRegKey; }
+        }
+
+        public static RegistryKey HPSFWarrantyRegKey
+        {
+            get { EnsureRegKeyPaths(); return hpsfWarrantyRegKey; }
+        }
+
+        private static void EnsureRegKeyPaths()
+        {
+            if (WarrantyCheckerRegKeyPath == null)
+                SetRegKeyPaths(false, "");
+        }
 
         /// <summary>
         /// Opens the checker's key (Resources\SydaRo, or a subkey of it) and the framework's
@@ -38,8 +56,8 @@ namespace SydaRo.Utils
         public static void SetRegKeyPaths(bool createKeys, string subKeyName)
         {
             WarrantyCheckerRegKeyPath = Path.Combine(HPActiveSupportRegKeyPath + @"\Resources\SydaRo", subKeyName ?? string.Empty);
-            WarrantyCheckerRegKey = Open(WarrantyCheckerRegKeyPath, createKeys);
-            HPSFWarrantyRegKey = Open(HPActiveSupportRegKeyPath + @"\HPSF\Warranty", createKeys);
+            warrantyCheckerRegKey = Open(WarrantyCheckerRegKeyPath, createKeys);
+            hpsfWarrantyRegKey = Open(HPActiveSupportRegKeyPath + @"\HPSF\Warranty", createKeys);
         }
 
         private static RegistryKey Open(string path, bool create)
@@ -49,8 +67,6 @@ namespace SydaRo.Utils
 
         private static string Setting(string name, string defaultValue)
         {
-            if (WarrantyCheckerRegKeyPath == null)
-                SetRegKeyPaths(false, "");
             return WarrantyCheckerRegKey == null ? defaultValue : WarrantyCheckerRegKey.GetValue(name, defaultValue).ToString();
         }
 
