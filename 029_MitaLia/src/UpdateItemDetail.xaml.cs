@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Net;
+using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
 using MitaLia.Localization;
@@ -27,12 +28,13 @@ namespace MitaLia
             (Application.Current.MainWindow as MainWindow).ccUpdateDetail.Content = null;
         }
 
-        private void btnInstall_Click(object sender, RoutedEventArgs e)
+        private async void btnInstall_Click(object sender, RoutedEventArgs e)
         {
             Update update = (DataContext as UpdateItemVM).Update;
             btnInstall.IsEnabled = false;
             tbStatus.Text = TranslationManager.Instance.GetString("Update_Installing");
-            if (!Install(update))
+            // Off the window's thread: the window stays live, and its close waits for the install.
+            if (!await Task.Run(() => Install(update)))
             {
                 tbStatus.Text = TranslationManager.Instance.GetString("Update_Install_Failed");
                 return;

@@ -1,8 +1,10 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Net.NetworkInformation;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Controls.Primitives;
 using MitaLia.Localization;
 
 namespace MitaLia
@@ -17,7 +19,7 @@ namespace MitaLia
 
         /// <summary>
         /// Lists the device's updates to install whose postponement is over, the most important
-        /// first. In the weekly run's install step the critical ones are installed when the user
+        /// first. A scheduled or background run's scan step starts the scan. In the weekly run's install step the critical ones are installed when the user
         /// opted in; a scheduled or background run then ends.
         /// </summary>
         public void LoadData()
@@ -26,6 +28,16 @@ namespace MitaLia
                 .FindAll(update => update.CanBeDetected == "0" && update.IsPostponeOver)
                 .Select(update => new UpdateItemVM(update)).ToList();
             items.Sort(UpdateItemVM.SortByImportance);
+            if (SharedCommon.AutoStep == Enums.AutoScanStep.Scan && SharedCommon.ScanMode != Enums.ScanType.Manual && SharedCommon.ScanMode != Enums.ScanType.WindowsUpdate && SharedCommon.ScanMode != Enums.ScanType.PendingValidate)
+            {
+                // A scheduled or background run scans first, as "Check for updates" does; without a network it ends.
+                if (NetworkInterface.GetIsNetworkAvailable())
+                {
+                    Dispatcher.BeginInvoke(new Action(() => (Application.Current.MainWindow as MainWindow).btnRefresh.RaiseEvent(new RoutedEventArgs(ButtonBase.ClickEvent))));
+                    return;
+                }
+                SharedCommon.AutoStep = Enums.AutoScanStep.Complete;
+            }
             if (SharedCommon.AutoStep == Enums.AutoScanStep.Install)
             {
                 if (!string.IsNullOrEmpty(SharedCommon.InstallLevel) && SharedCommon.InstallLevel[0] == '1')

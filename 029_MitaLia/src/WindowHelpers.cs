@@ -59,16 +59,39 @@ namespace MitaLia
         private static Mutex machineMutex;
         private static Mutex userMutex;
 
+        private static EventWaitHandle cancelEvent;
+        private static EventWaitHandle shutdownEvent;
+
         /// <summary>
         /// First when no other instance runs; More when one runs for this user, DifferentUsersMore
         /// when one runs only for another user. The mutexes stay held while the program runs.
+        /// The first instance takes the later ones' "cancel" and "shutdown" commands, which end it.
         /// </summary>
         public static SingleInstanceStatus IsFirstInstance(Application application)
         {
             bool firstOnMachine, firstForUser;
             machineMutex = new Mutex(true, @"Global\MitaLia", out firstOnMachine);
             userMutex = new Mutex(true, @"Local\MitaLia_" + SharedCommon.CurrentUserSID, out firstForUser);
+            cancelEvent = new EventWaitHandle(false, EventResetMode.AutoReset, @"Global\MitaLia_Cancel");
+            shutdownEvent = new EventWaitHandle(false, EventResetMode.AutoReset, @"Global\MitaLia_Shutdown");
+            if (firstOnMachine)
+                new Thread(() => ListenForCommands(application)) { IsBackground = true }.Start();
+            else if (SharedCommon.IsAppCancelled)
+                cancelEvent.Set();
+            else if (SharedCommon.Shutdown)
+                shutdownEvent.Set();
             return firstOnMachine ? SingleInstanceStatus.First : firstForUser ? SingleInstanceStatus.DifferentUsersMore : SingleInstanceStatus.More;
+        }
+
+        /// <summary>Waits for a later instance's command; a cancel also stops the wait for Windows Installer, and exits -1.</summary>
+        private static void ListenForCommands(Application application)
+        {
+            if (WaitHandle.WaitAny(new WaitHandle[] { cancelEvent, shutdownEvent }) == 0)
+            {
+                SharedCommon.IsAppCancelled = true;
+                Utils.MsiUtils.CancelCheck();
+            }
+            application.Dispatcher.BeginInvoke(new Action(application.Shutdown));
         }
     }
 }
