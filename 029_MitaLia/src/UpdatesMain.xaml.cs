@@ -19,8 +19,9 @@ namespace MitaLia
 
         /// <summary>
         /// Lists the device's updates to install whose postponement is over, the most important
-        /// first. A scheduled or background run's scan step starts the scan. In the weekly run's install step the critical ones are installed when the user
-        /// opted in; a scheduled or background run then ends.
+        /// first. A scheduled or background run's scan step starts the scan. In the weekly run's
+        /// install step the critical ones are installed when the user opted in; a scheduled or
+        /// background run then ends.
         /// </summary>
         public void LoadData()
         {
