@@ -7,14 +7,14 @@ using IXVEVO.SupportFramework.Common.Utilities;
 namespace ObvoFen.Models
 {
     /// <summary>A printer of the framework's device list and the print queue that prints to it.</summary>
-    internal class PrinterDevice
+    public class PrinterDevice
     {
         internal string SerialNumber { get; set; }
         internal string FullSerialNumber { get; set; }
         internal string SamsungSerial { get; set; }
         internal string ProductNumber { get; set; }
         internal string ProductLineCode { get; set; }
-        internal string Name { get; set; }
+        public string Name { get; set; }
         internal string Manufacturer { get; set; }
         internal string QueueName { get; set; }
         /// <summary>The printer's network address.</summary>
