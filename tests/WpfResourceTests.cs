@@ -1,3 +1,4 @@
+using System;
 using System.Collections;
 using System.IO;
 using System.Linq;
@@ -40,6 +41,20 @@ namespace SupportTests
                 .Select(e => (string)e.Attribute(x + "Name")).Where(n => n != null && !setByCode.Contains(n)).ToList();
             Assert.NotEmpty(texts);
             Assert.All(texts, name => Assert.Contains(name, entries));
+        }
+
+        // The reminder's frame template holds each part that WindowControl looks up, and its offer page the element that the view polls.
+        [Fact]
+        public void ReminderHoldsWhatItsViewLooksUp()
+        {
+            var exe = Assembly.LoadFile(Path.Combine(RepositoryRoot(), "build", "JalleTro", "bin", "Debug", "net48", "JalleTro.exe"));
+            using (var reader = new ResourceReader(exe.GetManifestResourceStream("JalleTro.g.resources")))
+            {
+                var app = new StreamReader((Stream)reader.Cast<DictionaryEntry>().First(e => (string)e.Key == "app.baml").Value).ReadToEnd();
+                Assert.All("btnExit grdOverlay grdTitle rectOrange rectGreenHead rectWhiteBody PsdLayer rectShadow".Split(' '), part => Assert.Contains(part, app));
+            }
+            var page = (string)exe.GetType("JalleTro.Utils.HtmlText").GetMethod("GetHtmlText").Invoke(Activator.CreateInstance(exe.GetType("JalleTro.Utils.HtmlText")), null);
+            Assert.Contains("id=\"mastiffOffer\"", page);
         }
 
         private static string RepositoryRoot()

@@ -78,7 +78,8 @@ namespace JalleTro.Utils
         /// <summary>
         /// Opens the registry keys the application works with, creating the reminder's and the
         /// devices' keys when createKeys is set. The reminder's key is the one under subKeyName when
-        /// one is given. False when the reminder's key cannot be had.
+        /// one is given. True once the paths are set: a key that is missing stays null, so that
+        /// the install run can create it (createKeys) and a scheduled run can end.
         /// </summary>
         public static bool SetRegKeyPaths(bool createKeys, string subKeyName = "", bool readOnly = false)
         {
@@ -87,7 +88,7 @@ namespace JalleTro.Utils
             DevicesRegKey = Open(RegPaths.Local_HPActiveSupport + @"\Devices", createKeys, readOnly);
             PCRegKey = DevicesRegKey;
             HPSFWarrantyRegKey = Registry.LocalMachine.OpenSubKey(RegPaths.Local_Warranty);
-            return PrinterLowInkRegKey != null;
+            return true;
         }
 
         /// <summary>The window functions that place the web browser's window over the reminder.</summary>

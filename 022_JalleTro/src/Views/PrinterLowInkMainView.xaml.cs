@@ -494,6 +494,7 @@ namespace JalleTro.Views
         private void offerCTAButton_Click(object sender, HtmlElementEventArgs e)
         {
             Common.AppInstance.LaunchURL();
+            Common.AppInstance.HandleUserOptions(UserOptions.LaunchUrl);
         }
 
         private void FeedbackPopup_IsVisibleChanged(object sender, DependencyPropertyChangedEventArgs e)
