@@ -20,11 +20,9 @@ namespace BRALABEX
                 Shutdown();
                 return;
             }
-            if (CommandLineParser.IsStateDataEnabled)
-            {
-                StateDataHelper.StateDataHandlerObject = new StateDataHandler(CommandLineParser.SessionId, true, CommandLineParser.IsVerboseMode, CommandLineParser.Source,
-                    RegionInfo.CurrentRegion.TwoLetterISORegionName, CultureInfo.CurrentUICulture.TwoLetterISOLanguageName, CommonUtils.AppVersion, CommandLineParser.Context);
-            }
+            // The handler posts only when state data is on; the steps call it either way.
+            StateDataHelper.StateDataHandlerObject = new StateDataHandler(CommandLineParser.SessionId, CommandLineParser.IsStateDataEnabled, CommandLineParser.IsVerboseMode, CommandLineParser.Source,
+                RegionInfo.CurrentRegion.TwoLetterISORegionName, CultureInfo.CurrentUICulture.TwoLetterISOLanguageName, CommonUtils.AppVersion, CommandLineParser.Context);
             new View.MainWindow { DataContext = new MainWindowVM() }.Show();
         }
     }

@@ -1,5 +1,6 @@
 using BRALABEX.Model;
 using BRALABEX.Utils;
+using IXVEVO.SupportFramework.UI.Navigation;
 using IXVEVO.SupportFramework.UI.ViewModel;
 using RalraVex.ViewModels;
 using System;
@@ -22,6 +23,7 @@ namespace BRALABEX.ViewModel
         private double _mainGridControlOpacity = 1d;
         private Visibility _loadControlVisibility = Visibility.Collapsed;
         private string _resultText = string.Empty;
+        private object _overlayContent;
 
         public MainWindowVM()
         {
@@ -30,6 +32,9 @@ namespace BRALABEX.ViewModel
             DisableSearchIndexing = optionalTasks.Contains("searchindexing");
             EnableStorageSense = optionalTasks.Contains("storagesense");
             RunCommand = new RelayCommand(async sender => await RunTasks());
+            var welcome = new WelcomeVM();
+            if (!welcome.IsHideWelcome)
+                ShowOverlay(welcome);
         }
 
         public BRALABEXSettings HCSettings { get; } = new BRALABEXSettings();
@@ -67,6 +72,29 @@ namespace BRALABEX.ViewModel
             set { _resultText = value; OnPropertyChanged("ResultText"); }
         }
 
+        /// <summary>The view model that the main window's overlay shows (the welcome, or the question before closing the web browsers).</summary>
+        public object OverlayContent
+        {
+            get { return _overlayContent; }
+            set { _overlayContent = value; OnPropertyChanged("OverlayContent"); }
+        }
+
+        private void ShowOverlay(object content)
+        {
+            OverlayContent = content;
+            Navigator.SetOverlayVisibility(true);
+        }
+
+        /// <summary>Asks whether to close the running web browsers, and waits until the answer hides the overlay.</summary>
+        private async Task AskToCloseWebBrowsers()
+        {
+            if (!WebBrowsers.AnyWebBrowserRunning())
+                return;
+            ShowOverlay(new WebBrowserValidationPopUpVM { MainWindow = this });
+            while (Navigator.Overlay.Visibility == Visibility.Visible)
+                await Task.Delay(200);
+        }
+
         /// <summary>Runs the chosen steps, then reads their outcome from the XML log and reports it.</summary>
         public async Task RunTasks()
         {
@@ -75,12 +103,13 @@ namespace BRALABEX.ViewModel
             CommonUtils.ExecutionTimes++;
             CommonUtils.ReportingAgent = new DataReporting();
             HPPTUXMLLogging.CreateXMLLog();
+            HPPTUXMLEventLogging.CreateXMLLog();
             StateDataHandler sdHandler = StateDataHelper.StateDataHandlerObject;
 
             var steps = new List<Func<int, Task<int>>>();
             if (CleanTemporaryFiles) steps.Add(share => Task.Run(() => TemporaryFiles.DeleteAll(this, share, sdHandler)));
             if (CheckSystemFiles) steps.Add(share => SystemFileChecker.Start(this, share, sdHandler));
-            if (CleanWebBrowsers) steps.Add(share => WebBrowsers.ExecuteWebBrowsersCleanUp(this, share, sdHandler));
+            if (CleanWebBrowsers) steps.Add(async share => { await AskToCloseWebBrowsers(); return await WebBrowsers.ExecuteWebBrowsersCleanUp(this, share, sdHandler); });
             if (DisableSearchIndexing) steps.Add(share => SearchIndexing.Start(this, share, sdHandler));
             if (EnableStorageSense) steps.Add(share => StorageSense.Start(this, share, sdHandler));
             if (steps.Count == 0) return;
@@ -93,7 +122,8 @@ namespace BRALABEX.ViewModel
             }
             ProgressBarValue = 100;
             ResultText = HPPTUXMLLogging.ReadXML((int)clock.Elapsed.TotalSeconds, sdHandler);
-            CommonUtils.ReportingAgent.SendReportData(CommonUtils.AppName, ResultText);
+            HPPTUXMLEventLogging.SendEventLogsFromXML();
+            CommonUtils.ReportingAgent.SendReportData(CommonUtils.AppName, HPPTUXMLLogging.ExecutionResult().ToString());
             LoadControlVisibility = Visibility.Collapsed;
         }
     }
