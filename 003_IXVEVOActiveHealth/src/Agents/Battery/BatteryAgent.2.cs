@@ -249,18 +249,20 @@ namespace IXVEVO.ActiveHealth.Agents.Battery
 
             LOG.Info("Launching BatteryTest...");
             var start = DateTime.UtcNow;
-            var process = Process.Start(new ProcessStartInfo()
+            using (var process = Process.Start(new ProcessStartInfo()
             {
                 CreateNoWindow = true,
                 FileName = path,
                 WindowStyle = ProcessWindowStyle.Hidden,
                 UseShellExecute = false
-            });
-            // There is no timeout, so this blocks until the test exits.
-            process.WaitForExit();
-            LOG.InfoFormat("BatteryCheck finished with result {0} in {1}ms", process.ExitCode, (DateTime.UtcNow - start).TotalMilliseconds);
+            }))
+            {
+                // There is no timeout, so this blocks until the test exits.
+                process.WaitForExit();
+                LOG.InfoFormat("BatteryCheck finished with result {0} in {1}ms", process.ExitCode, (DateTime.UtcNow - start).TotalMilliseconds);
 
-            return process.ExitCode;
+                return process.ExitCode;
+            }
         }
 
         protected virtual string GetBatteryTestVersion(String batteryTestPath)
