@@ -294,7 +294,9 @@ namespace IXVEVO.ActiveHealth.Agents.Battery
             TimeSpan totalTime = DateTime.UtcNow - startTime;
             LOG.Info($"{processName} finished with result {proc.ExitCode} in {totalTime.TotalMilliseconds}ms");
 
-            return proc.ExitCode;
+            int exitCode = proc.ExitCode;
+            proc.Dispose();
+            return exitCode;
         }
 
         protected virtual string GetBatteryTestVersion(string batteryTestPath)
