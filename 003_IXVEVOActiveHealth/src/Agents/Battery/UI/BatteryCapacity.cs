@@ -30,7 +30,7 @@ namespace IXVEVO.ActiveHealth.Agents.Battery.UI
         {
             // battery test does not return manufacturer date, it is embedded in assembly label, mfg6
             if (manufacturer.Trim().Length == 6)
-                if (manufacturer.Substring(0, 1).Equals("3") || manufacturer.Substring(0, 1).Equals("8"))
+                if (manufacturer.Trim().Substring(0, 1).Equals("3") || manufacturer.Trim().Substring(0, 1).Equals("8"))
                         return 1000;
             return 300;
         }
