@@ -33,13 +33,13 @@ namespace IXVEVO.ActiveHealth.Agents.Battery.UI
                 {
                     BatteryCapacity lastBatteryState = new BatteryCapacity();
 
-                    foreach (BatteryDataClass currentData in dataSource)
+                    foreach (BatteryDataClass currentData in dataSource.Where(battery => battery.Instance == batteryIndex + 1))
                     {
                         lastBatteryState = new BatteryCapacity();
 
                         // Integer division truncates, e.g. 4380 * 100 / 5000 = 87. A
                         // DesignCapacity of 0 throws here, outside the try below.
-                        lastBatteryState.Percentage = (currentData.RemainingCapacity * 100) / currentData.DesignCapacity;
+                        lastBatteryState.Percentage = (currentData.FullChargeCapacity * 100) / currentData.DesignCapacity;
                         lastBatteryState.Time = 5;
                         lastBatteryState.TimePeriod = "months";
                         lastBatteryState.CycleCount = currentData.CycleCount;
