@@ -88,8 +88,8 @@ namespace IXVEVO.ActiveHealth.Commons.Objects
         {
             // Any earlier uncommitted staging is dropped. _filesToDelete is only created here, so
             // ScheduleForDeletion needs a prior BeginTransaction.
-            _objectsToSerialize = new Dictionary<FileInfo, object>();
-            _stringsToWrite = new Dictionary<FileInfo, string>();
+            _objectsToSerialize = new Dictionary<FileInfo, object>(new FileInfoPathComparer());
+            _stringsToWrite = new Dictionary<FileInfo, string>(new FileInfoPathComparer());
             _temporaryFiles = new Dictionary<string, string>();
             _filesToDelete = new List<FileInfo>();
         }
@@ -257,32 +257,44 @@ namespace IXVEVO.ActiveHealth.Commons.Objects
             LOG.Info("Commiting files");
             try
             {
-                foreach (var pair in _objectsToSerialize)
+                lock (_objectsToSerialize)
                 {
-                    LOG.DebugFormat("Serializing to: {0}", pair.Key.FullName);
-                    DataClassUtils.SerializeToJson(pair.Value, pair.Key);
-                    HashStore.Instance.UpdateHash(pair.Key.FullName);
+                    foreach (var pair in _objectsToSerialize)
+                    {
+                        LOG.DebugFormat("Serializing to: {0}", pair.Key.FullName);
+                        DataClassUtils.SerializeToJson(pair.Value, pair.Key);
+                        HashStore.Instance.UpdateHash(pair.Key.FullName);
+                    }
                 }
 
-                foreach (var pair in _stringsToWrite)
+                lock (_stringsToWrite)
                 {
-                    LOG.DebugFormat("Writing to: {0}", pair.Key.FullName);
-                    File.WriteAllText(pair.Key.FullName, pair.Value);
-                    HashStore.Instance.UpdateHash(pair.Key.FullName);
+                    foreach (var pair in _stringsToWrite)
+                    {
+                        LOG.DebugFormat("Writing to: {0}", pair.Key.FullName);
+                        File.WriteAllText(pair.Key.FullName, pair.Value);
+                        HashStore.Instance.UpdateHash(pair.Key.FullName);
+                    }
                 }
 
-                foreach (var pair in _temporaryFiles)
+                lock (_temporaryFiles)
                 {
-                    LOG.DebugFormat("Renaming temp file: {0}", pair.Value);
-                    File.Delete(pair.Key);
-                    File.Move(pair.Value, pair.Key);
-                    HashStore.Instance.UpdateHash(pair.Key);
+                    foreach (var pair in _temporaryFiles)
+                    {
+                        LOG.DebugFormat("Renaming temp file: {0}", pair.Value);
+                        File.Delete(pair.Key);
+                        File.Move(pair.Value, pair.Key);
+                        HashStore.Instance.UpdateHash(pair.Key);
+                    }
                 }
 
-                foreach (var file in _filesToDelete)
+                lock (_filesToDelete)
                 {
-                    LOG.DebugFormat("Deleting file: {0}", file.FullName);
-                    file.Delete();
+                    foreach (var file in _filesToDelete)
+                    {
+                        LOG.DebugFormat("Deleting file: {0}", file.FullName);
+                        file.Delete();
+                    }
                 }
 
                 HashStore.Instance.Save();
@@ -313,28 +325,59 @@ namespace IXVEVO.ActiveHealth.Commons.Objects
         public bool IsActive { get { return _temporaryFiles != null; } }
 
         /// <summary>
-        /// Keyed by managed thread id; the set is not locked.
+        /// Keyed by managed thread id; the set is locked on each access.
         /// </summary>
         public void IgnoreThisThread()
         {
-            _ignoredThreads.Add(Thread.CurrentThread.ManagedThreadId);
+            lock (_ignoredThreads)
+            {
+                _ignoredThreads.Add(Thread.CurrentThread.ManagedThreadId);
+            }
         }
 
         public void AcceptThisThread()
         {
-            _ignoredThreads.Remove(Thread.CurrentThread.ManagedThreadId);
+            lock (_ignoredThreads)
+            {
+                _ignoredThreads.Remove(Thread.CurrentThread.ManagedThreadId);
+            }
         }
 
         private bool IsCurrentThreadIgnored()
         {
-            return _ignoredThreads.Contains(Thread.CurrentThread.ManagedThreadId);
+            lock (_ignoredThreads)
+            {
+                return _ignoredThreads.Contains(Thread.CurrentThread.ManagedThreadId);
+            }
         }
         #endregion Agent State File Versioning
 
 
         public void ScheduleForDeletion(FileInfo file)
         {
-            _filesToDelete.Add(file);
+            if (IsCurrentThreadIgnored())
+            {
+                return;
+            }
+
+            CheckForInitialization();
+            lock (_filesToDelete)
+            {
+                _filesToDelete.Add(file);
+            }
+        }
+
+        private sealed class FileInfoPathComparer : IEqualityComparer<FileInfo>
+        {
+            public bool Equals(FileInfo x, FileInfo y)
+            {
+                return StringComparer.OrdinalIgnoreCase.Equals(x.FullName, y.FullName);
+            }
+
+            public int GetHashCode(FileInfo obj)
+            {
+                return StringComparer.OrdinalIgnoreCase.GetHashCode(obj.FullName);
+            }
         }
     }
 }
