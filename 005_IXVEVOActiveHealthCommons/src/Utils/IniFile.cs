@@ -72,15 +72,14 @@ namespace IXVEVO.ActiveHealth.Commons.Utils
                 if (read == "")
                     return defaultValue;
                 // Convert.ToInt32 throws on non-numeric or out-of-range text, such as "abc" or
-                // "3000000000", which the catch turns into int.MinValue.
+                // "3000000000", which the catch turns into defaultValue.
                 return Convert.ToInt32(read);
             }
             catch (Exception)
             {
-                // A parse failure returns int.MinValue, not defaultValue, so a caller passing its
-                // own default gets int.MinValue for a malformed entry but its default for a
+                // A parse failure returns defaultValue, so a malformed entry reads like a
                 // missing or empty one.
-                return int.MinValue;
+                return defaultValue;
             }
         }
 
