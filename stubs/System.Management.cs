@@ -65,13 +65,14 @@ namespace System.Management
         }
     }
 
-    public class ManagementObjectCollection : IEnumerable
+    public class ManagementObjectCollection : IEnumerable, IDisposable
     {
         private readonly List<ManagementObject> _objects;
         internal ManagementObjectCollection(List<ManagementObject> objects) { _objects = objects; }
         public int Count => _objects.Count;
         public ManagementObjectEnumerator GetEnumerator() => new ManagementObjectEnumerator(_objects.GetEnumerator());
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
+        public void Dispose() { }
 
         public class ManagementObjectEnumerator : IEnumerator
         {
@@ -98,7 +99,7 @@ namespace System.Management
         }
     }
 
-    public class ManagementClass
+    public class ManagementClass : IDisposable
     {
         private readonly string _className;
         /// <summary>
@@ -106,6 +107,7 @@ namespace System.Management
         /// </summary>
         public ManagementClass(string path) { _className = path.Substring(path.LastIndexOf(':') + 1); }
         public ManagementObjectCollection GetInstances() => new ManagementObjectCollection(Repository.Instances(_className));
+        public void Dispose() { }
     }
 
     public static class ManagementDateTimeConverter

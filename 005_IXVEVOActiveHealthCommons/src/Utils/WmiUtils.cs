@@ -18,10 +18,10 @@ namespace IXVEVO.ActiveHealth.Commons.Utils
         /// </summary>
         public static string GetSingleWmiValue(string managementClassPath, string property)
         {
-            var mc = new ManagementClass(managementClassPath);
+            using (var mc = new ManagementClass(managementClassPath))
             try
             {
-                var mocs = mc.GetInstances();
+                using (var mocs = mc.GetInstances())
                 if (mocs.Count != 0)
                 {
                     foreach (ManagementObject o in mocs)
