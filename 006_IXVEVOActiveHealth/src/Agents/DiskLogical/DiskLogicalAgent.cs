@@ -106,10 +106,18 @@ namespace IXVEVO.ActiveHealth.Agents.DiskLogical
 
             try
             {
-                var encryptedVolumes = GetEncryptedVolumes();
+                HashSet<string> encryptedVolumes;
+                try
+                {
+                    encryptedVolumes = GetEncryptedVolumes();
+                }
+                catch (Exception e)
+                {
+                    LOG.WarnFormat("Could not read encrypted volumes: {0}", e.ToString());
+                    encryptedVolumes = null;
+                }
 
-                // The outer catch keeps the rows read before a failure, and the merge still runs
-                // with them.
+                // The outer catch drops the rows read before a failure, and nothing is merged.
                 while (query.MoveNext())
                 {
                     // A row that fails to parse is logged and skipped without dropping the other
@@ -145,6 +153,7 @@ namespace IXVEVO.ActiveHealth.Agents.DiskLogical
             {
                 LOG.WarnFormat("Error iterating on DiskLogical. Fetched {0} records. Exception is {1}", freshDiskLogicalDataClasses.Count, e.ToString());
                 EventLogUtils.WriteEntryInEvents(string.Format("Error iterating on DiskLogical. Fetched {0} records. Exception is: {1}", freshDiskLogicalDataClasses.Count, e.ToString()), EventLogEntryType.Error, WindowsEventCodes.AGENT_DISKLOGICAL_ERROR_ITERATING_WMI_LOGICALDISK);
+                return new List<DataClass>();
             }
 
             // ToWrite becomes the saved state for the next run. ToReturn is what gets reported.
