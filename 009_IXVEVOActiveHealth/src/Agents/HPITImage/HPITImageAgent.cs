@@ -101,7 +101,7 @@ namespace IXVEVO.ActiveHealth.Agents.HPITImage
 				retDataClass.InstallTag = installTag;
 
 				//check either 12-h and 24-h date time
-				var regEx = new Regex(@"\d{1,2}/\d{1,2}/\d{4} \d{1,2}:\d{2}:\d{2}( [AaPpMm\.]{2,4})?");
+				var regEx = new Regex(@"\d{1,2}/\d{1,2}/\d{4} \d{1,2}:\d{2}:\d{2}( [AaPp]\.? ?[Mm]\.?)?");
 				// A bad install time is logged, and InstallDateTime stays null; the release date
 				// is still read.
 				try
@@ -109,7 +109,7 @@ namespace IXVEVO.ActiveHealth.Agents.HPITImage
 					Match match = regEx.Match(installTag);
 					if (match.Success)
 					{
-						retDataClass.InstallDateTime = ParseDateTime(match.Value, DATE_FORMATS_INSTALL_DATETIME);
+						retDataClass.InstallDateTime = ParseDateTime(Regex.Replace(match.Value, @"(?<=[AaPp]\.?) (?=[Mm])", ""), DATE_FORMATS_INSTALL_DATETIME);
 					}
 				}
 				catch (Exception e)
