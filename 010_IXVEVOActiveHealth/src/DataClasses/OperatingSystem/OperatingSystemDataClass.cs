@@ -92,9 +92,8 @@ namespace IXVEVO.ActiveHealth.DataClasses.OperatingSystem {
             if (BootDevice != comp.BootDevice) {
                 return false;
             }
-            // Returns false only when this boot time is at least one whole second later than
-            // comp's. Sub-second parts floor away: a 0.7 s difference gives 0 and passes.
-            if (Math.Floor((LastBootUpTime - comp.LastBootUpTime).TotalSeconds) > 0) {
+            // Boot times are compared in whole seconds; sub-second parts are truncated away.
+            if (LastBootUpTime.Ticks / TimeSpan.TicksPerSecond != comp.LastBootUpTime.Ticks / TimeSpan.TicksPerSecond) {
                 return false;
             }
             if (LatestDotNetVersion != comp.LatestDotNetVersion) {
@@ -109,14 +108,14 @@ namespace IXVEVO.ActiveHealth.DataClasses.OperatingSystem {
         /// </summary>
         public override int GetHashCode() {
             int r = 13;
-            r = r * 7 + Manufacturer.GetHashCode();
-            r = r * 7 + Name.GetHashCode();
-            r = r * 7 + Version.GetHashCode();
+            r = r * 7 + (Manufacturer == null ? 0 : Manufacturer.GetHashCode());
+            r = r * 7 + (Name == null ? 0 : Name.GetHashCode());
+            r = r * 7 + (Version == null ? 0 : Version.GetHashCode());
             r = r * 7 + Locale.GetHashCode();
             r = r * 7 + TimeZone.GetHashCode();
-            r = r * 7 + BootDevice.GetHashCode();
-            r = r * 7 + LastBootUpTime.GetHashCode();
-            r = r * 7 + LatestDotNetVersion.GetHashCode();
+            r = r * 7 + (BootDevice == null ? 0 : BootDevice.GetHashCode());
+            r = r * 7 + (LastBootUpTime.Ticks / TimeSpan.TicksPerSecond).GetHashCode();
+            r = r * 7 + (LatestDotNetVersion == null ? 0 : LatestDotNetVersion.GetHashCode());
             return r;
         }
     }
