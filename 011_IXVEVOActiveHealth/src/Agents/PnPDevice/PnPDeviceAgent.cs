@@ -29,7 +29,7 @@ namespace IXVEVO.ActiveHealth.Agents.PnPDevice
         private static readonly List<string> VALID_STATUS = new List<string>
         {
             "ok", "degraded", "stressed", "unknown", "error",
-            "pred error", "starting", "stopping", "service",
+            "pred fail", "starting", "stopping", "service",
             "nonrecover", "no contact", "lost comm"
         };
 
