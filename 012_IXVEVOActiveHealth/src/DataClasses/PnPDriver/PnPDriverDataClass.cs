@@ -61,7 +61,7 @@ namespace IXVEVO.ActiveHealth.DataClasses.PnPDriver {
 
         public override int GetHashCode() {
             unchecked {
-                var hashCode = Detected.GetHashCode();
+                var hashCode = (Detected != null ? Detected.GetHashCode() : 0);
                 // Hashes the same fields Equals compares, so equal objects give equal hashes. A
                 // null field adds 0.
                 hashCode = (hashCode * 397) ^ (Description != null ? Description.GetHashCode() : 0);
