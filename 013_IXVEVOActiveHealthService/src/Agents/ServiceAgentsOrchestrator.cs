@@ -89,28 +89,30 @@ namespace IXVEVO.ActiveHealth.Service.Agents
             // Cancelling first ends the loop and cuts the current delay short; the controllers are
             // closed afterwards.
             _cancelationRequester.Cancel();
+            _runningTask.Wait();
             _agentServiceControllers.ForEach(controller => {
                 controller.Close();
             });
-            _runningTask.Wait();
         }
 
         /// <summary>
         /// The semaphore admits at most ProcessorCount agents at once; further threads block until
         /// a slot frees.
         /// </summary>
-        private async void RunAgents()
+        private void RunAgents()
         {
             // Limit concurrent threads to the processor count
             Semaphore semaphore = new Semaphore(Environment.ProcessorCount, Environment.ProcessorCount);
+            List<Thread> threads = new List<Thread>();
 
             while (!_cancelationRequester.Token.IsCancellationRequested) {
                 // A new cycle starts only after the delay, whether or not the previous cycle's
                 // threads have finished.
                 DateTime start = DateTime.Now;
+                threads.RemoveAll(t => !t.IsAlive);
 
                 _agents.ForEach(agent => {
-                    new Thread(() => {
+                    Thread thread = new Thread(() => {
                         semaphore.WaitOne();
 
                         try {
@@ -120,7 +122,9 @@ namespace IXVEVO.ActiveHealth.Service.Agents
                             // Locking on the agent stops an overlapping cycle from running the
                             // same agent twice at once.
                             lock(agent) {
-                                agent.ServiceController.Run();
+                                if (!_cancelationRequester.Token.IsCancellationRequested) {
+                                    agent.ServiceController.Run();
+                                }
                             }
 
                             double delta = (DateTime.Now - agentStart).TotalMilliseconds;
@@ -138,20 +142,20 @@ namespace IXVEVO.ActiveHealth.Service.Agents
                         // Skipped if Run throws an exception not caught above, and that semaphore
                         // slot stays taken.
                         semaphore.Release();
-                    } ).Start();
+                    } );
+                    threads.Add(thread);
+                    thread.Start();
                 });
 
                 // Measures only the thread launches, not how long the agents take.
                 LOG.DebugFormat("Running service agents took {0}ms", (DateTime.Now - start).TotalMilliseconds);
 
-                try {
-                    // A cancelled delay throws TaskCanceledException; it is swallowed so the loop
-                    // condition can see the cancellation and exit.
-                    await Task.Delay(_delay, _cancelationRequester.Token);
-                } catch (TaskCanceledException) {
-                    // nothing
-                }
+                // A cancellation ends the wait early so the loop condition can see the
+                // cancellation and exit.
+                _cancelationRequester.Token.WaitHandle.WaitOne(_delay);
             }
+
+            threads.ForEach(t => t.Join());
         }
     }
 }
