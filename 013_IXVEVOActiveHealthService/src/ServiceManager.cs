@@ -24,24 +24,27 @@ namespace IXVEVO.ActiveHealth.Service
 
         public static void Start() {
             LOG.Info("Starting service");
-            ServiceController controller = new ServiceController(ActiveHealthService.SERVICE_NAME);
-            // Returns once the request is sent; it does not wait for the Running state.
-            controller.Start();
+            using (ServiceController controller = new ServiceController(ActiveHealthService.SERVICE_NAME)) {
+                // Returns once the request is sent; it does not wait for the Running state.
+                controller.Start();
+            }
         }
 
         public static void Stop() {
             LOG.Info("Stopping service");
-            ServiceController controller = new ServiceController(ActiveHealthService.SERVICE_NAME);
-            controller.Stop();
+            using (ServiceController controller = new ServiceController(ActiveHealthService.SERVICE_NAME)) {
+                controller.Stop();
+            }
         }
 
         public static bool IsInstalled() {
             try {
-                ServiceController controller = new ServiceController(ActiveHealthService.SERVICE_NAME);
-                // Reading Status throws when no service has this name, which is the installed
-                // test.
-                ServiceControllerStatus status = controller.Status;
-                return true;
+                using (ServiceController controller = new ServiceController(ActiveHealthService.SERVICE_NAME)) {
+                    // Reading Status throws when no service has this name, which is the installed
+                    // test.
+                    ServiceControllerStatus status = controller.Status;
+                    return true;
+                }
             }
             catch (Exception) {
                 // nothing
@@ -51,9 +54,10 @@ namespace IXVEVO.ActiveHealth.Service
 
         public static bool IsRunning() {
             try {
-                ServiceController controller = new ServiceController(ActiveHealthService.SERVICE_NAME);
-                // Any lookup failure, a missing service included, reports not running.
-                return controller.Status == ServiceControllerStatus.Running;
+                using (ServiceController controller = new ServiceController(ActiveHealthService.SERVICE_NAME)) {
+                    // Any lookup failure, a missing service included, reports not running.
+                    return controller.Status == ServiceControllerStatus.Running;
+                }
             }
             catch (Exception) {
                 // nothing
