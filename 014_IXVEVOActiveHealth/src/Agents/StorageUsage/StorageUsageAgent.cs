@@ -37,18 +37,20 @@ namespace IXVEVO.ActiveHealth.Agents.StorageUsage
             foldersSize += dataClass.Music = GetFolderSize(Environment.SpecialFolder.MyMusic);
 
             var userFolderSize = GetFolderSize(Environment.SpecialFolder.UserProfile);
-            // Documents, Videos, Pictures and Music are subtracted because they sit inside the
-            // profile. For example, a profile of 10000 MB with 3000 + 2000 + 1500 + 500 gives
+            var appDataSize = GetFolderSize(Environment.SpecialFolder.ApplicationData);
+            var localAppDataSize = GetFolderSize(Environment.SpecialFolder.LocalApplicationData);
+            // Documents, Videos, Pictures, Music and the application data folders are subtracted
+            // because they sit inside the profile. For example, a profile of 10000 MB with 3000 + 2000 + 1500 + 500 gives
             // Other = 3000.
             foldersSize += dataClass.Other = userFolderSize - dataClass.Documents - dataClass.Videos -
-                                             dataClass.Pictures - dataClass.Music;
+                                             dataClass.Pictures - dataClass.Music - appDataSize - localAppDataSize;
 
             foldersSize += dataClass.Applications = (
                 GetFolderSize(Environment.SpecialFolder.ProgramFiles)
                 + GetFolderSize(Environment.SpecialFolder.ProgramFilesX86)
                 + GetFolderSize(Environment.SpecialFolder.CommonApplicationData)
-                + GetFolderSize(Environment.SpecialFolder.ApplicationData)
-                + GetFolderSize(Environment.SpecialFolder.LocalApplicationData));
+                + appDataSize
+                + localAppDataSize);
 
             foldersSize += dataClass.OperatingSystem = GetFolderSize(Environment.SpecialFolder.Windows);
 
