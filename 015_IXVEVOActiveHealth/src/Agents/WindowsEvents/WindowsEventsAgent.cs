@@ -151,11 +151,11 @@ namespace IXVEVO.ActiveHealth.Agents.WindowsEvents
             string value = null; // wasn't read date
 
             string[] lines = File.ReadAllLines(file.FullName);
-            foreach (string line in lines)
+            foreach (string line in lines.Reverse())
             {
                 var linePart = line.Split(STATE_FILE_SEPARATOR);
                 var key = linePart[0];
-                // Keys are trimmed and compared case-sensitively. The first matching line is used.
+                // Keys are trimmed and compared case-sensitively. The last matching line is used.
                 if (key.Trim().Equals(eventType))
                 {
                     value = linePart[1];
