@@ -406,7 +406,7 @@ namespace IXVEVO.SupportFramework.Common.Utilities
                 if (classObject == null)
                 {
                     // Create class object.
-                    classObject = Activator.CreateInstance(type, (newInstance ? LastParameterSet : null));
+                    classObject = Activator.CreateInstance(type, ((newInstance && !type.IsEnum) ? LastParameterSet : null));
                     // For enums, CreateInstance gives the zero value. That value is replaced by
                     // parsing args as a member name such as "Red", so args must be a string here.
                     if (args != null && type.BaseType.ToString() == "System.Enum")
