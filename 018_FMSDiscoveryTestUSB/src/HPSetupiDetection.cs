@@ -387,7 +387,7 @@ namespace FMSDiscoveryTest.USB
             }
             catch (Exception e)
             {
-                Debug.WriteLine("HPSetupDiDetection.Detect error: {0}", e.Message);
+                Debug.WriteLine(string.Format("HPSetupDiDetection.Detect error: {0}", e.Message));
                 return;
             }
             finally
