@@ -65,9 +65,9 @@ namespace FMSDiscoveryTest.USB
         /// </summary>
         private void DetectProc()
         {
-            // Created at the start of the thread, so a caller may see a list that is still being
-            // filled.
-            m_printers = new List<DeviceClass>();
+            // Filled in a local list and published when the scan ends, so a caller never sees a
+            // list that is still being filled.
+            List<DeviceClass> printers = new List<DeviceClass>();
 
             // Fill list with USB IXVEVO printer devices
             HPSetupDiDetection hpSetupDiDetection = new HPSetupDiDetection();
@@ -102,7 +102,7 @@ namespace FMSDiscoveryTest.USB
                     var printer = CreatePrinter(deviceinfo, pDeviceData);
                     if (printer != null)
                     {
-                        m_printers.Add(printer);
+                        printers.Add(printer);
                     }
                 }
             }
@@ -124,11 +124,13 @@ namespace FMSDiscoveryTest.USB
                         var printer = CreatePrinter(pDeviceData);
                         if (printer != null)
                         {
-                            m_printers.Add(printer);
+                            printers.Add(printer);
                         }
                     }
                 }
             }
+
+            m_printers = printers;
         }
 
 
@@ -299,7 +301,7 @@ namespace FMSDiscoveryTest.USB
             }
             catch (Exception e)
             {
-                Debug.WriteLine("HpPdiUsbPrinterDetecter::CreatePrinter,Error: {0}", e.Message);
+                Debug.WriteLine(string.Format("HpPdiUsbPrinterDetecter::CreatePrinter,Error: {0}", e.Message));
             }
             return printer;
         }
@@ -336,7 +338,7 @@ namespace FMSDiscoveryTest.USB
             string strSubkey = string.Format(@"SYSTEM\CurrentControlSet\Enum\USB\{0}\{1}", cszVidPid, cszSerialNumber);
             try
             {
-                RegistryKey rk = Registry.LocalMachine.OpenSubKey(strSubkey);
+                using (RegistryKey rk = Registry.LocalMachine.OpenSubKey(strSubkey))
                 if (rk != null)
                 {
                     string strValue = (string)rk.GetValue("ContainerID");
@@ -351,7 +353,7 @@ namespace FMSDiscoveryTest.USB
             }
             catch (Exception e)
             {
-                Debug.WriteLine("查找ContainerID错误: {0}", e.Message);
+                Debug.WriteLine(string.Format("查找ContainerID错误: {0}", e.Message));
             }
             return bRet;
         }
@@ -362,39 +364,47 @@ namespace FMSDiscoveryTest.USB
             try
             {
                 string strSubkey = @"SYSTEM\CurrentControlSet\Enum\USBPRINT";
-                RegistryKey rk = Registry.LocalMachine.OpenSubKey(strSubkey);
-                if (rk == null) return "";
-
-                string[] arName = rk.GetSubKeyNames();
-                if (arName == null || arName.Length == 0) return "";
-
-                // Subkey names under USBPRINT use underscores for spaces. Example: maker "ABC" and
-                // product "Laser 1" give "ABCLaser_1" and "Laser_1".
-                string strManuName = (cszManufactureName + cszProductName).Replace(@" ", @"_");
-                string strProductName = cszProductName.Replace(@" ", @"_");
-
-                foreach (string name in arName)
+                using (RegistryKey rk = Registry.LocalMachine.OpenSubKey(strSubkey))
                 {
-                    // The maker-plus-product name is compared ignoring case, but the product name
-                    // alone is compared with case.
-                    if (string.Compare(name, strManuName, true) == 0 || string.Compare(name, strProductName) == 0)
+                    if (rk == null) return "";
+
+                    string[] arName = rk.GetSubKeyNames();
+                    if (arName == null || arName.Length == 0) return "";
+
+                    // Subkey names under USBPRINT use underscores for spaces. Example: maker "ABC" and
+                    // product "Laser 1" give "ABCLaser_1" and "Laser_1".
+                    string strManuName = (cszManufactureName + cszProductName).Replace(@" ", @"_");
+                    string strProductName = cszProductName.Replace(@" ", @"_");
+
+                    foreach (string name in arName)
                     {
-                        RegistryKey key1 = rk.OpenSubKey(name);
-                        string[] arName1 = key1.GetSubKeyNames();
-                        // A matching name with no instance subkeys returns "" at once, without
-                        // trying the other names.
-                        if (arName1 == null || arName1.Length == 0) return "";
-                        foreach (string name1 in arName1)
+                        // The maker-plus-product name is compared ignoring case, but the product name
+                        // alone is compared with case.
+                        if (string.Compare(name, strManuName, true) == 0 || string.Compare(name, strProductName) == 0)
                         {
-                            RegistryKey key2 = key1.OpenSubKey(name1);
-                            string value1 = (string)key2.GetValue("ContainerID");
-                            // Returns the PortName of the first instance whose ContainerID
-                            // matches, ignoring case; the caller stores it in IpAddress.
-                            if (string.Compare(value1, cszContainerId, true) == 0)
+                            using (RegistryKey key1 = rk.OpenSubKey(name))
                             {
-                                RegistryKey key3 = key2.OpenSubKey("Device Parameters");
-                                var strPortName = (string)key3.GetValue("PortName");
-                                return strPortName;
+                                string[] arName1 = key1.GetSubKeyNames();
+                                // A matching name with no instance subkeys returns "" at once, without
+                                // trying the other names.
+                                if (arName1 == null || arName1.Length == 0) return "";
+                                foreach (string name1 in arName1)
+                                {
+                                    using (RegistryKey key2 = key1.OpenSubKey(name1))
+                                    {
+                                        string value1 = (string)key2.GetValue("ContainerID");
+                                        // Returns the PortName of the first instance whose ContainerID
+                                        // matches, ignoring case; the caller stores it in IpAddress.
+                                        if (string.Compare(value1, cszContainerId, true) == 0)
+                                        {
+                                            using (RegistryKey key3 = key2.OpenSubKey("Device Parameters"))
+                                            {
+                                                var strPortName = (string)key3.GetValue("PortName");
+                                                return strPortName;
+                                            }
+                                        }
+                                    }
+                                }
                             }
                         }
                     }
@@ -402,7 +412,7 @@ namespace FMSDiscoveryTest.USB
             }
             catch (Exception e)
             {
-                Debug.WriteLine("查找PortName错误: {0}", e.Message);
+                Debug.WriteLine(string.Format("查找PortName错误: {0}", e.Message));
             }
             return "";
         }
@@ -417,7 +427,7 @@ namespace FMSDiscoveryTest.USB
             int nIdxBgn = devicePath.ToLowerInvariant().IndexOf(strBgn);
             if (nIdxBgn >= 0)
             {
-                int nIdxEnd = devicePath.IndexOf("&", nIdxBgn + strBgn.Length);
+                int nIdxEnd = devicePath.IndexOfAny(new char[] { '&', '#' }, nIdxBgn + strBgn.Length);
                 if (nIdxEnd >= 0)
                 {
                     return devicePath.Substring(nIdxBgn, nIdxEnd - nIdxBgn);
