@@ -934,11 +934,8 @@ namespace JalleTro
         {
             try
             {
-                // Close and Shutdown run first. The impression is tracked afterwards, with 61 for
-                // the exit button and 57 otherwise, before Application_Exit posts metrics.
-                PrinterLowInkMainWindow.Close();
-                Shutdown();
-                System.Windows.Forms.Application.DoEvents(); //let the app shutdown
+                // The impression is tracked first, with 61 for the exit button and 57 otherwise.
+                // Close and Shutdown run afterwards, before Application_Exit posts metrics.
 
                 //store telemetry
                 if (Utils.Common.AppInstance.MetricsObj != null)
@@ -949,6 +946,10 @@ namespace JalleTro
                     else
                         Utils.Common.AppInstance.MetricsObj.AddTracking(57); //PopupImpression
                 }
+
+                PrinterLowInkMainWindow.Close();
+                Shutdown();
+                System.Windows.Forms.Application.DoEvents(); //let the app shutdown
             }//try
             catch (Exception e)
             {
@@ -980,7 +981,7 @@ namespace JalleTro
                 // Metrics are posted on every exit path, including early quits, provided
                 // MetricsObj exists.
                 PostMetrics();
-                Microsoft.Win32.SystemEvents.SessionEnding -= SessionEndingEventHandler;
+                Microsoft.Win32.SystemEvents.SessionEnding -= SystemEvents_SessionEnding;
 
                 if (IXVEVO.SSF.Common.DebugLog.IsDebug) IXVEVO.SSF.Common.DebugLog.LogDebugMessage("============End session============\r\n");
             }
