@@ -156,9 +156,10 @@ public class ComputerProduct : GenericProductBase
 
         try
         {
-            ManagementObjectSearcher moSearcher = new ManagementObjectSearcher("root\\wmi", "Select * from MS_SystemInformation");
+            using ManagementObjectSearcher moSearcher = new ManagementObjectSearcher("root\\wmi", "Select * from MS_SystemInformation");
+            using ManagementObjectCollection moResults = moSearcher.Get();
 
-            foreach (ManagementObject moc in moSearcher.Get())
+            foreach (ManagementObject moc in moResults)
             {
 
                 // With several rows, the last one wins; a null column raises an exception, which
@@ -179,9 +180,10 @@ public class ComputerProduct : GenericProductBase
         String sNumber = String.Empty;
         try
         {
-            ManagementObjectSearcher moSearcher2 = new ManagementObjectSearcher("root\\CIMV2", "Select * from Win32_BIOS");
+            using ManagementObjectSearcher moSearcher2 = new ManagementObjectSearcher("root\\CIMV2", "Select * from Win32_BIOS");
+            using ManagementObjectCollection moResults2 = moSearcher2.Get();
 
-            foreach (ManagementObject moc in moSearcher2.Get())
+            foreach (ManagementObject moc in moResults2)
             {
 
                 sNumber = moc["SerialNumber"].ToString();
@@ -198,9 +200,10 @@ public class ComputerProduct : GenericProductBase
         String productName = String.Empty;
         try
         {
-            ManagementObjectSearcher moSearcher3 = new ManagementObjectSearcher("root\\CIMV2", "Select * from Win32_ComputerSystemProduct");
+            using ManagementObjectSearcher moSearcher3 = new ManagementObjectSearcher("root\\CIMV2", "Select * from Win32_ComputerSystemProduct");
+            using ManagementObjectCollection moResults3 = moSearcher3.Get();
 
-            foreach (ManagementObject moc in moSearcher3.Get())
+            foreach (ManagementObject moc in moResults3)
             {
 
                 productName = moc["Name"].ToString();
@@ -337,7 +340,7 @@ public class ComputerProduct : GenericProductBase
                 return _isHPMachine.Value;
 
             // A test override of IsHPPC="false" wins over the WMI manufacturer check.
-            RegistryKey subKey = Registry.LocalMachine.OpenSubKey(RegPaths.Local_TestKey);
+            using RegistryKey subKey = Registry.LocalMachine.OpenSubKey(RegPaths.Local_TestKey);
             // persist is once a run; param = host machine on vm's. So read this outside any machine logic below because it can quickly get pretty complicated.
             if (subKey != null && subKey.GetValue("IsHPPC", "").ToString() == "false")
             {
