@@ -48,6 +48,7 @@ internal class ConfigParser
     internal string AllValidCountry { get; set; } = "";
 
     static bool xmlLoaded = false;
+    static string validCountry = "";
     /// <summary>
     /// The document is static and loads once per process; a load failure still marks it as loaded.
     /// </summary>
@@ -57,6 +58,10 @@ internal class ConfigParser
         {
             LoadConfig();
             xmlLoaded = true;
+        }
+        else
+        {
+            AllValidCountry = validCountry;
         }
     }
 
@@ -121,7 +126,7 @@ internal class ConfigParser
             {
                 if (node.SelectSingleNode("Name").InnerText == "ValidCountry")
                 {
-                    AllValidCountry = node.SelectSingleNode("List").InnerText;
+                    AllValidCountry = validCountry = node.SelectSingleNode("List").InnerText;
                 }
             }
         }
@@ -198,9 +203,8 @@ internal class ConfigParser
             switch (checkOperator)
             {
                 case ("In"):
-                    // This is a substring test: the value "US,GB" matches "US", and an empty or
-                    // null item throws or matches anything.
-                    return (checkValue.Contains(checkItem));
+                    // The value is a comma separated list, e.g. "US,GB", and the item must equal one entry.
+                    return (checkValue.Split(',').Select(s => s.Trim()).Contains(checkItem));
             }
         }
 
