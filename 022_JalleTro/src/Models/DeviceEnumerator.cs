@@ -39,7 +39,7 @@ public class DeviceEnumerator
 
                 foreach (string supname in Common.DevicesRegKey.GetSubKeyNames())
                 {
-                    RegistryKey rKey = Common.DevicesRegKey.OpenSubKey(supname, true);
+                    using RegistryKey rKey = Common.DevicesRegKey.OpenSubKey(supname, true);
                     string temfullSN = MergeFullSn(rKey, supname);
 
                     if (temfullSN != string.Empty)
@@ -63,12 +63,18 @@ public class DeviceEnumerator
 
                         // if nickname is missing just go to next printer
                         if (String.IsNullOrEmpty((tempPRegKey?.GetValue("NickName", "")).ToString()))
+                        {
+                            tempPRegKey?.Close();
                             continue;
+                        }
 
                         // The key is a second guard against duplicates; Collection.Add throws if
                         // the same key is added twice.
                         if (col.Contains(pname))
+                        {
+                            tempPRegKey?.Close();
                             continue;
+                        }
 
                         AttachedDevice newAttachedPrinter = new AttachedDevice(ref tempPRegKey);
                         col.Add(newAttachedPrinter, pname);
@@ -155,7 +161,8 @@ public class DeviceEnumerator
             if (pName.Length > 10 &&
                 pName.Length <= 14)
             {
-                string temItem = Common.DevicesRegKey.OpenSubKey(pName).GetValue("ProductType", "").ToString();
+                using RegistryKey temKey = Common.DevicesRegKey.OpenSubKey(pName);
+                string temItem = temKey.GetValue("ProductType", "").ToString();
 
                 if (string.IsNullOrEmpty(temItem) || temItem == "1")
                     fullSNList.Add(pName);
