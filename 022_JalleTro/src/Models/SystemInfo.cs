@@ -106,7 +106,8 @@ namespace JalleTro.Models
                 try
                 {
                     //Check DORDALIO Registry for PL value
-                    productLine = (string)Registry.LocalMachine.OpenSubKey(RegPaths.Local_HPActiveSupport)?.GetValue("ProductLine", "");
+                    using (RegistryKey plKey = Registry.LocalMachine.OpenSubKey(RegPaths.Local_HPActiveSupport))
+                        productLine = (string)plKey?.GetValue("ProductLine", "");
 
                     // Needs at least 11 word characters at the start, so that characters 10 and 11
                     // exist.
