@@ -40,8 +40,8 @@ namespace JalleTro.Models
         {
             get
             {
-                RegistryKey keyHPSF = Registry.LocalMachine.OpenSubKey(RegPaths.Local_HPSF);
-                return (keyHPSF != null && (String)keyHPSF.GetValue("CIPOptin", "") == "1");
+                using (RegistryKey keyHPSF = Registry.LocalMachine.OpenSubKey(RegPaths.Local_HPSF))
+                    return (keyHPSF != null && (String)keyHPSF.GetValue("CIPOptin", "") == "1");
             }
         }
 
