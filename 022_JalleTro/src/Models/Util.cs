@@ -26,8 +26,8 @@ namespace JalleTro.Models
                 try
                 {
                     var sKeyPath = "Software\\HP\\System Properties";
-                    var keyHPSysInfo = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(sKeyPath);
-                    if (keyHPSysInfo != null) sUUID = keyHPSysInfo.GetValue("UUID", "").ToString();
+                    using (var keyHPSysInfo = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(sKeyPath))
+                        if (keyHPSysInfo != null) sUUID = keyHPSysInfo.GetValue("UUID", "").ToString();
                 }
                 catch
                 {
@@ -39,7 +39,8 @@ namespace JalleTro.Models
                     {
                         // Keeps the UUID of the last WMI result; a null collection throws and
                         // leaves the value empty.
-                        foreach (var o in wmiCall("cimv2", "Select * from Win32_ComputerSystemProduct"))
+                        using (var moc = wmiCall("cimv2", "Select * from Win32_ComputerSystemProduct"))
+                        foreach (var o in moc)
                         {
                             var mo = (ManagementObject) o;
                             sUUID = mo["UUID"]?.ToString();
@@ -60,9 +61,11 @@ namespace JalleTro.Models
             {
                 ManagementScope msScope = new ManagementScope(@"\\localhost\root\" + nSpace);
                 ObjectQuery oQuery = new ObjectQuery(query);
-                ManagementObjectSearcher mosSearch = new ManagementObjectSearcher(msScope, oQuery);
-                ManagementObjectCollection moReturn = mosSearch.Get();
-                return moReturn;
+                using (ManagementObjectSearcher mosSearch = new ManagementObjectSearcher(msScope, oQuery))
+                {
+                    ManagementObjectCollection moReturn = mosSearch.Get();
+                    return moReturn;
+                }
             }
             catch
             {
