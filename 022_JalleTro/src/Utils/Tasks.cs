@@ -28,8 +28,8 @@ namespace JalleTro.Utils
 
         /// <summary>
         /// Schedules one run of sApp, delay hours from now (for example 1.5 gives a start 90
-        /// minutes ahead). Returns true once createTask has been called, but createTask swallows
-        /// its own errors, so true does not prove the task was registered.
+        /// minutes ahead). Returns true once createTask has registered the task; errors from
+        /// createTask are logged and give false.
         /// </summary>
         internal bool CreateInstantTask(bool isAdmin, String sApp, string strName, String strDescription, string updaterParams, double delay)
         {
@@ -281,6 +281,7 @@ namespace JalleTro.Utils
             catch (Exception ex)
             {
                 if (DebugLog.IsDebug) { DebugLog.LogDebugMessage(ex.Message, DebugLog.IndentType.None); }
+                throw;
             }
         }
 
@@ -298,7 +299,12 @@ namespace JalleTro.Utils
         {
             try
             {
-                ITaskFolder folder = new TaskSchedulerClass().GetFolder("\\MellaDor\\IXVEVO Support Assistant");
+                TaskSchedulerClass sched = new TaskSchedulerClass();
+                if (!sched.Connected)
+                {
+                    connectSched(sched);
+                }
+                ITaskFolder folder = sched.GetFolder("\\MellaDor\\IXVEVO Support Assistant");
                 if (folder != null && folder.GetTask(strName) != null)
                 {
                     folder.DeleteTask(strName, 0);
@@ -315,9 +321,11 @@ namespace JalleTro.Utils
                     "/Delete /TN \"\\MellaDor\\IXVEVO Support Assistant\\" + (strName ?? string.Empty).Replace("\"", string.Empty) + "\" /F";
                 process.CreateNoWindow = true;
                 process.WindowStyle = ProcessWindowStyle.Hidden;
-                var p = new Process { StartInfo = process };
-                p.Start();
-                p.WaitForExit();
+                using (var p = new Process { StartInfo = process })
+                {
+                    p.Start();
+                    p.WaitForExit();
+                }
             }
         }
 
