@@ -64,9 +64,9 @@ namespace JalleTro.Utils
             using (Graphics g = Graphics.FromHwnd(IntPtr.Zero))
             {
                 // Dividing by 96 gives the display scale, e.g. 144 DPI becomes 1.5. ToString uses
-                // the current culture, so on some locales the text has a comma decimal separator.
-                vm.ScaleX = (g.DpiX / 96.0).ToString();
-                vm.ScaleY = (g.DpiY / 96.0).ToString();
+                // the invariant culture, so the text always has a dot decimal separator.
+                vm.ScaleX = (g.DpiX / 96.0).ToString(CultureInfo.InvariantCulture);
+                vm.ScaleY = (g.DpiY / 96.0).ToString(CultureInfo.InvariantCulture);
             }
             return vm;
 
