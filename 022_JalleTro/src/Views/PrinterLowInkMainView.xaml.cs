@@ -159,14 +159,14 @@ namespace JalleTro.Views
                 {
                     System.Windows.Forms.Screen scr1 = System.Windows.Forms.Screen.FromHandle(new System.Windows.Interop.WindowInteropHelper(this).Handle);
                     // Positions the window flush with the bottom-right of the working area of the
-                    // screen it is on. The working-area size is in device pixels, so it is scaled
+                    // screen it is on. The working-area edges are in device pixels, so they are scaled
                     // by TransformFromDevice. For example, 1920 px at 150% DPI (M11 = 0.667)
                     // becomes 1280 DIPs. Only M11 is applied, so the vertical scale is assumed to
                     // equal the horizontal one.
-                    Left = scr1.Bounds.X + scr1.WorkingArea.Width * source.CompositionTarget.TransformFromDevice.M11 - ActualWidth;
+                    Left = scr1.WorkingArea.Right * source.CompositionTarget.TransformFromDevice.M11 - ActualWidth;
                     // The extra 6 DIPs push the window slightly below the working-area edge. The
-                    // vertical working-area size is scaled with M11, the horizontal factor.
-                    Top = scr1.Bounds.Y + scr1.WorkingArea.Height * source.CompositionTarget.TransformFromDevice.M11 - ActualHeight + 6;
+                    // bottom working-area edge is scaled with M11, the horizontal factor.
+                    Top = scr1.WorkingArea.Bottom * source.CompositionTarget.TransformFromDevice.M11 - ActualHeight + 6;
                 }
             }
         }
@@ -192,9 +192,9 @@ namespace JalleTro.Views
                 return false;
             try
             {
-                // Writes under HKLM with write access, which throws without elevation. The
+                // Writes under HKCU, which needs no elevation. Any
                 // exception lands in the outer catch and reports failure.
-                using (var bwkey = Registry.LocalMachine.OpenSubKey("SOFTWARE\\Microsoft\\Internet Explorer\\MAIN\\FeatureControl\\FEATURE_BROWSER_EMULATION", true))
+                using (var bwkey = Registry.CurrentUser.CreateSubKey("SOFTWARE\\Microsoft\\Internet Explorer\\MAIN\\FeatureControl\\FEATURE_BROWSER_EMULATION"))
                 {
                     if (bwkey == null)
                         return false;
@@ -216,9 +216,8 @@ namespace JalleTro.Views
                     string htmlText = new HtmlText().GetHtmlText(); // load the html
                     if (string.IsNullOrEmpty(htmlText))
                     {
-                        // Dropping the reference leaves any already created WebBrowserWindow
-                        // without a close call from Window_Closing.
-                        this.wbo = null;
+                        // Any already created WebBrowserWindow is closed and released here.
+                        ReleaseWebBrowserWindow();
                         return false;
                     }
                     VMBuilder.UpdateHtmlText(Common.AppInstance.CurrentProduct, ref htmlText); // replace vm values in html
@@ -243,7 +242,7 @@ namespace JalleTro.Views
                 {
                     if (DebugLog.IsDebug)
                         DebugLog.LogDebugMessage("InitWebBrowserWindow: " + exp.ToString(), DebugLog.IndentType.None);
-                    this.wbo = null;
+                    ReleaseWebBrowserWindow();
                     return false;
                 }
             }
@@ -251,10 +250,21 @@ namespace JalleTro.Views
             {
                 if (DebugLog.IsDebug)
                     DebugLog.LogDebugMessage("InitWebBrowserWindow: " + exp.ToString(), DebugLog.IndentType.None);
-                this.wbo = null;
+                ReleaseWebBrowserWindow();
                 return false;
             }
             return true;
+        }
+
+        private void ReleaseWebBrowserWindow()
+        {
+            var w = this.wbo;
+            this.wbo = null;
+            if (w != null)
+            {
+                w.DomLoaded -= Wbo_DomLoaded;
+                w.Close();
+            }
         }
 
         private void Wbo_DomLoaded(object sender, EventArgs e)
@@ -503,7 +513,7 @@ namespace JalleTro.Views
             // the feedback popup shows, so the popup is not covered.
             if (feedbackPopup.IsVisible)
                 wbo?.Hide();
-            else
+            else if (Common.AppInstance.MastiffReady)
                 wbo?.Show();
         }
     }
