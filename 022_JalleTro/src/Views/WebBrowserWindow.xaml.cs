@@ -29,16 +29,17 @@ namespace JalleTro.Views
                 this._placementTarget = placementTarget;
                 var owner = Window.GetWindow(placementTarget);
                 this._owner = owner as PrinterLowInkMainView;
-                // These handlers are never removed, so they live as long as the owner window and
-                // the target.
-                owner.LocationChanged += (e, s) =>
+                // These handlers are removed when this window closes.
+                EventHandler locationChanged = (e, s) =>
                 {
                     OnSizeLocationChanged();
-                }; 
-                this._placementTarget.SizeChanged += (e, s) =>
+                };
+                owner.LocationChanged += locationChanged;
+                SizeChangedEventHandler sizeChanged = (e, s) =>
                 {
                     OnSizeLocationChanged();
-                }; 
+                };
+                this._placementTarget.SizeChanged += sizeChanged;
                 wbMain.ScriptErrorsSuppressed = true;
                 wbMain.Navigating += WbMain_Navigating;
                 wbMain.DocumentCompleted += WbMain_DocumentCompleted;
@@ -51,7 +52,7 @@ namespace JalleTro.Views
                     this.Owner = owner;
                 else
                     this.Hide();
-                owner.IsVisibleChanged += (e, s) =>
+                DependencyPropertyChangedEventHandler visibleChanged = (e, s) =>
                 {
                     try
                     {
@@ -67,11 +68,20 @@ namespace JalleTro.Views
                     {
                     }
                 };
+                owner.IsVisibleChanged += visibleChanged;
+                this.Closed += (e, s) =>
+                {
+                    owner.LocationChanged -= locationChanged;
+                    this._placementTarget.SizeChanged -= sizeChanged;
+                    owner.IsVisibleChanged -= visibleChanged;
+                };
             }
         }
 
         private void WbMain_DocumentCompleted(object sender, WebBrowserDocumentCompletedEventArgs e)
         {
+            if (wbMain.ReadyState != WebBrowserReadyState.Complete)
+                return;
             try
             {
                 HtmlDocument document = wbMain.Document;
