@@ -84,7 +84,7 @@ namespace IXVEVO.SSF.WebService.DynamicLoading
                 var assemblyName = new AssemblyName(resolveEventArgs.Name);
 
                 var assemblyToFind = assemblyName.Name;
-                var searchPaths = new[] { _baseLoadDirectory, "C:\\Users\\devuser\\prg\\idf\\SolutionsFrameworkService-ledm\\Release" };
+                var searchPaths = new[] { _baseLoadDirectory };
                 var searchExtensions = new[] { ".exe", ".dll" };
 
                 // Search paths are tried in order and .exe before .dll. The first file that exists
