@@ -167,7 +167,16 @@ namespace IXVEVO.SSF.WebService
             }
             // Sits outside the try so that a failing request never stops the server from accepting
             // the next one.
-            _listener.BeginGetContext(GetContextCallback, null);
+            try
+            {
+                _listener.BeginGetContext(GetContextCallback, null);
+            }
+            catch (Exception ex)
+            {
+                DebugLog.LogDebugMessage(
+                    string.Format("Listener is no longer accepting requests: {0}", ex),
+                    DebugLog.IndentType.IncreaseIndent);
+            }
         }
 
         /// <summary>
@@ -226,6 +235,7 @@ namespace IXVEVO.SSF.WebService
             {
                 DebugLog.LogDebugMessage(
                     string.Format("Error generating and sending response.\n{0}", ex), DebugLog.IndentType.IncreaseIndent);
+                response.Abort();
             }
         }
         /// <summary>
