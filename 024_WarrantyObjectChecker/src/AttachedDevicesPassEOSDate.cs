@@ -22,6 +22,7 @@ namespace WarrantyObjectChecker
                     // string is parsed by Convert.ToDateTime, not by the yyyyMMdd parser used
                     // elsewhere.
                     var eossDate = RegUtil.GetValueAsString(sk, "EOSDate2", null);
+                    if (sk != null) sk.Dispose();
                     if(string.IsNullOrEmpty(eossDate))
                     {
                         eossDate = RegUtil.GetValueAsString(CommonVariable.PCRegKey, "EOSDate", null);
