@@ -312,6 +312,7 @@ namespace WarrantyObjectChecker
                     // If HPSF is missing this throws. NotifyServiceOffers stays 1, and the opt-in
                     // read below also throws on the null key and is logged.
                     HPSFKey = HPActiveSupportRegKey.OpenSubKey("HPSF");
+                    // closed after the warranty opt-in read below
                     CommonVariable.NotifyServiceOffers = System.Convert.ToInt16(HPSFKey.GetValue("NotifyServiceOffers", "1"));
 
                 }
@@ -327,6 +328,7 @@ namespace WarrantyObjectChecker
                 {
                     RegistryKey warrantyOptinRegKey = HPSFKey.OpenSubKey("Warranty");
 
+                    using (warrantyOptinRegKey)
                     if (warrantyOptinRegKey != null)
                     {
                         // Only the string "1" counts as opted in. A DWORD value makes the cast
@@ -346,6 +348,10 @@ namespace WarrantyObjectChecker
                     {
                         DebugLog.LogDebugMessage("Exception in initializeVariables getting warranty optin: " + ex.Message);
                     }
+                }
+                if (HPSFKey != null)
+                {
+                    HPSFKey.Close();
                 }
 
 
@@ -398,8 +404,9 @@ namespace WarrantyObjectChecker
                 try
                 {
                         string wmiManagementQuery = "Select SystemFamily from MS_SystemInformation";
-                        ManagementObjectSearcher searcher = new ManagementObjectSearcher(@"root\wmi", wmiManagementQuery);
-                        foreach (ManagementObject result in searcher.Get())
+                        using (ManagementObjectSearcher searcher = new ManagementObjectSearcher(@"root\wmi", wmiManagementQuery))
+                        using (ManagementObjectCollection results = searcher.Get())
+                        foreach (ManagementObject result in results)
                         {
                             pl = result["SystemFamily"].ToString();
                             if (DebugLog.IsDebug)
