@@ -110,12 +110,12 @@ namespace Ixvevo.PrintScanDoctor.Issues.Utils
         }
 
         /// <summary>
-        /// Reads the "Printer Driver" value from the PnPData subkey, not from the printer's own
-        /// key, so it goes through ReadRegistryPnpData.
+        /// Reads the "Printer Driver" value from the printer's own key, not from the PnPData
+        /// subkey, so it goes through ReadPrintersRegistryData.
         /// </summary>
         internal static string GetPrinterDriverFromRegistry(string strPrinterName)
         {
-            return ReadRegistryPnpData(strPrinterName, "Printer Driver");
+            return ReadPrintersRegistryData(strPrinterName, "Printer Driver");
         }
 
         /// <summary>
@@ -352,7 +352,7 @@ namespace Ixvevo.PrintScanDoctor.Issues.Utils
             // A caller that already has a list can pass it in to avoid a second device
             // enumeration.
             printQueueList = printQueueList ?? GetInstalledPrintQueuesList();
-            PrintQueue printQueueData = printQueueList.FirstOrDefault(qData => qData.QueueName == printQueueName);
+            PrintQueue printQueueData = printQueueList?.FirstOrDefault(qData => qData.QueueName == printQueueName);
             if (printQueueData != null)
             {
                 var getContainerPnpTask = Task.Run(async () =>
