@@ -641,10 +641,10 @@ namespace Ixvevo.PrintScanDoctor.Issues.Utils
         {
             LoggerUtil.LogEntry("printQueueName=" + printQueueName);
 
-            string driverVersion = GetPrinterDriverInfo(printQueueName).Value<string>("driverVersion");
+            string driverInfPath = GetPrinterDriverInfo(printQueueName).Value<string>("driverInfPath");
 
             LoggerUtil.LogExit();
-            return driverVersion;
+            return driverInfPath;
         }
 
 
