@@ -482,7 +482,7 @@ namespace Ixvevo.PrintScanDoctor.Issues.Utils
                     var otherIpProtocolAddresses = from el in xElement.Elements(io + "Addresses").Elements(io + ipType + "Addresses").Elements(io + ipType + "Address")
                                                    select el;
                     ipList.Add(otherIpProtocolAddresses.Descendants(dd + ipType + "Address").FirstOrDefault().Value);
-                    LoggerUtil.LogInfo($"Retrieved IP from protocol element is, ipAddress={otherIpProtocolAddresses}");
+                    LoggerUtil.LogInfo($"Retrieved IP from protocol element is, ipAddress={ipList[ipList.Count - 1]}");
                 }
             }
             catch (Exception ex)
@@ -508,7 +508,7 @@ namespace Ixvevo.PrintScanDoctor.Issues.Utils
                     var otherIpProtocolAddresses = from el in xElement.Elements(io + ipType + "Network")
                                                    select el;
                     ipList.Add(otherIpProtocolAddresses.Descendants(dd + "IPAddress").FirstOrDefault().Value);
-                    LoggerUtil.LogInfo($"Retrieved IP from profile element is, ipAddress={otherIpProtocolAddresses}");
+                    LoggerUtil.LogInfo($"Retrieved IP from profile element is, ipAddress={ipList[ipList.Count - 1]}");
                 }
             }
             catch (Exception ex)
