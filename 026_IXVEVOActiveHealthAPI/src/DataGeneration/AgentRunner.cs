@@ -154,7 +154,11 @@ namespace IXVEVO.ActiveHealth.API.DataGeneration
 				FileInfo fileInfo = this.FindStateFileForAgent(agent);
 				agent.CollectNewDataClasses(fileInfo, this._collector);
 				TimeSpan dateTime = DateTime.UtcNow - uTCNow;
-				int item = this._collector.TotalNumberOfDataClassesOfType[agent.DataClassType];
+				int item;
+				lock (this._collector.TotalNumberOfDataClassesOfType)
+				{
+					item = this._collector.TotalNumberOfDataClassesOfType[agent.DataClassType];
+				}
 				if (item <= 0)
 				{
 					AgentRunner.LOG.InfoFormat("Agent {0} returned no new data classes.", agent.Name);
@@ -287,6 +291,10 @@ namespace IXVEVO.ActiveHealth.API.DataGeneration
 					// false and it is left out of the JSON batches.
 					this.DataClassesOfAgent[collectorAgent].Add(dataClass);
 				}
+				lock (this._runner._dataClasses)
+				{
+					this._runner._dataClasses.Add(dataClass);
+				}
 				if (canPublish)
 				{
 					lock (this.DataClassesCollected)
@@ -311,38 +319,41 @@ namespace IXVEVO.ActiveHealth.API.DataGeneration
 
 			private void SerializeListToFile(List<DataClass> fullList, bool forceHistoryUpdate = false)
 			{
-				if (fullList.Count == 0)
+				if (fullList.Count == 0 && !forceHistoryUpdate)
 				{
 					return;
 				}
 				// Serialization runs on its own thread so the agent calling Collect is not
 				// blocked; Flush later joins every such thread.
 				Thread thread = new Thread(() => {
-					Event @event = new Event()
+					if (fullList.Count > 0)
 					{
-						DataClasses = fullList,
-						Unit = this._runner._unit
-					};
-					// Each file holds one Event with the batch and the current Unit; null
-					// properties are left out.
-					string str = JsonConvert.SerializeObject(@event, Formatting.Indented, new JsonSerializerSettings()
-					{
-						NullValueHandling = NullValueHandling.Ignore
-					});
-					FileInfo fileInfo = null;
-					lock (this)
-					{
-						// The counter is incremented under a lock, so concurrent writers get
-						// distinct file numbers even when their timestamps match.
-						this._fileCount = this._fileCount + 1;
-						fileInfo = new FileInfo(string.Format("{0}/JSON Files/ActiveHealth_{1}_{2}.json", ActiveHealthConstants.CommonDataFolderPath, TimeUtils.UtcNowTimestamp(), this._fileCount));
-					}
-					AgentRunner.LOG.InfoFormat("Serializing to file {0}", fileInfo.FullName);
-					fileInfo.Directory.Create();
-					File.WriteAllText(fileInfo.FullName, str);
-					lock (this.SerializedFiles)
-					{
-						this.SerializedFiles.Add(fileInfo);
+						Event @event = new Event()
+						{
+							DataClasses = fullList,
+							Unit = this._runner._unit
+						};
+						// Each file holds one Event with the batch and the current Unit; null
+						// properties are left out.
+						string str = JsonConvert.SerializeObject(@event, Formatting.Indented, new JsonSerializerSettings()
+						{
+							NullValueHandling = NullValueHandling.Ignore
+						});
+						FileInfo fileInfo = null;
+						lock (this)
+						{
+							// The counter is incremented under a lock, so concurrent writers get
+							// distinct file numbers even when their timestamps match.
+							this._fileCount = this._fileCount + 1;
+							fileInfo = new FileInfo(string.Format("{0}/JSON Files/ActiveHealth_{1}_{2}.json", ActiveHealthConstants.CommonDataFolderPath, TimeUtils.UtcNowTimestamp(), this._fileCount));
+						}
+						AgentRunner.LOG.InfoFormat("Serializing to file {0}", fileInfo.FullName);
+						fileInfo.Directory.Create();
+						File.WriteAllText(fileInfo.FullName, str);
+						lock (this.SerializedFiles)
+						{
+							this.SerializedFiles.Add(fileInfo);
+						}
 					}
 					lock (this.DataClassesOfAgent)
 					{
@@ -351,7 +362,7 @@ namespace IXVEVO.ActiveHealth.API.DataGeneration
 							List<DataClass> dataClasses = null;
 							// 1048576 is 1 MiB. An agent's pending history is moved once it
 							// exceeds 2255 items (2256 × 465 = 1049040), or always on a forced
-							// flush. This check runs only when some batch file is written.
+							// flush. This check runs when some batch file is written or on a forced flush.
 							if (forceHistoryUpdate || keyValuePair.Value.Count * AVERAGE_BYTES_PER_EVENT > 1048576)
 							{
 								dataClasses = new List<DataClass>(keyValuePair.Value);
