@@ -632,11 +632,11 @@ namespace BRIVAZA
                 if (key != null)
                 {
                     object objValue = key.GetValue("Countries");
-                    // A missing value on the chosen key returns at once, before the base-key retry
-                    // below is reached.
+                    // A missing value on the chosen key is treated as empty, so the base-key retry
+                    // below is still reached.
                     if (objValue == null)
                     {
-                        return false;
+                        objValue = string.Empty;
                     }
                     string countries = objValue.ToString();
 
@@ -682,6 +682,8 @@ namespace BRIVAZA
                 ManagementObjectCollection sysInfoObjects = wmiCall("wmi", "Select * from MS_SystemInformation"); // try MS_ object
                 if (sysInfoObjects != null)
                 {
+                    try
+                    {
                     // When several instances come back, the last one wins for every field.
                     foreach (ManagementObject m in sysInfoObjects)
                     {
@@ -696,6 +698,12 @@ namespace BRIVAZA
                         {
                             systemFamily = systemFamily.Substring(0, 11);
                         }
+                    }
+                    }
+                    catch (System.Exception)
+                    {
+                        if (DebugLog.IsDebug)
+                            DebugLog.LogDebugMessage("MS_SystemInformation could not be read", DebugLog.IndentType.None);
                     }
                     sysInfoObjects.Dispose();
                 }
