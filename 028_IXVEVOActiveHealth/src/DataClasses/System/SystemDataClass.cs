@@ -106,18 +106,18 @@ namespace IXVEVO.ActiveHealth.DataClasses.System
         }
 
         /// <summary>
-        /// Name, Manufacturer, Model and Type are hashed without a null check, unlike the later
-        /// fields, so a null value in any of them throws here.
+        /// Name, Manufacturer, Model and Type are hashed with a null check, like the later
+        /// fields, so a null value in any of them hashes as 1.
         /// </summary>
         public override int GetHashCode()
         {
             int hashCode = 13;
             // Each step multiplies by 7 and adds the next field's hash in unchecked int
             // arithmetic, so overflow wraps instead of throwing.
-            hashCode = (hashCode * 7) + Name.GetHashCode();
-            hashCode = (hashCode * 7) + Manufacturer.GetHashCode();
-            hashCode = (hashCode * 7) + Model.GetHashCode();
-            hashCode = (hashCode * 7) + Type.GetHashCode();
+            hashCode = (hashCode * 7) + (Name == null ? 1 : Name.GetHashCode());
+            hashCode = (hashCode * 7) + (Manufacturer == null ? 1 : Manufacturer.GetHashCode());
+            hashCode = (hashCode * 7) + (Model == null ? 1 : Model.GetHashCode());
+            hashCode = (hashCode * 7) + (Type == null ? 1 : Type.GetHashCode());
             hashCode = (hashCode * 7) + Processors.GetHashCode();
             hashCode = (hashCode * 7) + (Processor1 == null ? 1 : Processor1.GetHashCode());
             hashCode = (hashCode * 7) + (Processor2 == null ? 1 : Processor2.GetHashCode());
