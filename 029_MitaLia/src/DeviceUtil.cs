@@ -157,7 +157,8 @@ namespace MitaLia
             try
             {
                 //First try from Win32_ComputerSystemProduct
-                ManagementObjectSearcher myManagementObjectSearcher = new ManagementObjectSearcher("Select * from Win32_ComputerSystemProduct");
+                using (ManagementObjectSearcher myManagementObjectSearcher = new ManagementObjectSearcher("Select * from Win32_ComputerSystemProduct"))
+                {
                 // The MS_SystemInformation fallback is queried only for a
                 // Win32_ComputerSystemProduct instance whose SKUNumber is blank. With no instances
                 // at all, the result is "".
@@ -170,7 +171,8 @@ namespace MitaLia
                     }
 
                     // if above method not works, then try from MS_SystemInformation
-                    ManagementObjectSearcher myManagementObjectSearcher2 = new ManagementObjectSearcher("root\\wmi", "Select * from MS_SystemInformation");
+                    using (ManagementObjectSearcher myManagementObjectSearcher2 = new ManagementObjectSearcher("root\\wmi", "Select * from MS_SystemInformation"))
+                    {
                     foreach (ManagementObject mo2 in myManagementObjectSearcher2.Get())
                     {
                         if (mo2["SystemSKU"] != null && !String.IsNullOrEmpty(mo2["SystemSKU"].ToString().Trim()))
@@ -180,10 +182,12 @@ namespace MitaLia
                         }
                     }
                     myManagementObjectSearcher2.Dispose();
+                    }
                 }
                 
                 myManagementObjectSearcher.Dispose();
                 return "";
+                }
             }
             catch (Exception ex)
             {
@@ -227,7 +231,8 @@ namespace MitaLia
 
             try
             {
-                ManagementObjectSearcher myManagementObjectSearcher = new ManagementObjectSearcher("Select * from Win32_ComputerSystemProduct");
+                using (ManagementObjectSearcher myManagementObjectSearcher = new ManagementObjectSearcher("Select * from Win32_ComputerSystemProduct"))
+                {
 
                 foreach (ManagementObject mo in myManagementObjectSearcher.Get())
                 {
@@ -241,6 +246,7 @@ namespace MitaLia
                 }
                 myManagementObjectSearcher.Dispose();
                 return "";
+                }
             }
             catch (Exception ex)
             {
@@ -261,7 +267,8 @@ namespace MitaLia
             try
             {
                 //First try from Win32_ComputerSystemProduct. This is folloing HPSF
-                ManagementObjectSearcher myManagementObjectSearcher = new ManagementObjectSearcher("Select * from Win32_ComputerSystemProduct");
+                using (ManagementObjectSearcher myManagementObjectSearcher = new ManagementObjectSearcher("Select * from Win32_ComputerSystemProduct"))
+                {
                 // Same order as the product number: IdentifyingNumber first, then Win32_BIOS
                 // SerialNumber, which is queried only for an instance whose IdentifyingNumber is
                 // blank.
@@ -274,7 +281,8 @@ namespace MitaLia
                     }
 
                     //If that doesn't work, try Win32_Bios
-                    ManagementObjectSearcher myManagementObjectSearcher2 = new ManagementObjectSearcher("Select * from Win32_BIOS");
+                    using (ManagementObjectSearcher myManagementObjectSearcher2 = new ManagementObjectSearcher("Select * from Win32_BIOS"))
+                    {
                     foreach (ManagementObject mo2 in myManagementObjectSearcher2.Get())
                     {
                         if (mo2["SerialNumber"] != null && !String.IsNullOrEmpty(mo2["SerialNumber"].ToString().Trim()))
@@ -285,10 +293,12 @@ namespace MitaLia
                     }
 
                     myManagementObjectSearcher2.Dispose();
+                    }
                 }
 
                 myManagementObjectSearcher.Dispose();
                 return "";
+                }
 
             }
             catch (Exception ex)
@@ -356,7 +366,8 @@ namespace MitaLia
             {                
                 short chassisType = 0;
 
-                ManagementObjectSearcher myManagementObjectSearcher6 = new ManagementObjectSearcher("Select ChassisTypes from Win32_SystemEnclosure");
+                using (ManagementObjectSearcher myManagementObjectSearcher6 = new ManagementObjectSearcher("Select ChassisTypes from Win32_SystemEnclosure"))
+                {
                 foreach (ManagementObject mo in myManagementObjectSearcher6.Get())
                 {
                     if (mo["ChassisTypes"] != null)
@@ -385,6 +396,7 @@ namespace MitaLia
                 }
                 myManagementObjectSearcher6.Dispose();
                 return true;
+                }
             }
             catch (Exception ex)
             {
@@ -505,6 +517,7 @@ namespace MitaLia
                     //for plan device, only calculate when login
                     snlist.AddRange(userSerNum);
                 }
+                rkPlanDevice.Close();
             }
 
             if (LogUtil.IsDebug)
@@ -534,8 +547,10 @@ namespace MitaLia
                     {
                         snlist.Add(s);
                     }
+                    rktmp.Close();
                 }
             }
+            rkDevice.Close();
             return snlist;
         }
 
