@@ -32,6 +32,7 @@ namespace MitaLia
         private ScanUpdates _scanUpdate;
         private Enums.DaiyScanResult _daiyScanResult;
         private WindowResizer _windowResizer;
+        private static bool _classHandlersRegistered;
 
         public MainWindow()
         {
@@ -340,9 +341,13 @@ namespace MitaLia
                 }
             }
             // Class handlers apply to every TextBlock and CheckBox in the application. Load can
-            // run more than once, and each run registers them again.
-            EventManager.RegisterClassHandler(typeof(TextBlock), TextBlock.LoadedEvent, new RoutedEventHandler(TextBlockFocus));
-            EventManager.RegisterClassHandler(typeof(CheckBox), CheckBox.KeyDownEvent, new RoutedEventHandler(EnterKeyEvent));
+            // run more than once, but they are registered only on the first run.
+            if (!_classHandlersRegistered)
+            {
+                _classHandlersRegistered = true;
+                EventManager.RegisterClassHandler(typeof(TextBlock), TextBlock.LoadedEvent, new RoutedEventHandler(TextBlockFocus));
+                EventManager.RegisterClassHandler(typeof(CheckBox), CheckBox.KeyDownEvent, new RoutedEventHandler(EnterKeyEvent));
+            }
             Settings.Default.Save();
 
             // To make the background scan has the same lifecycle with UI
