@@ -235,6 +235,10 @@ namespace MitaLia.Utils
                     msiIsRunning = true;
                 }
             }
+            catch (UnauthorizedAccessException)
+            {
+                msiIsRunning = true;
+            }
             catch (Exception)
             {
             }
