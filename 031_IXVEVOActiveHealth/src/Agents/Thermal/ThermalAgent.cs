@@ -58,15 +58,18 @@ namespace IXVEVO.ActiveHealth.Agents.Thermal
         {
             // Initializing Open Hardware Monitor's Computer, to gather CPU and GPU data
             _thermalComputer = new Computer() { CPUEnabled = true, GPUEnabled = true };
-            // The computer is opened on every collection and closed only after the state file is
-            // written, so an exception before that point leaves it open.
+            // The computer is opened on every collection and closed when the collection ends,
+            // whether or not it succeeds.
             _thermalComputer.Open();
+            try
+            {
 
             string diskToolPath = AdditionalSharedExecutableDataFolder("DiskCheck");
 
-            // A failed signature check turns off disk collection for the rest of this agent's
-            // life, because the flag is never set back to true.
-            if (!DiskCheckExecutableIsSigned(diskToolPath))
+            // A failed signature check turns off disk collection for this run; the check is
+            // repeated on every run.
+            _canCollectHD = DiskCheckExecutableIsSigned(diskToolPath);
+            if (!_canCollectHD)
             {
                 string logMessage = string.Format("SmartDrive executable didn't pass digital signature validation - won't collect hard drive information. [{0}]", System.IO.Path.Combine(diskToolPath, "ETD_GetSMART.exe"));
                 EventLogUtils.WriteEntryInEvents(logMessage, EventLogEntryType.Warning, WindowsEventCodes.WARNING_THERMAL_PROCESSOR);
@@ -92,15 +95,16 @@ namespace IXVEVO.ActiveHealth.Agents.Thermal
                     newValues.Add(currentData);
                 }
             }
-            // Only the changed readings are saved as the new state. On the next run an unchanged
-            // sensor is missing from the state file and is reported again, so each run reports the
-            // opposite set from the one before.
-            FileVersioning.Instance.AddJsonSerializable(agentStateFile, newValues);
-
-            // Closing the thermal sensors computer for housekeeping
-            _thermalComputer.Close();
+            // All current readings are saved as the new state for comparison on the next run.
+            FileVersioning.Instance.AddJsonSerializable(agentStateFile, currentValues);
 
             return newValues;
+            }
+            finally
+            {
+                // Closing the thermal sensors computer for housekeeping
+                _thermalComputer.Close();
+            }
         }
 
         /// <summary>
