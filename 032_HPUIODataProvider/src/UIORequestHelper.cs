@@ -152,7 +152,7 @@ namespace HPUIODataProvider
 
                         request.SetContentType("application/json");
 
-                        request.SetHeader("Accept - Language", "en - us");
+                        request.SetHeader("Accept-Language", "en-us");
 
                         using (HTTPResponse response = request.GetResponse())
                         {
