@@ -77,7 +77,7 @@ namespace LordaRix
                 string hpaPath = @"SOFTWARE\" +
                     Common.Set64BitPath() + "HP\\HPActiveSupport";
 
-                RegistryKey RegistryKeyBing = Registry.LocalMachine.OpenSubKey(hpaPath + "\\Resources\\BingPopup");
+                using (RegistryKey RegistryKeyBing = Registry.LocalMachine.OpenSubKey(hpaPath + "\\Resources\\BingPopup"))
                 if (RegistryKeyBing != null)
                 {
                     // "FF" marks a missing LastResult. The MastiffResponseResult fallback below
@@ -119,7 +119,7 @@ namespace LordaRix
                     browserInfoResult.Append(defaultBrowser);
 
                     int defaultSearchProvider = 0;
-                    RegistryKey RegistryKeyBingSearch = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\" + Common.Set64BitPath() + "HP\\BingSearch");
+                    using (RegistryKey RegistryKeyBingSearch = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\" + Common.Set64BitPath() + "HP\\BingSearch"))
 
                     if (RegistryKeyBingSearch != null)
                     {
@@ -281,7 +281,7 @@ namespace LordaRix
                     }
                     browserInfoResult.Append(partnerCode);
                 }
-                else if (Registry.LocalMachine.OpenSubKey(@"SOFTWARE\" + Common.Set64BitPath() + "HP\\BingSearch") != null)
+                else if (SubKeyExists(@"SOFTWARE\" + Common.Set64BitPath() + "HP\\BingSearch"))
                 {
                     // Only the BingSearch key exists. This is a fixed code in the same layout: 1
                     // in the search provider position, 0 in the other digits, "F" for the mastiff
@@ -308,6 +308,14 @@ namespace LordaRix
             // Any exception discards the partial result, so callers get either a full code or
             // empty.
             return "";
+        }
+
+        private static bool SubKeyExists(string path)
+        {
+            using (RegistryKey key = Registry.LocalMachine.OpenSubKey(path))
+            {
+                return key != null;
+            }
         }
 
         private static string GetbrowserPlugin(bool isChrome)
@@ -926,9 +934,8 @@ namespace LordaRix
                         using (ManagementObjectCollection GetCommandLine = SearchProcess.Get())
                         {
                             ManagementBaseObject obj = GetCommandLine.Cast<ManagementBaseObject>().SingleOrDefault();
-                            // A null CommandLine throws here. The catch then ends the whole loop
-                            // and 0 is returned.
-                            if (obj != null && obj["CommandLine"].ToString().IndexOf("HPSupportAssistant", StringComparison.OrdinalIgnoreCase) > -1)
+                            // A null CommandLine is skipped and the search continues.
+                            if (obj != null && obj["CommandLine"] != null && obj["CommandLine"].ToString().IndexOf("HPSupportAssistant", StringComparison.OrdinalIgnoreCase) > -1)
                             {
                                 dordalio9ProcessID = myProcesses[i].Id;
                                 break;
@@ -996,6 +1003,10 @@ namespace LordaRix
             {
                 // Freed on every path, after the SID pointer inside it is no longer used.
                 Marshal.FreeHGlobal(TUser);
+                if (hToken != IntPtr.Zero)
+                {
+                    CloseHandle(hToken);
+                }
             }
             return Sid;
         }
