@@ -79,7 +79,7 @@ namespace LordaRix
                 // SID of the logged-on user is needed rather than the hive of this process.
                 string currentUserSID = GetCurrentUserSID();
                 string schemaLocation = @"\SOFTWARE\Classes\Local Settings\Software\Microsoft\Windows\CurrentVersion\AppModel\Repository\Packages";
-                RegistryKey packageAppKey = Registry.Users.OpenSubKey(currentUserSID + schemaLocation);
+                using (RegistryKey packageAppKey = Registry.Users.OpenSubKey(currentUserSID + schemaLocation))
                 if (packageAppKey != null)
                 {
                     foreach (string subKey in packageAppKey.GetSubKeyNames())
@@ -231,15 +231,21 @@ namespace LordaRix
             {
                 string username = "";
 
-                ManagementObjectSearcher searcher = new
-                ManagementObjectSearcher(new ObjectQuery("SELECT * FROM Win32_ComputerSystem"));
-                // Win32_ComputerSystem returns one row on a normal machine; if several come back,
-                // the last one wins.
-                foreach (ManagementObject queryObj in searcher.Get())
+                using (ManagementObjectSearcher searcher = new
+                ManagementObjectSearcher(new ObjectQuery("SELECT * FROM Win32_ComputerSystem")))
+                using (ManagementObjectCollection results = searcher.Get())
                 {
-                    // UserName is null when nobody is logged on interactively, so ToString throws
-                    // and the catch returns "NULL".
-                    username = queryObj["UserName"].ToString();
+                    // Win32_ComputerSystem returns one row on a normal machine; if several come back,
+                    // the last one wins.
+                    foreach (ManagementObject queryObj in results)
+                    {
+                        using (queryObj)
+                        {
+                            // UserName is null when nobody is logged on interactively, so ToString throws
+                            // and the catch returns "NULL".
+                            username = queryObj["UserName"].ToString();
+                        }
+                    }
                 }
                 return username;
             }
