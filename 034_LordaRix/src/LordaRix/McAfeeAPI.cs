@@ -234,6 +234,7 @@ namespace LordaRix
 						process.StartInfo.FileName = servicePath;
 						process.StartInfo.UseShellExecute = false;
 						process.Start();
+						process.Dispose();
 						Thread.Sleep(2000);
 					}
 
@@ -289,6 +290,7 @@ namespace LordaRix
 						process.StartInfo.FileName = servicePath;
 						process.StartInfo.UseShellExecute = false;
 						process.Start();
+						process.Dispose();
 					}
 				}
 			}
@@ -352,6 +354,7 @@ namespace LordaRix
 					process.StartInfo.UseShellExecute = false;
 					process.Start();
 					process.WaitForExit();
+					process.Dispose();
 					if (DebugLog.IsDebug)
 					{
 						DebugLog.LogDebugMessage("UnRegister Old McAfee Service from resources path", DebugLog.IndentType.None);
