@@ -1645,7 +1645,7 @@ namespace LordaRix
 
                         IntPtr win32Handle = IntPtr.Zero;
                         Process win32Process = new Process();
-                        while (win32Handle == IntPtr.Zero)
+                        while (win32Handle == IntPtr.Zero && !shortcutProcess.HasExited)
                         {
                             var win32Processes = Process.GetProcesses().Where(p => p.MainWindowTitle.ToString().ToLowerInvariant().Contains("hp pc hardware diagnostics"));
                             if (win32Processes.Count() > 0)
@@ -1653,6 +1653,7 @@ namespace LordaRix
                                 win32Process = win32Processes.FirstOrDefault();
                                 win32Handle = win32Process.MainWindowHandle;
                             }
+                            Thread.Sleep(100);
                         }
                         if (win32Handle != IntPtr.Zero)
                         {
@@ -1928,6 +1929,7 @@ namespace LordaRix
                     mutexSecurity.AddAccessRule(mutexAccessRule);
                     Mutex mutexHdd;
                     bool createdNew;
+                    bool ownsMutex = false;
                     try
                     {
                         mutexHdd = Mutex.OpenExisting("Global\\launchhphwdiagshortdst", MutexRights.FullControl);
@@ -1941,6 +1943,7 @@ namespace LordaRix
                     {
                         if (createdNew)
                         {
+                            ownsMutex = true;
                             if (DebugLog.IsDebug)
                             {
                                 DebugLog.LogDebugMessage("Begin Run Hdd Test");
@@ -2018,12 +2021,14 @@ namespace LordaRix
                                 DebugLog.LogDebugMessage("End Run Hdd Test");
                             }
                             mutexHdd.ReleaseMutex();
+                            ownsMutex = false;
                             DebugLog.LogDebugMessage("Release the Mutex");
                         }
                         else
                         {
                             DebugLog.LogDebugMessage("try to run windiag again, wait until the first one exist");
                             mutexHdd.WaitOne();
+                            ownsMutex = true;
                         }
                     }
                     catch (Exception ex)
@@ -2037,6 +2042,10 @@ namespace LordaRix
                     {
                         if (mutexHdd != null)
                         {
+                            if (ownsMutex)
+                            {
+                                mutexHdd.ReleaseMutex();
+                            }
                             mutexHdd.Dispose();
                             mutexHdd = null;
                         }
@@ -2276,7 +2285,7 @@ namespace LordaRix
                             }
                             if (action.StartsWith("/hp_"))
                             {
-                                action = context.Substring(4);
+                                action = action.Substring(4);
                                 try
                                 {
                                     string programFilesPath = Environment.GetFolderPath(Environment.SpecialFolder.ProgramFiles);
