@@ -148,8 +148,8 @@ namespace BRALABEX.Model
                 {
                     if (DebugLog.IsDebug) DebugLog.LogDebugMessage("exception executing Disable Search Indexing Worker_DoWork(): " + Environment.NewLine + ex.ToString());
                     LogWrite.AddEntry("FATAL ERROR-" + ex.GetType().ToString() + "-Class: BRALABEX.Model.SearchIndexing:" + ex.Message.ToString());
-                    LogWrite.AddEntry(">>>>>>>>>>>>>>>>System File checker END<<<<<<<<<<<<<<<<<<<<<");
-                    HPPTUXMLLogging.AddErrorLog(HPPTUXMLLogging.LogXMLElementName.SystemFileCheck, HPPTUXMLLogging.LogType.FatalError, ex.Message.ToString(), ex.Message.ToString(), HPPTUXMLLogging.LogXMLInternalCode.F1, UniversalTestStartTime);
+                    LogWrite.AddEntry(">>>>>>>>>>>>>>>>Disable Search Indexing END<<<<<<<<<<<<<<<<<<<<<");
+                    HPPTUXMLLogging.AddErrorLog(HPPTUXMLLogging.LogXMLElementName.DisableSerchIndexing, HPPTUXMLLogging.LogType.FatalError, ex.Message.ToString(), ex.Message.ToString(), HPPTUXMLLogging.LogXMLInternalCode.F1, UniversalTestStartTime);
                     bw.ReportProgress(-1);
                 }
             }
@@ -170,7 +170,8 @@ namespace BRALABEX.Model
                 exeLocation = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.System), "cmd.exe");// Get the exe location
             }
 
-            Process proc = new Process();
+            using (Process proc = new Process())
+            {
 
             ProcessStartInfo processInfo = new ProcessStartInfo(exeLocation)
             {
@@ -181,12 +182,13 @@ namespace BRALABEX.Model
                 WindowStyle = ProcessWindowStyle.Hidden
             };
             
-            // Reports success before the command runs; the command's exit code is never checked.
-            bw.ReportProgress(1);
+            // Reports success only once the command has exited with code 0.
             proc.StartInfo = processInfo;
             proc.Start();
             processID = proc.Id;
             proc.WaitForExit();
+            bw.ReportProgress(proc.ExitCode == 0 ? 1 : -1);
+            }
         }
         /// <summary>
         /// Function to verify that the service is enabled. 
@@ -235,12 +237,18 @@ namespace BRALABEX.Model
         /// </summary>
         public static void StopService(string serviceName, int timeoutMilliseconds)
         {
-            ServiceController service = new ServiceController(serviceName);
+            using (ServiceController service = new ServiceController(serviceName))
+            {
             TimeSpan timeout = TimeSpan.FromMilliseconds(timeoutMilliseconds);
 
-            // Throws if the service is not running; WaitForStatus throws on timeout.
+            // A service that is already stopped needs nothing; WaitForStatus throws on timeout.
+            if (service.Status == ServiceControllerStatus.Stopped)
+            {
+                return;
+            }
             service.Stop();
             service.WaitForStatus(ServiceControllerStatus.Stopped, timeout);
+            }
         }
     }
 }
