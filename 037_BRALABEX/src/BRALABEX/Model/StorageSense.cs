@@ -28,8 +28,8 @@ namespace BRALABEX.Model
         private static LogWriter LogWrite = new LogWriter();
 
         /// <summary>
-        /// Holds the last value the worker reported, 1 or -1. It starts at -1 and keeps an earlier
-        /// run's value until the new worker reports.
+        /// Holds the value the current worker run produced, 1 or -1. Start sets it back to -1
+        /// before each run.
         /// </summary>
         private static int result = -1;
 
@@ -50,6 +50,7 @@ namespace BRALABEX.Model
             try
             {
                 UniversalTestStartTime = DateTime.UtcNow.ToString();
+                result = -1;
                 var worker = new BackgroundWorker();
                 worker.WorkerReportsProgress = true;
                 worker.WorkerSupportsCancellation = false;
@@ -159,6 +160,7 @@ namespace BRALABEX.Model
                 EnableStorageSense();
                 // The report comes only after SetValue returns, so a write the registry refuses
                 // skips this line and leaves the -1 from the catch.
+                result = 1;
                 worker.ReportProgress(1);
             }
             catch (Exception error)
@@ -170,6 +172,7 @@ namespace BRALABEX.Model
                 LogWrite.AddEntry("FATAL ERROR-" + error.GetType().ToString() + "-Class: BRALABEX.Model.StorageSense:" + error.Message.ToString());
                 LogWrite.AddEntry(">>>>>>>>>>>>>>>>System File checker END<<<<<<<<<<<<<<<<<<<<<");
                 HPPTUXMLLogging.AddErrorLog(HPPTUXMLLogging.LogXMLElementName.EnableStorageSense, HPPTUXMLLogging.LogType.FatalError, error.Message.ToString(), error.Message.ToString(), HPPTUXMLLogging.LogXMLInternalCode.G1, UniversalTestStartTime);
+                result = -1;
                 worker.ReportProgress(-1);
             }
         }
@@ -187,7 +190,7 @@ namespace BRALABEX.Model
         }
 
         /// <summary>
-        /// Besides its initializer, this handler is the only writer of result; the value is treated
+        /// This handler also writes result, alongside Start and the worker; the value is treated
         /// as a status code rather than a percentage.
         /// </summary>
         static void Bw_ProgressChanged(object sender, ProgressChangedEventArgs e)
