@@ -4,8 +4,9 @@
  * it while nudging the bar forward. The worker stops with -1 if an sfc process already exists.
  * Otherwise it runs DISM RestoreHealth (only when online) and then sfc /SCANNOW, each as a hidden
  * child process awaited until it exits, and retries through cmd.exe when a launch throws. Outcomes
- * travel only through an IProgress callback into the static result field: 1 just before each
- * process starts, -1 on failure. KillSfc ends every running sfc process.
+ * travel only through an IProgress callback into the static result field: 1 when a launch exits
+ * with code 0, -1 on failure. KillSfc ends every
+ * running sfc process.
  */
 using HP.OCF.StateData;
 using IXVEVO.SupportFramework.Common.Utilities;
@@ -35,8 +36,9 @@ namespace BRALABEX.Model
 
         private static LogWriter LogWrite = new LogWriter();
         /// <summary>
-        /// Holds the outcome written by the progress callback. It starts at -1, becomes 1 just
-        /// before a child process starts and returns to -1 when the worker reports a failure; Start
+        /// Holds the outcome written by the progress callback. It starts at -1, becomes 1 when a
+        /// child process exits with code 0 and
+        /// returns to -1 when the worker reports a failure; Start
         /// reads it after the work task finishes to choose pass or fail.
         /// </summary>
         private static int result = -1;
@@ -294,14 +296,17 @@ namespace BRALABEX.Model
         //Execute command Apply to SFC and DISM applications
         private static async Task ExecuteCommandDirectly(IProgress<int> bw, string command, string arguments, bool is64bits = true)
         {
-            // Builds the full path from the bare command name: the SystemX86 folder when is64bits
-            // is true, otherwise the System folder. Errors from Process.Start, such as a missing
+            // Builds the full path from the bare command name: the native 64-bit system folder when
+            // is64bits is true (Sysnative from a 32-bit process), otherwise the System folder.
+            // Errors from Process.Start, such as a missing
             // file, propagate through the awaited task to the caller's catch.
             string sfcPath = "";
 
             if (is64bits)
             {
-                sfcPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.SystemX86), command);
+                sfcPath = Environment.Is64BitProcess
+                    ? Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.System), command)
+                    : Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Windows), "Sysnative", command);
             }
             else
             {
@@ -309,20 +314,19 @@ namespace BRALABEX.Model
             }
 
             // WaitForExit blocks a thread-pool thread rather than the caller, so awaiting this
-            // task resumes only once the child has exited. No exit code is read; the only outcome
-            // signal is the Report(1) sent before the start.
+            // task resumes only once the child has exited. The exit code is then reported: 1 when
+            // it is 0, otherwise -1.
             await Task.Run(() => //Using async for Waiting the process finisehd
             {
-                Process process = new Process();
+                using (Process process = new Process())
+                {
                 ProcessStartInfo processStartInfo = new ProcessStartInfo(sfcPath);
                 processStartInfo.Arguments = arguments;
                 // UseShellExecute must be false for CreateNoWindow to take effect.
                 processStartInfo.UseShellExecute = false;
                 processStartInfo.CreateNoWindow = true;
                 processStartInfo.WindowStyle = ProcessWindowStyle.Hidden;
-                // Sent before Start, so result becomes 1 even if Start then throws, unless a later
-                // failure path reports -1.
-                bw.Report(1);
+
 
 
 
@@ -331,6 +335,8 @@ namespace BRALABEX.Model
 
                 processID = process.Id;
                 process.WaitForExit();
+                bw.Report(process.ExitCode == 0 ? 1 : -1);
+                }
             });
         }
 
@@ -339,14 +345,16 @@ namespace BRALABEX.Model
 
         private static async Task ExecuteCommandFromCMD(IProgress<int> bw, string arguments, bool is64bits = true)
         {
-            // Uses the same launch pattern as ExecuteCommandDirectly, but the whole command line
-            // goes to cmd.exe, whose /C switch runs it and then exits; is64bits picks SystemX86 or
-            // System the same way.
+            // Launches much like ExecuteCommandDirectly, but the whole command line goes to
+            // cmd.exe, whose /C switch runs it and then exits; is64bits picks the native 64-bit
+            // system folder the same way.
             string cmdPath = "";
 
             if (is64bits)
             {
-                cmdPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.SystemX86), "cmd.exe");
+                cmdPath = Environment.Is64BitProcess
+                    ? Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.System), "cmd.exe")
+                    : Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Windows), "Sysnative", "cmd.exe");
             }
             else
             {
@@ -363,11 +371,12 @@ namespace BRALABEX.Model
                 processStartInfo.CreateNoWindow = true;
                 processStartInfo.Verb = "runas";
                 processStartInfo.WindowStyle = ProcessWindowStyle.Hidden;
-                bw.Report(1);
                 process.StartInfo = processStartInfo;
                 process.Start();
                 processID = process.Id;
                 process.WaitForExit();
+                bw.Report(process.ExitCode == 0 ? 1 : -1);
+                process.Dispose();
             });
 
         }
