@@ -31,6 +31,7 @@ namespace BRALABEX.Model
         {
             try
             {
+                result = -1;
                 UniversalTestStartTime = DateTime.UtcNow.ToString();
                 BackgroundWorker bw = new BackgroundWorker();
                 bw.WorkerReportsProgress = true;
@@ -89,9 +90,8 @@ namespace BRALABEX.Model
                     obj.ProgressBarValue = 99;
                 }
 
-                // result is written by Bw_ProgressChanged from the worker's single ReportProgress
-                // call, and starts at -1, so anything but 1, including a report not yet delivered,
-                // is posted as an error.
+                // result is written by the worker before it finishes, and is reset to -1 at the
+                // start of each run, so anything but 1 is posted as an error.
                 if (result==1)
                 {                   
                     sdHandler?.PostUpdateActionStatus(4, StateData_ActionStatus.ExecutionEnded, null, currentPercentage, obj.ProgressBarValue);
@@ -534,8 +534,10 @@ namespace BRALABEX.Model
         {
             try
             {
-                RegistryKey regKey = Registry.LocalMachine.OpenSubKey(key);
-                return regKey.GetValue(value).ToString();
+                using (RegistryKey regKey = Registry.LocalMachine.OpenSubKey(key))
+                {
+                    return regKey.GetValue(value).ToString();
+                }
             }
             catch (Exception ex)
             {
@@ -624,8 +626,9 @@ namespace BRALABEX.Model
                     LogWrite.AddEntry("Firefox NOT INSTALLED");
 
                 LogWrite.AddEntry("///////////3 MOZILA FIREFOX END//////////");
-                // The combined code is sent as the progress percentage; this is how the result
-                // gets back to the caller.
+                // The combined code is stored in result for the caller and also sent as the
+                // progress percentage.
+                result = returnedValue;
                 worker.ReportProgress(returnedValue);
             }
             catch (Exception ex)
@@ -634,6 +637,7 @@ namespace BRALABEX.Model
                 LogWrite.AddEntry("FATAL ERROR-" + ex.GetType().ToString() + "-Class: BRALABEX.Model.WebBrowsers: " + ex.Message.ToString());
                 LogWrite.AddEntry(">>>>>>>>>>>>>>Web Browsers Clean-Up END<<<<<<<<<<<<<<<<<<<<<");
                 HPPTUXMLLogging.AddErrorLog(HPPTUXMLLogging.LogXMLElementName.WebBrowserCleanUp, HPPTUXMLLogging.LogType.FatalError, ex.Message, ex.Message.ToString(), HPPTUXMLLogging.LogXMLInternalCode.E1, UniversalTestStartTime);
+                result = -1;
                 worker.ReportProgress(-1);
             }
         }
