@@ -237,6 +237,8 @@ namespace BRALABEX.Model
                 // Blocks the worker thread until rundll32 exits; there is no timeout.
                 CleanIE.WaitForExit();
 
+                CleanIE.Dispose();
+
                 return 1;
             }
             catch (Exception e)
@@ -364,10 +366,10 @@ namespace BRALABEX.Model
                         try
                         {
 
-                            // The lowercased test runs on the whole path, not just the file name.
-                            // Every file whose path contains "history" is deleted, so several
+                            // The lowercased test runs on the file name only, not the whole path.
+                            // Every file whose name contains "history" is deleted, so several
                             // files can match.
-                            if (chromeFile.ToLower().Contains("history"))
+                            if (Path.GetFileName(chromeFile).ToLower().Contains("history"))
                             {
                                 LogWrite.AddEntry("///////Deleting Chrome history file with FUSION : " + Path.Combine(localAppDataFolder, chromeFile));
 
@@ -401,7 +403,7 @@ namespace BRALABEX.Model
                             // Tested after the history check on the same file. File.Delete does
                             // not throw for a file that is already gone, so a path matching both
                             // words is handled without error.
-                            if (chromeFile.ToLower().Contains("cookies"))
+                            if (Path.GetFileName(chromeFile).ToLower().Contains("cookies"))
                             {
                                 LogWrite.AddEntry("///////Deleting Chrome cookies file: " + Path.Combine(localAppDataFolder, chromeFile));
                                 // Unlike the history delete, this one runs synchronously on the
@@ -826,7 +828,10 @@ namespace BRALABEX.Model
         {
             try
             {
-                return Registry.LocalMachine.OpenSubKey(key).GetValue(value).ToString();
+                using (RegistryKey regKey = Registry.LocalMachine.OpenSubKey(key))
+                {
+                    return regKey.GetValue(value).ToString();
+                }
             }
             catch (Exception e)
             {
@@ -1201,7 +1206,7 @@ namespace BRALABEX.Model
         }
 
         /// <summary>
-        /// Empties the Chrome Cache folder of the process account through EmptyFolder. It returns 1
+        /// Empties the Chrome Cache folder of the logged-on user through EmptyFolder. It returns 1
         /// when the folder is missing or only locked entries remain.
         /// </summary>
         private static int DeleteChromeCache()
@@ -1210,7 +1215,7 @@ namespace BRALABEX.Model
 
             try
             {
-                string ChromeCachePath = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData) + "\\Google\\Chrome\\User Data\\Default\\Cache";
+                string ChromeCachePath = Path.GetPathRoot(Environment.SystemDirectory) + "Users\\" + CommonUtils.GetLoggedUserName() + "\\AppData\\Local\\Google\\Chrome\\User Data\\Default\\Cache";
 
                 if (ChromeCachePath == null)
                 {
