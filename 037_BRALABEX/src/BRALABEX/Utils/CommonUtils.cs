@@ -218,15 +218,21 @@ namespace BRALABEX.Utils
             {
                 currentDir = Directory.GetCurrentDirectory();
                 // On newer support assistants the working directory is moved up one level during
-                // the call and put back afterwards; if the call throws, it is not put back here.
+                // the call and put back afterwards, also when the call throws.
                 Directory.SetCurrentDirectory("..");
             }
 
-            var result = (T)DynamicInvoke.Invoke(namespaceName, className, methodName, arguments, null);
-
-            if (DORDALIOCommon.IsDORDALIO9OrHigher)
+            T result;
+            try
             {
-                Directory.SetCurrentDirectory(currentDir);
+                result = (T)DynamicInvoke.Invoke(namespaceName, className, methodName, arguments, null);
+            }
+            finally
+            {
+                if (DORDALIOCommon.IsDORDALIO9OrHigher)
+                {
+                    Directory.SetCurrentDirectory(currentDir);
+                }
             }
 
             return result;
@@ -314,8 +320,9 @@ namespace BRALABEX.Utils
                 request.Method = "HEAD";
 
                 var response = request.GetResponse() as HttpWebResponse;
+                bool isOk = response.StatusCode == HttpStatusCode.OK;
                 response.Close();
-                return response.StatusCode == HttpStatusCode.OK;
+                return isOk;
             }
             catch
             {
@@ -336,6 +343,9 @@ namespace BRALABEX.Utils
 
             int logicalScreenHeight = GetDeviceCaps(desktop, (int)DeviceCap.VERTRES);
             int physicalScreenHeight = GetDeviceCaps(desktop, (int)DeviceCap.DESKTOPVERTRES);
+
+            g.ReleaseHdc(desktop);
+            g.Dispose();
 
             // Physical over logical height, for example 1440 / 1080 gives 1.333 for 133% scaling.
             float scalingFactor = ((float)physicalScreenHeight / (float)logicalScreenHeight);
@@ -491,8 +501,9 @@ namespace BRALABEX.Utils
 
         public static string GetLoggedUserName()
         {
-            ManagementObjectSearcher query = new ManagementObjectSearcher("SELECT UserName FROM Win32_ComputerSystem");
-            ManagementObjectCollection queryCollection = query.Get();
+            using (ManagementObjectSearcher query = new ManagementObjectSearcher("SELECT UserName FROM Win32_ComputerSystem"))
+            using (ManagementObjectCollection queryCollection = query.Get())
+            {
 
             // First throws when the query returns no rows, and the Contains call throws when
             // nobody is logged on and the user name is null.
@@ -502,6 +513,7 @@ namespace BRALABEX.Utils
                 userName = userName.Substring(userName.IndexOf("\\") + "\\".Length);
             }
             return userName;
+            }
         }
 
         #endregion private method
