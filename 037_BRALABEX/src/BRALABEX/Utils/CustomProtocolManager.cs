@@ -129,11 +129,13 @@ namespace BRALABEX.Utils
                 // under it.
                 CreateRegistryEntry();
 
-                RegistryKey key = Registry.LocalMachine.CreateSubKey(_keyName, RegistryKeyPermissionCheck.ReadWriteSubTree);
+                using (RegistryKey key = Registry.LocalMachine.CreateSubKey(_keyName, RegistryKeyPermissionCheck.ReadWriteSubTree))
+                {
                 // The bool is stored through SetValue's type inference, so it lands as the string
                 // "True", not as a DWORD.
                 key.SetValue("StateDataSupport", true);
                 key.SetValue("StateDataSupportVersion", "1.0.0.0");
+                }
             }
             catch(Exception e)
             {
@@ -147,11 +149,13 @@ namespace BRALABEX.Utils
             {
                 // If the key is missing, OpenSubKey gives null and the next line throws; the catch
                 // only logs it.
-                RegistryKey key = Registry.LocalMachine.OpenSubKey(_keyName, true);
+                using (RegistryKey key = Registry.LocalMachine.OpenSubKey(_keyName, true))
+                {
                 // DeleteValue throws if the value is absent, so a missing first value stops the
                 // second from being removed.
                 key.DeleteValue("StateDataSupport");
                 key.DeleteValue("StateDataSupportVersion");
+                }
             }
             catch (Exception e)
             {
@@ -164,8 +168,10 @@ namespace BRALABEX.Utils
             try
             {
                 string regKeyStr = "SOFTWARE\\" + DORDALIOCommon.Set64BitPath() + CommonUtils.GetHPPath() + "\\HPActiveSupport\\Resources";
-                var regKey = Registry.LocalMachine.OpenSubKey(regKeyStr, true);
-                if (regKey == null) Registry.LocalMachine.CreateSubKey(regKeyStr, RegistryKeyPermissionCheck.ReadWriteSubTree);
+                using (var regKey = Registry.LocalMachine.OpenSubKey(regKeyStr, true))
+                {
+                    if (regKey == null) Registry.LocalMachine.CreateSubKey(regKeyStr, RegistryKeyPermissionCheck.ReadWriteSubTree)?.Dispose();
+                }
             }
             catch(Exception e)
             {
