@@ -35,7 +35,7 @@ namespace BRALABEX.Utils
 
         /// <summary>
         /// These lists are static, so values gather across every DataReporting instance in the
-        /// process until it ends.
+        /// process until a report is sent.
         /// </summary>
         private static List<int> executionTimes = new List<int>();
         private static List<int> tempFilesResults = new List<int>();
@@ -121,11 +121,13 @@ namespace BRALABEX.Utils
         }
 
         /// <summary>
-        /// Appends to the existing pValue strings without clearing them, so a second call repeats
-        /// every entry.
+        /// Rebuilds the pValue strings from the stored lists, so a second call does not repeat
+        /// any entry.
         /// </summary>
         public void AddTrackingAll()
         {
+            pValue0 = pValue1 = pValue2 = pValue3 = pValue4 = pValue5 = pValue6 = null;
+
             foreach (var x in executionTimes)
             {
                 // Entries are joined with ";", for example executionTimes {5,9} gives "p0:5;p0:9".
@@ -189,6 +191,8 @@ namespace BRALABEX.Utils
                 return "error";
             }
 
+            AddTrackingAll();
+
             if (!HasData)
             {
                 if (DebugLog.IsDebug) DebugLog.LogDebugMessage("Metrics:SendData - No Report data collected, not sending metrics for this session", DebugLog.IndentType.None);
@@ -201,7 +205,6 @@ namespace BRALABEX.Utils
 
                 var executionTime = string.Format("{0:00}.{1:00}.{2:00}.{3:00}", timeSpan.Days, timeSpan.Hours, timeSpan.Minutes, timeSpan.Seconds);
 
-                AddTrackingAll();
 
                 try
                 {
@@ -245,6 +248,14 @@ namespace BRALABEX.Utils
                 // Calls PostIISLog in the signed helper with the whole query string; "1" means the
                 // call returned, not that the data arrived.
                 DynamicInvoke.Invoke(reportExePath, "HPSFReport.HPSFApp", "PostIISLog", new object[] { queryStr }, null, false, false);
+
+                executionTimes.Clear();
+                tempFilesResults.Clear();
+                prefetchFilesResults.Clear();
+                sysFilecheckResults.Clear();
+                recycleBinResults.Clear();
+                webCleanUpResults.Clear();
+                errorList.Clear();
 
                 return "1";
             }
