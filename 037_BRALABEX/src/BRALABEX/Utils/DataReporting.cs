@@ -271,8 +271,10 @@ namespace BRALABEX.Utils
             get
             {
                 var hklm = Microsoft.Win32.Registry.LocalMachine;
-                var key = hklm.OpenSubKey(@"Software\WOW6432Node\HP\HPActiveSupport\HPSF");
-                return key != null && (string)key.GetValue("CIPOptin", "") == "1";
+                using (var key = hklm.OpenSubKey(@"Software\WOW6432Node\HP\HPActiveSupport\HPSF"))
+                {
+                    return key != null && (string)key.GetValue("CIPOptin", "") == "1";
+                }
             }
         }
 
