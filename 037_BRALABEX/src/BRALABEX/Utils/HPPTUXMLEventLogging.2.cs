@@ -102,9 +102,10 @@ namespace BRALABEX.Utils
 
         public static void SendEventLogsFromXML()
         {
-            // There is no try and the reader is never closed, so a missing file throws to the
-            // caller and the file handle stays open until it is collected.
-            XmlTextReader reader = new XmlTextReader(xmlEventLogFile);
+            // There is no try, so a missing file throws to the caller; the reader is closed
+            // when reading ends.
+            using (XmlTextReader reader = new XmlTextReader(xmlEventLogFile))
+            {
             // Turns off external entity resolution while the file is read.
             reader.XmlResolver = null;
 
@@ -160,6 +161,7 @@ namespace BRALABEX.Utils
                         }
                         break;
                 }
+            }
             }
         }
 
