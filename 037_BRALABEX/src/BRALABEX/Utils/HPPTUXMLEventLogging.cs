@@ -134,7 +134,8 @@ namespace BRALABEX.Utils
         public static void SendEventLogsFromXML()
         {
 
-            XmlTextReader reader = new XmlTextReader(xmlEventLogFile);
+            using (XmlTextReader reader = new XmlTextReader(xmlEventLogFile))
+            {
             reader.XmlResolver = null;
 
 
@@ -186,6 +187,7 @@ namespace BRALABEX.Utils
                         }
                     }
                 }
+            }
             }
         }
 
@@ -264,7 +266,10 @@ namespace BRALABEX.Utils
             try
             {
                 regkeyHKLMMEGADIAG = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"Software\" + Set64BitPath() + CommonUtils.GetHPPath() + @"\HPHCTest");
-                LogFlag = (String)regkeyHKLMMEGADIAG.GetValue("Log");
+                using (regkeyHKLMMEGADIAG)
+                {
+                    LogFlag = (String)regkeyHKLMMEGADIAG.GetValue("Log");
+                }
                 if (LogFlag == null)
                 {
                     return false;
