@@ -205,7 +205,8 @@ namespace BRALABEX.Utils
         /// </summary>
         public static string ReadXML(int executionTime, StateDataHandler sdHandler)
         {
-            XmlTextReader reader = new XmlTextReader(xmlLogFile);
+            using (XmlTextReader reader = new XmlTextReader(xmlLogFile))
+            {
             reader.XmlResolver = null;
             StringBuilder strDescription = new StringBuilder("");
             int iErrorCounter = 0;
@@ -256,6 +257,7 @@ namespace BRALABEX.Utils
             }
 
             return strDescription.ToString();
+            }
         }
 
         /// <summary>
@@ -264,7 +266,8 @@ namespace BRALABEX.Utils
         /// </summary>
         public static int ExecutionResult()
         {
-            XmlTextReader reader = new XmlTextReader(xmlLogFile);
+            using (XmlTextReader reader = new XmlTextReader(xmlLogFile))
+            {
             reader.XmlResolver = null;
             int iErrorCounter = 0;
 
@@ -285,6 +288,7 @@ namespace BRALABEX.Utils
                 return 0;
             }
             return 1;
+            }
         }
 
 
@@ -359,7 +363,8 @@ namespace BRALABEX.Utils
 
             try
             {
-                regkeyHKLMMEGADIAG = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"Software\" + Set64BitPath() + CommonUtils.GetHPPath() + @"\HPHCTest");
+                using (regkeyHKLMMEGADIAG = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"Software\" + Set64BitPath() + CommonUtils.GetHPPath() + @"\HPHCTest"))
+                {
                 LogFlag = (String)regkeyHKLMMEGADIAG.GetValue("Log");
                 if (LogFlag == null)
                 {
@@ -372,6 +377,7 @@ namespace BRALABEX.Utils
                 else
                 {
                     return false;
+                }
                 }
             }
             catch (Exception)
