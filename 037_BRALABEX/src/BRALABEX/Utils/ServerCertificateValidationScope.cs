@@ -91,6 +91,7 @@ namespace BRALABEX.Utils
                 HttpWebRequest request = sender as HttpWebRequest;
                 X509Certificate2 cert2 = new X509Certificate2(certificate);
                 string cn2 = cert2.Subject;
+                cert2.Dispose();
                 // Accepts only when the subject text contains one of these fragments; a substring
                 // match, so it also matches longer names that contain them.
                 if (cn2.ToLowerInvariant().Contains("samplevendor") || cn2.ToLowerInvariant().Contains("sample corporation") || cn2.ToLowerInvariant().Contains(".intranet.example") || cn2.ToLowerInvariant().Contains(".samplevendor.example") || cn2.ToLowerInvariant().Contains(".partners.example"))
