@@ -59,7 +59,10 @@ namespace BRALABEX.ViewModel
                 if (key == null) return false;
                 // Convert.ToBoolean throws on any stored text other than "True" or "False" in
                 // either case, and this getter has no catch.
-                return !Convert.ToBoolean(key.GetValue("welcome", "True"));
+                using (key)
+                {
+                    return !Convert.ToBoolean(key.GetValue("welcome", "True"));
+                }
             }
             set
             {
@@ -74,8 +77,11 @@ namespace BRALABEX.ViewModel
                     }
                     // The stored value is the opposite of the flag read back by the getter: false
                     // writes "False", which the getter then reads as hidden.
-                    if (!value) key.SetValue("welcome", "False");
-                    else key.SetValue("welcome", "True");
+                    using (key)
+                    {
+                        if (!value) key.SetValue("welcome", "False");
+                        else key.SetValue("welcome", "True");
+                    }
                 }
                 catch (Exception ex)
                 {
