@@ -51,7 +51,7 @@ namespace FusionHarvester
                     }
                     catch (Exception)
                     {
-                        return null;
+                        continue;
                     }
                     
                 }
@@ -70,9 +70,9 @@ namespace FusionHarvester
                     }
                     catch (Exception)
                     {
-                        // An unreadable or malformed XML file ends the whole search with null
-                        // instead of trying the next file or product.
-                        return null;
+                        // An unreadable or malformed XML file is skipped so that the next file
+                        // or product is tried.
+                        continue;
                     }
                 }
             }
@@ -91,9 +91,9 @@ namespace FusionHarvester
                 return new List<FusionInstallData>();
             }
 
-            // GetFiles pattern matching ignores case but this suffix check does not, so a file
-            // ending in ".XML" is skipped here.
-            var csiInstallerFiles = Directory.GetFiles(_programDataBasePath, "hpbcsiInstaller*").Where(x => x.EndsWith(".xml"));
+            // GetFiles pattern matching ignores case and so does this suffix check, so a file
+            // ending in ".XML" is kept here.
+            var csiInstallerFiles = Directory.GetFiles(_programDataBasePath, "hpbcsiInstaller*").Where(x => x.EndsWith(".xml", StringComparison.OrdinalIgnoreCase));
 
             var installDataList = new List<FusionInstallData>();
 
