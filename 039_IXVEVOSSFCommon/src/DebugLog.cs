@@ -52,6 +52,16 @@ namespace IXVEVO.SSF.Common
     /// Synchronized collection of logging messages.
     /// </summary>
     static private ObservableCollection<string> m_Messages = null;
+
+    /// <summary>
+    /// Guards every change to m_Messages.
+    /// </summary>
+    static private readonly object m_MessagesLock = new object();
+
+    /// <summary>
+    /// Guards the check and set of m_FlushEntered.
+    /// </summary>
+    static private readonly object m_FlushLock = new object();
     /// <summary>
     /// Volatile, so a flush running on another thread sees changes to this flag immediately. It
     /// acts only as a busy marker, not as a lock.
@@ -183,8 +193,15 @@ namespace IXVEVO.SSF.Common
 	if (m_DebugFlagRegkey != null)
 	{
 	  // When the value is absent, "False" is the default. A value that is not a boolean string
-	  // throws FormatException here.
-	  m_IsDebug = Convert.ToBoolean( m_DebugFlagRegkey.GetValue("debug", "False") );
+	  // leaves logging off.
+	  try
+	  {
+	    m_IsDebug = Convert.ToBoolean( m_DebugFlagRegkey.GetValue("debug", "False") );
+	  }
+	  catch (FormatException)
+	  {
+	    m_IsDebug = false;
+	  }
 	}
 
 	// Set Debug log file name
@@ -198,14 +215,14 @@ namespace IXVEVO.SSF.Common
 	    if (Directory.Exists(logFolder) == false)
 	    {
 	      Directory.CreateDirectory(logFolder);
-	      // add full control permission to all users in the Directory folder
+	      // add modify permission to all users in the Directory folder
 	      AddFileSecurity(logFolder);
 	    }
 	  }
 	  catch (Exception)
 	  {
 	    // If the folder cannot be created, Init stops before m_Messages is created.
-	    // LogDebugMessage would then fail on a null collection, but its catch swallows that.
+	    // LogDebugMessage then creates the collection itself when it is first needed.
 	    return;
 	  }
 
@@ -242,7 +259,7 @@ namespace IXVEVO.SSF.Common
 	  // Flush the debug messages to disk without waiting.
 	  FlushNoWait();
 
-	  // add full control permission to all users in the m_logFileFullName file
+	  // add modify permission to all users in the m_logFileFullName file
 	  AddFileSecurity(m_logFileFullName);
       }
    		}
@@ -305,12 +322,15 @@ namespace IXVEVO.SSF.Common
 
    			// If the wait timed out, this skips the write, and the queued messages are kept for a
    			// later flush.
-   			if (m_FlushEntered)
-   			{ //Still writing saving the message to speed things up later.
-   				return;
-   			}
+   			lock (m_FlushLock)
+   			{
+   				if (m_FlushEntered)
+   				{ //Still writing saving the message to speed things up later.
+   					return;
+   				}
 
-   			m_FlushEntered = true;
+   				m_FlushEntered = true;
+   			}
    			try
    			{
    				using (var writer = new StreamWriter(m_logFileFullName, true))
@@ -321,8 +341,12 @@ namespace IXVEVO.SSF.Common
    						// Items are removed from the front one at a time. Messages added during
    						// the loop are written in the same pass because the count is read again
    						// each time.
-   						var message = m_Messages[0];
-   						m_Messages.RemoveAt(0);
+   						string message;
+   						lock (m_MessagesLock)
+   						{
+   							message = m_Messages[0];
+   							m_Messages.RemoveAt(0);
+   						}
    						writer.WriteLine(message);
 
    						nCount = m_Messages.Count;
@@ -347,10 +371,10 @@ namespace IXVEVO.SSF.Common
    		{
    			try
    			{
-   				// This grants the built-in Users group full control, so any local user can write
+   				// This grants the built-in Users group modify rights, so any local user can write
    				// the shared log and folder.
    				var remoteAccess = new SecurityIdentifier(WellKnownSidType.BuiltinUsersSid, null);
-   				var accessRule = new FileSystemAccessRule(remoteAccess, FileSystemRights.FullControl, AccessControlType.Allow);
+   				var accessRule = new FileSystemAccessRule(remoteAccess, FileSystemRights.Modify, AccessControlType.Allow);
 
    				if (File.Exists(FileOrFolderName))
    				{
@@ -403,8 +427,16 @@ namespace IXVEVO.SSF.Common
 
       try //Rollover will be handled here so quit throwing errors in the free log.
       {
-	if (logMessage != null)
-	  m_Messages.Add(DateTime.Now + ": " + m_IndentStr + logMessage);
+	lock (m_MessagesLock)
+	{
+	  if (m_Messages == null)
+	  {
+	    m_Messages = new ObservableCollection<string>();
+	    m_Messages.CollectionChanged += _messages_CollectionChanged;
+	  }
+	  if (logMessage != null)
+	    m_Messages.Add(DateTime.Now + ": " + m_IndentStr + logMessage);
+	}
       }
       catch
       {
