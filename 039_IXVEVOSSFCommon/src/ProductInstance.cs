@@ -101,7 +101,7 @@ namespace IXVEVO.SSF.Common
         if (DebugLog.IsDebug)
         {
           DebugLog.LogDebugMessage(string.Format("Invalid Product Instance URI: '{0}'. \n", _originalString), DebugLog.IndentType.None);
-          DebugLog.LogDebugMessage(string.Format("Threw the following exception:", ex.Message), DebugLog.IndentType.None);
+          DebugLog.LogDebugMessage(string.Format("Threw the following exception: {0}", ex.Message), DebugLog.IndentType.None);
         }
       }
       catch (ArgumentOutOfRangeException ex)
@@ -110,7 +110,7 @@ namespace IXVEVO.SSF.Common
         if (DebugLog.IsDebug)
         {
           DebugLog.LogDebugMessage(string.Format("Error parsing Product Instance: '{0}'", _originalString), DebugLog.IndentType.None);
-          DebugLog.LogDebugMessage(string.Format("Threw the following exception:", ex.Message), DebugLog.IndentType.None);
+          DebugLog.LogDebugMessage(string.Format("Threw the following exception: {0}", ex.Message), DebugLog.IndentType.None);
         }
       }
     }
