@@ -34,7 +34,7 @@ namespace IXVEVO.SSF.Common
         // Cache is storing only latest 10 items by date modified.
         private readonly Dictionary<string, CacheItem> _cacheItems;
 
-        private static ResultCache _instance;
+        private static readonly ResultCache _instance = new ResultCache();
 
         private ResultCache()
         {
@@ -43,7 +43,7 @@ namespace IXVEVO.SSF.Common
 
         public static ResultCache Instance
         {
-            get { return _instance ?? (_instance = new ResultCache()); }
+            get { return _instance; }
         }
 
         #region ICache implementation
@@ -158,9 +158,9 @@ namespace IXVEVO.SSF.Common
                 // Full names of concrete ISoftwareController types in that interface's assembly;
                 // keys are matched to a controller by starting with its full name.
                 var controllers = Assembly.GetAssembly(typeof(ISoftwareController)).GetTypes().Where(x => x.GetInterfaces().Contains(typeof(ISoftwareController))).Where(x => !x.IsAbstract).Select(x => x.FullName);
-                // For each controller with more than the limit, takes every entry after the newest
-                // itemsAllowedPerController in the whole cache.
-                var itemsExceeding = controllers.Select(controllerName => _cacheItems.Count(x => x.Key.StartsWith(controllerName))).Where(count => count > itemsAllowedPerController).SelectMany(count => _cacheItems.OrderByDescending(x => x.Value.DateModified).Skip(itemsAllowedPerController).ToList());
+                // For each controller with more than the limit, takes every entry of that controller
+                // after its newest itemsAllowedPerController.
+                var itemsExceeding = controllers.SelectMany(controllerName => _cacheItems.Where(x => x.Key.StartsWith(controllerName)).OrderByDescending(x => x.Value.DateModified).Skip(itemsAllowedPerController).ToList()).ToList();
 
                 foreach (var item in itemsExceeding) _cacheItems.Remove(item.Key);
             }
