@@ -38,6 +38,7 @@ namespace IXVEVO.SSF.Common
                 {
                     Process parentProc = ProcessAPI.GetParentProcess(Param.CallerPid);
                     Param.CallerParentPid = (parentProc == null ? ProcessAPI.GetExplorerPID(Param.CallerPid) : parentProc.Id);
+                    if (parentProc != null) parentProc.Dispose();
                 }
 
                 CommonUtils.InitFolders(Param.CallerParentPid);
@@ -103,6 +104,7 @@ namespace IXVEVO.SSF.Common
             catch (Exception e)
             {
                 if (DebugLog.IsDebug) DebugLog.LogDebugMessage("Exception in WriteToELRITRAPipe: " + e.Message);
+                throw;
             }
         }
         
@@ -153,10 +155,11 @@ namespace IXVEVO.SSF.Common
                     string sessionID = Guid.NewGuid().ToString();
                     RegistryKey rk = Registry.Users.CreateSubKey(CommonUtils.UserSettingsKeyPath);
                     rk.SetValue("SessionID", sessionID);
+                    rk.Close();
                     
                     XmlUtils.AddXmlNode(ref doc, "SessionID", sessionID, propNode);
                     XmlUtils.AddXmlNode(ref doc, "AppVersion", System.Reflection.Assembly.GetExecutingAssembly().GetName().Version.ToString(), propNode);
-                    XmlUtils.AddXmlNode(ref doc, "Start", DateTime.Now.ToUniversalTime().ToString("MM/dd/yyyy hh:mm:ss UTC"), propNode);
+                    XmlUtils.AddXmlNode(ref doc, "Start", DateTime.Now.ToUniversalTime().ToString("MM/dd/yyyy HH:mm:ss UTC"), propNode);
                     XmlUtils.AddXmlNode(ref doc, "Language", inParams.LC, propNode);
                     XmlUtils.AddXmlNode(ref doc, "Country", inParams.CC, propNode);
                     XmlUtils.AddXmlNode(ref doc, "FeedbackResponse", string.Empty, propNode);
