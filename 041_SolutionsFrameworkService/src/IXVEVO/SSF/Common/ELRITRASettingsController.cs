@@ -33,13 +33,13 @@ namespace IXVEVO.SSF.Common
                 RegistryKey rk;
                 if (Param.IsSetter) //we're taking the ELRITRA-specific settings and writing them to the registry, though let the FW and its other apps & controllers handle the FW settings
                 {
-                    rk = Registry.Users.CreateSubKey(CommonUtils.UserSettingsKeyPath);
-                    rk.SetValue("UserOptin", Param.UserOptin.ToString());
+                    using (rk = Registry.Users.CreateSubKey(CommonUtils.UserSettingsKeyPath))
+                        rk.SetValue("UserOptin", Param.UserOptin.ToString());
                 }
                 else //reading ELRITRA settings
                 {
-                    rk = Registry.Users.CreateSubKey(CommonUtils.UserSettingsKeyPath);
-                    Param.UserOptin = (string)rk.GetValue("UserOptin", string.Empty);
+                    using (rk = Registry.Users.CreateSubKey(CommonUtils.UserSettingsKeyPath))
+                        Param.UserOptin = (string)rk.GetValue("UserOptin", string.Empty);
                 }
             }
             catch (Exception e)
