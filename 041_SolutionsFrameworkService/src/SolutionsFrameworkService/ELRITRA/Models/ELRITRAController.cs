@@ -139,6 +139,7 @@ namespace SolutionsFrameworkService.ELRITRA.Models
                 {
                     DebugLog.LogDebugMessage("Exception in WriteToELRITRAPipe: " + exception.Message, DebugLog.IndentType.NONE);
                 }
+                throw;
             }
         }
 
@@ -199,10 +200,10 @@ namespace SolutionsFrameworkService.ELRITRA.Models
                     rootNode = XmlUtils.AddXmlNode(ref xmlDocELRITRAData, "ELRITRAData", null, xmlDocELRITRAData);
                     XmlNode propertiesNode = XmlUtils.AddXmlNode(ref xmlDocELRITRAData, "Properties", null, rootNode);
                     string sessionId = Guid.NewGuid().ToString();
-                    Registry.Users.CreateSubKey(CommonUtils.UserSettingsKeyPath).SetValue("SessionID", sessionId);
+                    using (RegistryKey userSettingsKey = Registry.Users.CreateSubKey(CommonUtils.UserSettingsKeyPath)) userSettingsKey.SetValue("SessionID", sessionId);
                     XmlUtils.AddXmlNode(ref xmlDocELRITRAData, "SessionID", sessionId, propertiesNode);
                     XmlUtils.AddXmlNode(ref xmlDocELRITRAData, "AppVersion", Assembly.GetExecutingAssembly().GetName().Version.ToString(), propertiesNode);
-                    XmlUtils.AddXmlNode(ref xmlDocELRITRAData, "Start", DateTime.Now.ToUniversalTime().ToString("MM/dd/yyyy hh:mm:ss UTC"), propertiesNode);
+                    XmlUtils.AddXmlNode(ref xmlDocELRITRAData, "Start", DateTime.Now.ToUniversalTime().ToString("MM/dd/yyyy HH:mm:ss UTC"), propertiesNode);
                     XmlUtils.AddXmlNode(ref xmlDocELRITRAData, "Language", inParams.LC, propertiesNode);
                     XmlUtils.AddXmlNode(ref xmlDocELRITRAData, "Country", inParams.CC, propertiesNode);
                     XmlUtils.AddXmlNode(ref xmlDocELRITRAData, "FeedbackResponse", string.Empty, propertiesNode);
