@@ -31,11 +31,11 @@ namespace SolutionsFrameworkService.ELRITRA.Models
                 if (DebugLog.IsDebug) { DebugLog.LogDebugMessage("Param.IsSetter=" + Param.IsSetter + "; Param.UserOptin=" + (Param.UserOptin == null ? "null" : Param.UserOptin), DebugLog.IndentType.NONE); }
                 if (Param.IsSetter)
                 {
-                    Registry.Users.CreateSubKey(CommonUtils.UserSettingsKeyPath).SetValue("UserOptin", Param.UserOptin.ToString());
+                    using (RegistryKey key = Registry.Users.CreateSubKey(CommonUtils.UserSettingsKeyPath)) { key.SetValue("UserOptin", Param.UserOptin.ToString()); }
                 }
                 else
                 {
-                    Param.UserOptin =  (string)Registry.Users.CreateSubKey(CommonUtils.UserSettingsKeyPath).GetValue("UserOptin", string.Empty);
+                    using (RegistryKey key = Registry.Users.CreateSubKey(CommonUtils.UserSettingsKeyPath)) { Param.UserOptin = (string)key.GetValue("UserOptin", string.Empty); }
                 }
             }
             catch (Exception e)
