@@ -42,7 +42,7 @@ namespace SolutionsFrameworkService.ELRITRA.Utils
             {
                 if (sslPolicyErrors != SslPolicyErrors.None)
                 {
-                    if ((sslPolicyErrors & SslPolicyErrors.RemoteCertificateChainErrors) != 0)
+                    if (sslPolicyErrors == SslPolicyErrors.RemoteCertificateChainErrors)
                     {
                         if (chain != null && chain.ChainStatus != null)
                         {
