@@ -418,7 +418,7 @@ namespace HPNetworkCheck.ViewModels
         /// and the launch methods must use these same fields, or a button may show for a page that
         /// is not the one opened.
         /// </summary>
-        string connectToNwFile = "Cnct2nw" + ((Environment.OSVersion.Version.Major == 10) ? "_win10" : (Environment.OSVersion.ToString().StartsWith("6.2")) ? "_win8" : "") + ".html";
+        string connectToNwFile = "Cnct2nw" + ((Environment.OSVersion.Version.Major == 10) ? "_win10" : (Environment.OSVersion.Version.ToString().StartsWith("6.2")) ? "_win8" : "") + ".html";
         string manageWirelessFile = (Environment.OSVersion.Version.Major == 10) ? "mngwcn_win10.html" : "mngwcn.html";
         string resetRouterModemFile = "pwrcycleMdm.html";
         string contactISPFile = "contactISP.html";
@@ -633,8 +633,11 @@ namespace HPNetworkCheck.ViewModels
                 
                 IsURLTestReady = true;
             }
-            catch (Exception)
+            catch (Exception ex1)
             {
+                if (DebugLog.IsDebug)
+                    DebugLog.LogDebugMessage("TestURL:: error: " + ex1.Message, DebugLog.IndentType.None);
+                IsURLTestReady = true;
             }
         }
 
