@@ -37,11 +37,10 @@ namespace ObvoFen.Models
 
                 PsdrTestResponse psdrResult = new PrintScanDoctor().RunSingleTest(psdrTestRequest);
 
-                if (DebugLog.IsDebug)
+                if (DebugLog.IsDebug && psdrResult?.DiagnoseInfo != null && psdrResult.FixInfo != null)
                 {
                     // The verbose dump dereferences DiagnoseInfo and FixInfo without null checks,
-                    // so a response missing either throws here and is caught below, leaving the
-                    // status as NotDetected even though the test ran.
+                    // so it is skipped for a response missing either.
                     DebugLog.LogDebugMessage(_Start + GetPsdrVerboseTestResponse(psdrResult) + _End);
                 }
 
@@ -111,7 +110,7 @@ namespace ObvoFen.Models
                     // result is Offline, not NotDetected.
                     bFixed = EPrinterStatus.Offline;
 
-                    if (DebugLog.IsDebug)
+                    if (DebugLog.IsDebug && psdrResult?.DiagnoseInfo != null && psdrResult.FixInfo != null)
                     {
                         DebugLog.LogDebugMessage(_Start + GetPsdrVerboseTestResponse(psdrResult) + _End);
                     }
