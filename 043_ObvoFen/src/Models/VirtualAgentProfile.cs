@@ -19,7 +19,7 @@ namespace ObvoFen.Models
         private static readonly string _ShowCountryVAPath = @"SOFTWARE\" + DORDALIOCommon.Set64BitPath() + CommonUtils.GetHPPath() + "\\HPActiveSupport\\HPSF\\Targeting";
         private static readonly string _VAEnabledPath = @"SOFTWARE\" + DORDALIOCommon.Set64BitPath() + CommonUtils.GetHPPath() + "\\HPActiveSupport\\Devices";
         /// <summary>
-        /// Matched as substrings of the UI language, so for example "en-US" or "pt-BR" match "en"
+        /// Matched as prefixes of the UI language, so for example "en-US" or "pt-BR" match "en"
         /// or "pt".
         /// </summary>
         private static readonly string[] _dordalio9SupportedLanguages = new string[] { "en", "es", "fr", "de", "zh", "ja", "nl", "pt" };
@@ -111,9 +111,8 @@ namespace ObvoFen.Models
                 {
                     if (DORDALIOCommon.IsDORDALIO9OrHigher)
                     {
-                        // Substring matching may accept codes that merely contain a listed code,
-                        // not only exact or prefix matches.
-                        bValue = Array.FindAll(_dordalio9SupportedLanguages, language=> _uiLanguage.ToLower().Contains(language)).Length > 0;
+                        // Only codes that begin with a listed code are accepted.
+                        bValue = Array.FindAll(_dordalio9SupportedLanguages, language=> _uiLanguage.ToLower().StartsWith(language)).Length > 0;
                     }
                     else
                     {
@@ -201,12 +200,17 @@ namespace ObvoFen.Models
                     startInfo.Arguments = strContext;
                     string directory = System.IO.Directory.GetCurrentDirectory();
                     // The launcher is started by bare file name, so the working directory is
-                    // switched temporarily to the parent path and then restored. If Start throws,
-                    // the restore is skipped and the process keeps the parent path as its current
-                    // directory.
+                    // switched temporarily to the parent path and then restored, even if Start
+                    // throws.
                     System.IO.Directory.SetCurrentDirectory(DORDALIOCommon.ParentPath);
-                    System.Diagnostics.Process.Start(startInfo);
-                    System.IO.Directory.SetCurrentDirectory(directory);
+                    try
+                    {
+                        System.Diagnostics.Process.Start(startInfo);
+                    }
+                    finally
+                    {
+                        System.IO.Directory.SetCurrentDirectory(directory);
+                    }
                 }
                 else
                 {
