@@ -113,37 +113,43 @@ namespace BelnoBex.Model
             textReader.XmlResolver = null;
             StringBuilder str = new StringBuilder("");
             int errorCounter = 0;
-            // Read until end of file
-            while (textReader.Read())
+            try
             {
-                XmlNodeType nType = textReader.NodeType;
-
-                // If node type is an element
-                if (nType == XmlNodeType.Element && textReader.Name.ToLower().Contains("error"))
+                // Read until end of file
+                while (textReader.Read())
                 {
-                    // Numbering starts at 1 and follows document order, e.g. two entries give
-                    // "\n1. [A0] - advice." and "\n2. [A0]".
-                    errorCounter++;
+                    XmlNodeType nType = textReader.NodeType;
 
-                    str.Append("\n");
-                    str.Append(errorCounter + ". ");
-                    while (textReader.MoveToNextAttribute())
+                    // If node type is an element
+                    if (nType == XmlNodeType.Element && textReader.Name.ToLower().Contains("error"))
                     {
-                        if (textReader.Name == "internalErrorCode")
+                        // Numbering starts at 1 and follows document order, e.g. two entries give
+                        // "\n1. [A0] - advice." and "\n2. [A0]".
+                        errorCounter++;
+
+                        str.Append("\n");
+                        str.Append(errorCounter + ". ");
+                        while (textReader.MoveToNextAttribute())
                         {
-                            str.Append("[" + textReader.Value + "]");
-                            // Codes containing "NA" in any case are listed but not sent for
-                            // tracking; the tracking text joins executionTime and the code, e.g.
-                            // 12 and A0 give " 12-[A0]".
-                            if (!textReader.Value.ToUpper().Contains("NA"))
-                                ReportingAgent.AddTracking(0, DataReporting.InternalReportAttribute.p2, " " + executionTime + "-[" + textReader.Value + "]");
+                            if (textReader.Name == "internalErrorCode")
+                            {
+                                str.Append("[" + textReader.Value + "]");
+                                // Codes containing "NA" in any case are listed but not sent for
+                                // tracking; the tracking text joins executionTime and the code, e.g.
+                                // 12 and A0 give " 12-[A0]".
+                                if (!textReader.Value.ToUpper().Contains("NA"))
+                                    ReportingAgent.AddTracking(0, DataReporting.InternalReportAttribute.p2, " " + executionTime + "-[" + textReader.Value + "]");
+                            }
+                            else if (textReader.Name == "recomendation" && textReader.Value != "")
+                                str.Append(" - " + textReader.Value + ".");
                         }
-                        else if (textReader.Name == "recomendation" && textReader.Value != "")
-                            str.Append(" - " + textReader.Value + ".");
                     }
                 }
             }
-            textReader.Close();
+            finally
+            {
+                textReader.Close();
+            }
             return str.ToString();
         }
 
@@ -200,7 +206,9 @@ namespace BelnoBex.Model
                 // DetectLogging treats only a "Log" value containing "true" (any case) as enabled;
                 // a missing value gives false, but a missing key makes OpenSubKey return null and
                 // the call throws, which falls to the catch and returns true.
-                string value = (string)Registry.LocalMachine.OpenSubKey(@"Software\" + Set64BitPath() + @"MellaDor\RenreNor").GetValue("Log");
+                string value;
+                using (RegistryKey key = Registry.LocalMachine.OpenSubKey(@"Software\" + Set64BitPath() + @"MellaDor\RenreNor"))
+                    value = (string)key.GetValue("Log");
                 if (value == null)
                 {
                     return false;
