@@ -137,10 +137,12 @@ namespace DORDALIOObjectMetrics
 
             try
             {
-                RegistryKey key = Registry.LocalMachine.OpenSubKey(keyName);
-                string langVal = (string)key.GetValue("test_lang", null);
-                if (!string.IsNullOrEmpty(langVal))
-                    return langVal;
+                using (RegistryKey key = Registry.LocalMachine.OpenSubKey(keyName))
+                {
+                    string langVal = (string)key.GetValue("test_lang", null);
+                    if (!string.IsNullOrEmpty(langVal))
+                        return langVal;
+                }
 
             }
             catch(Exception)
