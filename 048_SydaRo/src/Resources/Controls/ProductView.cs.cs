@@ -401,6 +401,7 @@ namespace SydaRo.Resources.Controls
 			if (ParentDashboard.schedulerPopup.Visibility == System.Windows.Visibility.Visible)
 			{
 				ParentDashboard.schedulerPopup.txtOK.Click -= HandleScheduleOKButton;
+				ParentDashboard.schedulerPopup.btnExit.MouseLeftButtonUp -= SchedulerPopupExit_MouseLeftButtonUp;
 
 				// If no radio button is checked, option 0 is used. ProductView_OnSchedule always
 				// checks the first option it adds.
