@@ -296,12 +296,12 @@ namespace SydaRo.Views
                 // WorkingArea is in device pixels while Left/Top are in device-independent units,
                 // so the width is scaled by M11 first. E.g. a 1920 px wide area at 150% scaling
                 // gives M11 = 0.667, so 1280 / 2 = 640, minus half of an 800-unit window gives
-                // Left = 240. The working area's own offset is not added, so this centres relative
-                // to the origin.
-                this.Left = (scrn.WorkingArea.Width) * source.CompositionTarget.TransformFromDevice.M11 / 2 - this.ActualWidth / 2;
+                // Left = 240 for a working area at the origin. The working area's own offset is
+                // added, so this centres on the window's own screen.
+                this.Left = (scrn.WorkingArea.Left + scrn.WorkingArea.Width / 2.0) * source.CompositionTarget.TransformFromDevice.M11 - this.ActualWidth / 2;
                 // M11 is used for the height as well, so this relies on horizontal and vertical
                 // scaling being equal.
-                this.Top = (scrn.WorkingArea.Height) * source.CompositionTarget.TransformFromDevice.M11 / 2 - this.ActualHeight / 2;
+                this.Top = (scrn.WorkingArea.Top + scrn.WorkingArea.Height / 2.0) * source.CompositionTarget.TransformFromDevice.M11 - this.ActualHeight / 2;
             }
         }
     }
