@@ -135,6 +135,10 @@ namespace LHAdmin
                                             badParameters = true;
                                         }
                                     }
+                                    else
+                                    {
+                                        badParameters = true;
+                                    }
                                 }
                                 else
                                 {
