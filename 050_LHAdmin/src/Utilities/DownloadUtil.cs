@@ -29,7 +29,8 @@ namespace LHAdmin.Utilities
             // the fixed URL.
             try
             {
-                RegistryKey regKey1 = Registry.LocalMachine.OpenSubKey("Software\\" + SharedCommon.Set64BitPath() + "Velvito-Calmelix\\HPActiveSupport\\HPSFTest");
+                using (RegistryKey regKey1 = Registry.LocalMachine.OpenSubKey("Software\\" + SharedCommon.Set64BitPath() + "Velvito-Calmelix\\HPActiveSupport\\HPSFTest"))
+                {
                 object obj1 = regKey1.GetValue("RedirectServer");
                 if (obj1 == null)
                 {
@@ -40,6 +41,7 @@ namespace LHAdmin.Utilities
                     // The override names only the server page, so the same context query is
                     // appended here.
                     return obj1.ToString() + "?Context=softpaqforLH";
+                }
                 }
             }
             catch
@@ -65,9 +67,11 @@ namespace LHAdmin.Utilities
 
             try
             {
-                var wc = new WebClient();
-                string responseString = wc.DownloadString(redirectorUrl);
-                wc.Dispose();
+                string responseString;
+                using (var wc = new WebClient())
+                {
+                    responseString = wc.DownloadString(redirectorUrl);
+                }
                 if (!string.IsNullOrEmpty(responseString))
                 {
                     // The link is the text between this assignment marker and the closing quote
@@ -100,8 +104,10 @@ namespace LHAdmin.Utilities
                     File.Delete(destinationPath);
                 }
 
-                WebClient newClient = new WebClient();
-                newClient.DownloadFile(new Uri(downloadLink), destinationPath);
+                using (WebClient newClient = new WebClient())
+                {
+                    newClient.DownloadFile(new Uri(downloadLink), destinationPath);
+                }
             }
             catch
             {
