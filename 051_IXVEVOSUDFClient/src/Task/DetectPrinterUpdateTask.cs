@@ -70,6 +70,7 @@ namespace IXVEVO.SUDFClient.Task
                 DebugLog.LogDebugMessage("**********Detect SUDF update task starts to run.**********", DebugLog.IndentType.None);
             }
             // Must be set before any work, because Cancel does nothing while _isRunning is false.
+            _isCancelled = false;
             _isRunning = true;
             Exception exception = null;
             // Anything that is not a PrinterParams becomes null here and ends in the "param error"
