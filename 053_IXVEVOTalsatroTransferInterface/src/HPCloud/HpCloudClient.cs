@@ -304,6 +304,7 @@ namespace IXVEVO.Talsatro.TransferInterface.HPCloud
 
               LOG.DebugFormat("Piece {0}/{1}, tries remaining: {2}", currentPiece, pieceCount, tries);
               uploadStream.Write(data, 0, toRead);
+              uploadStream.Close();
 
               try
               {
