@@ -5,6 +5,7 @@ using System.IO;
 using System.Linq;
 using System.Threading;
 using IXVEVO.ActiveHealth.Agents.Graphics;
+using IXVEVO.ActiveHealth.Agents.PnPDevice;
 using IXVEVO.ActiveHealth.API.Agents;
 using IXVEVO.ActiveHealth.API.DataGeneration;
 using IXVEVO.ActiveHealth.Commons;
@@ -101,6 +102,31 @@ namespace SupportTests
             Assert.Contains("Adapter A", json);
             Assert.DoesNotContain("Adapter B", json);
             Assert.Empty(RunGraphicsAgentOn("Adapter B"));
+        }
+
+        [Fact]
+        public void AgentKeepsThePredictiveFailureStatusOfADevice()
+        {
+            UseWmiRepository(@"{""Win32_BIOS"": [{""SerialNumber"": ""SN-1""}], ""Win32_ComputerSystemProduct"": [{""UUID"": ""UUID-1""}],
+                ""Win32_PnPEntity"": [{""Name"": ""Disk"", ""DeviceID"": ""IDE\\DISK1"", ""Status"": ""Pred Fail""}]}");
+            File.Delete(Path.Combine(ActiveHealthConstants.AgentStateFolder, typeof(PnPDeviceAgent).FullName + ".dat"));
+            FileVersioning.Instance.BeginTransaction();
+            var files = new AgentRunner(new AgentList(new PnPDeviceAgent())).Run();
+            FileVersioning.Instance.Commit();
+
+            Assert.Contains("\"pred fail\"", File.ReadAllText(files.Single().FullName));
+        }
+
+        [Fact]
+        public void StagedTextForOneFileNamedTwiceIsWrittenWhole()
+        {
+            string path = Path.GetTempFileName();
+            FileVersioning.Instance.BeginTransaction();
+            FileVersioning.Instance.AppendString(new FileInfo(path), "first");
+            FileVersioning.Instance.AppendString(new FileInfo(path), "second");
+            FileVersioning.Instance.Commit();
+
+            Assert.Equal("first" + Environment.NewLine + "second", File.ReadAllText(path));
         }
 
         [Fact]
