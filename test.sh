@@ -6,7 +6,7 @@ export MONO_IOMAP=all
 dotnet build Support.slnx -nologo -v q
 runner=$(ls ~/.nuget/packages/xunit.runner.console/*/tools/net48/xunit.console.exe | tail -1)
 set +e
-out=$(mono "$runner" tests/bin/Debug/net48/SupportTests.dll -noshadow 2>&1)
+out=$(mono "$runner" tests/bin/Debug/net48/SupportTests.dll -noshadow -appdomains denied 2>&1)
 rc=$?
 set -e
 echo "$out"

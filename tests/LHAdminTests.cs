@@ -22,7 +22,7 @@ namespace SupportTests
             {
                 File.WriteAllText(Path.Combine(framework, "HPSF.exe"), "");
             }
-            var start = new ProcessStartInfo("mono", "\"" + Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "LHAdmin.exe") + "\" " + arguments) { UseShellExecute = false };
+            var start = new ProcessStartInfo("mono", "\"" + Path.Combine(TestFolder.Path, "LHAdmin.exe") + "\" " + arguments) { UseShellExecute = false };
             start.EnvironmentVariables["ProgramFiles"] = programFiles;
             start.EnvironmentVariables["ProgramFiles(x86)"] = programFiles;
             Process.Start(start).WaitForExit(60000);

@@ -13,7 +13,7 @@ namespace SupportTests
         {
             var start = new ProcessStartInfo("mono", "LibraryExamples.exe " + arguments)
             {
-                UseShellExecute = false, RedirectStandardOutput = true, WorkingDirectory = AppDomain.CurrentDomain.BaseDirectory
+                UseShellExecute = false, RedirectStandardOutput = true, WorkingDirectory = TestFolder.Path
             };
             using (Process process = Process.Start(start))
             {

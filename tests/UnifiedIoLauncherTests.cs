@@ -26,7 +26,7 @@ namespace SupportTests
             }, null);
 
             string guid = Guid.NewGuid().ToString("N");
-            string exe = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "UnifiedIoLauncher.exe");
+            string exe = Path.Combine(TestFolder.Path, "UnifiedIoLauncher.exe");
             var host = Process.Start(new ProcessStartInfo("mono", "\"" + exe + "\" " + guid) { UseShellExecute = false, RedirectStandardInput = true, RedirectStandardOutput = true });
             try
             {

@@ -37,7 +37,7 @@ namespace SupportTests
             }, null);
             try
             {
-                string exe = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "BRIVAZA.exe");
+                string exe = Path.Combine(TestFolder.Path, "BRIVAZA.exe");
                 Process.Start(new ProcessStartInfo("mono", "\"" + exe + "\" /s M2U75A:TH026BG1JV") { UseShellExecute = false }).WaitForExit(60000);
             }
             finally
@@ -71,7 +71,7 @@ namespace SupportTests
             service.BeginGetContext(ar => { try { service.EndGetContext(ar).Response.Close(); asked = true; } catch (Exception) { } }, null);
             try
             {
-                string exe = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "BRIVAZA.exe");
+                string exe = Path.Combine(TestFolder.Path, "BRIVAZA.exe");
                 Process.Start(new ProcessStartInfo("mono", "\"" + exe + "\" /s M2U75A:" + serial) { UseShellExecute = false }).WaitForExit(60000);
             }
             finally
