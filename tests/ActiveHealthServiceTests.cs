@@ -6,6 +6,7 @@ using System.Linq;
 using System.Threading;
 using IXVEVO.ActiveHealth.Agents.Graphics;
 using IXVEVO.ActiveHealth.Agents.PnPDevice;
+using IXVEVO.ActiveHealth.Agents.StorageUsage;
 using IXVEVO.ActiveHealth.API.Agents;
 using IXVEVO.ActiveHealth.API.DataGeneration;
 using IXVEVO.ActiveHealth.Commons;
@@ -22,7 +23,7 @@ namespace SupportTests
         [Fact]
         public void ServiceStartsUnderTheServiceHostAndStopsOnRequest()
         {
-            string dir = AppDomain.CurrentDomain.BaseDirectory;
+            string dir = TestFolder.Path;
             string log = Path.Combine(dir, "Logs", "ActiveHealthService.log");
             File.Delete(log);
             string lockFile = Path.Combine(Path.GetTempPath(), "ahtest-" + Guid.NewGuid() + ".lock");
@@ -127,6 +128,39 @@ namespace SupportTests
             FileVersioning.Instance.Commit();
 
             Assert.Equal("first" + Environment.NewLine + "second", File.ReadAllText(path));
+        }
+
+        [Fact]
+        public void ACommitThatCannotWriteAStagedFileFails()
+        {
+            FileVersioning.Instance.BeginTransaction();
+            FileVersioning.Instance.SetString(new FileInfo(Path.Combine(Path.GetTempPath(), "no-such-folder", "state.txt")), "text");
+            Assert.ThrowsAny<IOException>(() => FileVersioning.Instance.Commit());
+        }
+
+        private class StorageUsageAgentWithUnreadableDocuments : StorageUsageAgent
+        {
+            protected override int GetFolderSize(Environment.SpecialFolder folder)
+            {
+                return folder == Environment.SpecialFolder.Personal ? -1 : folder == Environment.SpecialFolder.UserProfile ? 100 : 0;
+            }
+        }
+
+        [Fact]
+        public void StorageUsageKeepsAnUnreadableFolderOutOfTheOtherFigures()
+        {
+            UseWmiRepository(@"{""Win32_BIOS"": [{""SerialNumber"": ""SN-1""}], ""Win32_ComputerSystemProduct"": [{""UUID"": ""UUID-1""}],
+                ""Win32_DiskDrive"": [{""Size"": 1048576000}], ""Win32_LogicalDisk"": [{""FreeSpace"": 524288000}]}");
+            var agent = new StorageUsageAgentWithUnreadableDocuments();
+            File.Delete(Path.Combine(ActiveHealthConstants.AgentStateFolder, agent.GetType().FullName + ".dat"));
+            FileVersioning.Instance.BeginTransaction();
+            var files = new AgentRunner(new AgentList(agent)).Run();
+            FileVersioning.Instance.Commit();
+
+            string json = File.ReadAllText(files.Single().FullName);
+            Assert.Contains("\"1\": -1", json);
+            Assert.Contains("\"5\": 100", json);
+            Assert.Contains("\"8\": 400", json);
         }
 
         [Fact]

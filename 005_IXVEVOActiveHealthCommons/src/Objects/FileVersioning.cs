@@ -304,7 +304,7 @@ namespace IXVEVO.ActiveHealth.Commons.Objects
                 var message = "Exception while commiting files: " + e.Message;
                 LOG.Error(message, e);
                 EventLogUtils.WriteEntryInEvents(message, EventLogEntryType.Error, WindowsEventCodes.FileVersioningCommit);
-                return;
+                throw;
             }
 
             // Clearing _temporaryFiles makes IsActive false, so further staging calls throw until

@@ -29,30 +29,31 @@ namespace IXVEVO.ActiveHealth.Agents.StorageUsage
             var dataClass = new StorageUsageDataClass();
             dataClass.DateTime = DateTime.Now;
             // Running total in MB of every category assigned below, used later to derive
-            // OtherSpace.
+            // OtherSpace. A folder that could not be read (-1) keeps its marker but counts as 0 in
+            // the sums.
             var foldersSize = 0;
-            foldersSize += dataClass.Documents = GetFolderSize(Environment.SpecialFolder.Personal);
-            foldersSize += dataClass.Videos = GetFolderSize(Environment.SpecialFolder.MyVideos);
-            foldersSize += dataClass.Pictures = GetFolderSize(Environment.SpecialFolder.MyPictures);
-            foldersSize += dataClass.Music = GetFolderSize(Environment.SpecialFolder.MyMusic);
+            foldersSize += Math.Max(0, dataClass.Documents = GetFolderSize(Environment.SpecialFolder.Personal));
+            foldersSize += Math.Max(0, dataClass.Videos = GetFolderSize(Environment.SpecialFolder.MyVideos));
+            foldersSize += Math.Max(0, dataClass.Pictures = GetFolderSize(Environment.SpecialFolder.MyPictures));
+            foldersSize += Math.Max(0, dataClass.Music = GetFolderSize(Environment.SpecialFolder.MyMusic));
 
             var userFolderSize = GetFolderSize(Environment.SpecialFolder.UserProfile);
-            var appDataSize = GetFolderSize(Environment.SpecialFolder.ApplicationData);
-            var localAppDataSize = GetFolderSize(Environment.SpecialFolder.LocalApplicationData);
+            var appDataSize = Math.Max(0, GetFolderSize(Environment.SpecialFolder.ApplicationData));
+            var localAppDataSize = Math.Max(0, GetFolderSize(Environment.SpecialFolder.LocalApplicationData));
             // Documents, Videos, Pictures, Music and the application data folders are subtracted
             // because they sit inside the profile. For example, a profile of 10000 MB with 3000 + 2000 + 1500 + 500 gives
-            // Other = 3000.
-            foldersSize += dataClass.Other = userFolderSize - dataClass.Documents - dataClass.Videos -
-                                             dataClass.Pictures - dataClass.Music - appDataSize - localAppDataSize;
+            // Other = 3000. An unreadable profile makes Other -1 too.
+            foldersSize += Math.Max(0, dataClass.Other = userFolderSize < 0 ? -1 : userFolderSize - Math.Max(0, dataClass.Documents) - Math.Max(0, dataClass.Videos) -
+                                             Math.Max(0, dataClass.Pictures) - Math.Max(0, dataClass.Music) - appDataSize - localAppDataSize);
 
             foldersSize += dataClass.Applications = (
-                GetFolderSize(Environment.SpecialFolder.ProgramFiles)
-                + GetFolderSize(Environment.SpecialFolder.ProgramFilesX86)
-                + GetFolderSize(Environment.SpecialFolder.CommonApplicationData)
+                Math.Max(0, GetFolderSize(Environment.SpecialFolder.ProgramFiles))
+                + Math.Max(0, GetFolderSize(Environment.SpecialFolder.ProgramFilesX86))
+                + Math.Max(0, GetFolderSize(Environment.SpecialFolder.CommonApplicationData))
                 + appDataSize
                 + localAppDataSize);
 
-            foldersSize += dataClass.OperatingSystem = GetFolderSize(Environment.SpecialFolder.Windows);
+            foldersSize += Math.Max(0, dataClass.OperatingSystem = GetFolderSize(Environment.SpecialFolder.Windows));
 
             /*************************** DISKS **************************/
             var totalDiskSize = 0;
