@@ -96,7 +96,7 @@ namespace SupportTests
         public void ElritraRecordsTheDownloadRequestAndKeepsTheUserSetting()
         {
             // Started as its own program, for ELRITRA names the files and the process after the entry assembly.
-            string exe = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "IXVEVO.SSF.WebService.dll");
+            string exe = Path.Combine(TestFolder.Path, "IXVEVO.SSF.WebService.dll");
             var host = Process.Start(new ProcessStartInfo("mono", "\"" + exe + "\"") { UseShellExecute = false, RedirectStandardInput = true, RedirectStandardOutput = true });
             try
             {
@@ -136,16 +136,17 @@ namespace SupportTests
             try
             {
                 // More scans than the two connections that the runtime keeps to one host.
-                foreach (string product in new[] { "CZ993A", "CZ994A", "CZ995A" })
+                // A '#' option code stays part of the product number in the lookup.
+                foreach (string product in new[] { "CZ993A", "CZ994A", "CZ995A#B1H" })
                 {
                     int status;
-                    Get("/pit/run?ProductNumber=" + product + "&OS=win10", out status);
+                    Get("/pit/run?ProductNumber=" + Uri.EscapeDataString(product) + "&OS=win10", out status);
                     Assert.Equal(200, status);
                     string body = "";
                     for (int i = 0; i < 50 && !body.Contains("\"Progress\":100"); i++)
                     {
                         Thread.Sleep(100);
-                        body = Get("/pit/results?ProductNumber=" + product + "&OS=win10", out status);
+                        body = Get("/pit/results?ProductNumber=" + Uri.EscapeDataString(product) + "&OS=win10", out status);
                     }
                     Assert.Contains("\"ProductNumber\":\"" + product + "\"", body);
                     Assert.Contains("\"Status\":\"not installed\"", body);

@@ -145,11 +145,10 @@ namespace IXVEVO.SSF.Controllers.Pit
         /// <returns>List of SwlsObject</returns>
         public List<SwlsObject> CallSoftwareLookupService(PitArgs swlsArgs)
         {
-            // Values go into the query without URL encoding, so an ampersand or space in a field
-            // changes the request.
+            // Each value is URL encoded, so an ampersand, '#' or space in a field stays in that field.
             var queryString = String.Format("?ProductNumber={0}&FriendlyName={1}&ClientName={2}&lc={3}&cc={4}&pid={5}&os={6}",
-                                                                swlsArgs.ProductNumber, swlsArgs.FriendlyName, swlsArgs.Client, swlsArgs.LC, swlsArgs.CC,
-                                                                swlsArgs.PID, swlsArgs.OS);
+                                                                WebUtility.UrlEncode(swlsArgs.ProductNumber), WebUtility.UrlEncode(swlsArgs.FriendlyName), WebUtility.UrlEncode(swlsArgs.Client), WebUtility.UrlEncode(swlsArgs.LC), WebUtility.UrlEncode(swlsArgs.CC),
+                                                                WebUtility.UrlEncode(swlsArgs.PID), WebUtility.UrlEncode(swlsArgs.OS));
 
             var webRequest = (HttpWebRequest)WebRequest.Create(String.Format("{0}/solutions/software{1}", _basePidsUri, queryString));
             // The response and its reader are disposed, so the connection goes back to the pool;
