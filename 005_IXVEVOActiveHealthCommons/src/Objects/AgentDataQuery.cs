@@ -35,9 +35,9 @@ namespace IXVEVO.ActiveHealth.Commons.Objects
         /// </summary>
         public AgentDataQuery(string channel, string levels, DateTime latestDate)
         {
-            // The round-trip format plus "Z" marks the time as UTC, so latestDate should be a UTC
-            // value or the filter shifts by the local offset.
-            string latestDateStr = latestDate.ToString("o") + "Z";
+            // The time is written in UTC with one "Z" marker; a value of unspecified kind counts as
+            // local time.
+            string latestDateStr = latestDate.ToUniversalTime().ToString("yyyy-MM-ddTHH:mm:ss.fffffff", CultureInfo.InvariantCulture) + "Z";
             const string timeTmpl = @"TimeCreated[@SystemTime > '{0}']";
             var timeStr = string.Format(timeTmpl, latestDateStr);
             // Example: levels "Level=2" gives Event/System[(Level=2) and TimeCreated[@SystemTime >

@@ -1765,7 +1765,7 @@ namespace LordaRix
                                                     // To bring window top in foreground
                                                     IntPtr ptr = IntPtr.Zero;
                                                     Process processTmp = new Process();
-                                                    while (ptr == IntPtr.Zero)
+                                                    for (int i = 0; ptr == IntPtr.Zero && i < 6000; i++)//continue check for no more than 10mins=600s
                                                     {
                                                         var processes = System.Diagnostics.Process.GetProcesses().Where(p => p.MainWindowTitle.ToString().ToLowerInvariant().Contains("hp pc hardware diagnostics"));
                                                         if (processes.Count() > 0)
@@ -1773,6 +1773,7 @@ namespace LordaRix
                                                             processTmp = processes.FirstOrDefault();
                                                             ptr = processTmp.MainWindowHandle;
                                                         }
+                                                        Thread.Sleep(100);
                                                     }
                                                     if (ptr != IntPtr.Zero)
                                                     {

@@ -48,7 +48,7 @@ namespace IXVEVO.Talsatro.TransferInterface.HPCloud
     /// Piece names sort by their three-digit number, e.g. "pieces/a.bin.007"; the manifest joins
     /// pieces in name order, so more than 999 pieces would break that order.
     /// </summary>
-    private const string FILE_PARTS_FORMAT = "pieces/{0}.{1:000}";
+    private const string FILE_PARTS_FORMAT = "pieces/{0}.{1:D10}";
     /// <summary>
     /// Files up to this size (1 MiB) go in one PUT; larger ones are split.
     /// </summary>

@@ -139,10 +139,10 @@ namespace BRALABEX.Model
             }
             catch (Exception ex)
             {
-                // A service that is not running makes Stop fail; that case counts as success.
+                // A service that is not running makes Stop fail; it is still disabled.
                 if (ex.InnerException != null && ex.InnerException.Message.Contains("The service has not been started"))
                 {
-                    bw.ReportProgress(1);
+                    ExecuteCommandFromCMD(bw, "sc config \"WSearch\" start= disabled", BRALABEXSettings.Is64BitOperatingSystem());
                 }
                 else
                 {

@@ -205,12 +205,11 @@ namespace BRALABEX.Model
 			catch (Exception error)
 			{
 				// ServiceController.Stop on a service that is not running throws
-				// InvalidOperationException wrapping the Win32 message matched here. That case is
-				// reported as 1, and the sc config step is skipped because it comes after the Stop
-				// call.
+				// InvalidOperationException wrapping the Win32 message matched here. In that case the
+				// sc config step still runs, and it reports 1.
 				if (error.InnerException?.Message != null && error.InnerException.Message.Contains("The service has not been started")) 
 				{
-					worker.ReportProgress(1);
+					ExecuteCommandFromCMD(worker, "sc config \"WSearch\" start= disabled", BRALABEXSettings.Is64BitOperatingSystem());
 				}
 				else
 				{

@@ -505,9 +505,9 @@ namespace BRALABEX.Utils
             using (ManagementObjectCollection queryCollection = query.Get())
             {
 
-            // First throws when the query returns no rows, and the Contains call throws when
-            // nobody is logged on and the user name is null.
-            string userName = (string)queryCollection.Cast<ManagementBaseObject>().First()["UserName"];
+            // First throws when the query returns no rows. With no console user, as in a remote
+            // desktop session, the user running this program is taken.
+            string userName = (string)queryCollection.Cast<ManagementBaseObject>().First()["UserName"] ?? Environment.UserName;
             if (userName.Contains("\\"))
             {
                 userName = userName.Substring(userName.IndexOf("\\") + "\\".Length);

@@ -53,8 +53,10 @@ namespace SolutionsFrameworkService.ELRITRA.Utils
                                 {
                                     if (DebugLog.IsDebug)
                                     {
-                                        DebugLog.LogDebugMessage("self-signed certificate with untrusted root found, ignore it");
+                                        DebugLog.LogDebugMessage("self-signed certificate with untrusted root found, reject it");
                                     } // if
+
+                                    return false;
                                 }
                                 else if (status.Status != X509ChainStatusFlags.NoError)
                                 {
