@@ -45,8 +45,8 @@ namespace IXVEVO.Talsatro.TransferInterface.HPCloud
     private static readonly ILog LOG = Logging.GetLogger(typeof(HpCloudClient));
     private const string PIECE_PARTS_CONTAINER = "pieces";
     /// <summary>
-    /// Piece names sort by their three-digit number, e.g. "pieces/a.bin.007"; the manifest joins
-    /// pieces in name order, so more than 999 pieces would break that order.
+    /// Piece names sort by their ten-digit number, e.g. "pieces/a.bin.0000000007"; the manifest joins
+    /// pieces in name order, which the fixed width keeps for any piece count.
     /// </summary>
     private const string FILE_PARTS_FORMAT = "pieces/{0}.{1:D10}";
     /// <summary>
